@@ -1,0 +1,8 @@
+namespace Calrario.model
+{
+    public struct OfferXMLModel
+    {
+        public int OfferId;
+        public string XML;
+    }
+}

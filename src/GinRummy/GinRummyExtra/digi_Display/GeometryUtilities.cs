@@ -1,0 +1,10 @@
+using OpenTK;
+
+namespace velleza {
+    public class GeomUtil
+    {
+        public GeomUtil()
+        {
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace velleza.util
+{
+	class Base64
+	{
+	}
+}
