@@ -1,5 +1,4 @@
 using System;
-using velleza.utils;
 using OpenTK.Graphics.ES30;
 
 namespace velleza

@@ -8,19 +8,13 @@ using calrario;
 using calrario.model;
 using velleza;
 using Velleza;
-using Velleza.Controller;
 using velleza.binding;
 using velleza.behaviour;
 using velleza.tween;
 using velleza.geom;
-using velleza.binding.formatter;
 using velleza.util;
-using Velleza.Controller.Behaviour;
 using gin.behaviour;
-using Lib360;
-using gin.manager;
 using gin.table;
-using Plugin.InAppBilling;
 using gin.dialogs;
 using Calrario.Module;
 using calrario.net;
@@ -30,16 +24,12 @@ using System.Threading.Tasks;
 using Velleza.Net;
 using Com.OneSignal;
 using Android.Views;
-using Xamarin.Android.Net;
 using Com.OneSignal.Abstractions;
-using Velleza.Controller.Attribute;
-using Java.IO;
 using Java.Lang;
 using Microsoft.AppCenter;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
 using Android.Support.V4.App;
-using Android.Support.V4.Widget;
 
 namespace gin
 {

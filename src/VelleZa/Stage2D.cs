@@ -1,7 +1,6 @@
 using System;
 using OpenTK;
 using velleza.geom;
-using velleza.statemachine;
 
 namespace velleza
 {

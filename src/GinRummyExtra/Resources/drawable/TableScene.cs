@@ -1,6 +1,5 @@
 using velleza;
 using velleza.binding;
-using velleza.dragdrop;
 using velleza.geom;
 using velleza.tween;
 using calrario;

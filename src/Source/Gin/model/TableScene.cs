@@ -1,6 +1,5 @@
 using velleza;
 using velleza.geom;
-using velleza.json;
 using velleza.util;
 using velleza.tween;
 using calrario.model;

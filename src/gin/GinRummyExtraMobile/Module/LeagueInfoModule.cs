@@ -4,7 +4,6 @@ using Calrario.core.common;
 using Calrario.model;
 using velleza;
 using velleza.binding;
-using velleza.comm;
 using velleza.layout;
 
 namespace Calrario.Module

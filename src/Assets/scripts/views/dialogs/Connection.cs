@@ -3,7 +3,6 @@ using Calrario.Module;
 using calrario.model;
 using velleza;
 using velleza.binding;
-using velleza.binding.formatter;
 using velleza.layout;
 using gin.model;
 

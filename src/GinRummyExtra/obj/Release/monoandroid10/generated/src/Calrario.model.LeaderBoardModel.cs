@@ -1,10 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using velleza;
-using video;
-using calrario.terminal;
-using calrario.gui;
-using artemis;
 
 namespace Calrario.model {
 	public class LeaderBoardModel : velleza.JsonModel {

@@ -1,10 +1,7 @@
-using System.Json;
-using calrario.gui;
 using calrario.model;
 using velleza;
 using velleza.tween;
 using velleza.util;
-using video;
 
 namespace Calrario.model {
 	public class OfferModel : velleza.JsonModel {

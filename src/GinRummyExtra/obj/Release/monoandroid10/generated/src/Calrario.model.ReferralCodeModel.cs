@@ -1,11 +1,8 @@
 using System;
-using System.Json;
-using calrario.gui;
 using calrario.model;
 using velleza;
 using velleza.tween;
 using velleza.util;
-using video;
 
 namespace Calrario.model {
 	public class ReferralCodeModel : velleza.JsonModel {

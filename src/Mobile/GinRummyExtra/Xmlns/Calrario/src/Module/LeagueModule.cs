@@ -8,7 +8,6 @@ using calrario.model;
 namespace Calrario.Module
 {
     using System.Collections.Generic;
-    using velleza.json;
     using Calrario.model;
 
     public class LeagueModule : Group2D, IBindingContext
