@@ -426,11 +426,11 @@ namespace velleza
 
                 if (Additive)
                 {
-                    Render2D.setBlendMode(BlendMode.Additive);
+                    Render2D.setBlendMode(velleza.BlendMode.ADD);
                 }
                 else
                 {
-                    Render2D.setBlendMode(BlendMode.Alpha);
+                    Render2D.setBlendMode(velleza.BlendMode.NORMAL);
                 }
 
                 var p = Particles;

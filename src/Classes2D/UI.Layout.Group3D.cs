@@ -9,8 +9,8 @@ namespace velleza.layout {
     static Group3D() {
       RotXSetter=(Sprite2D sprite,float val)=>{ (sprite as Group3D).RotationX=val; };
       RotYSetter=(Sprite2D sprite,float val)=>{ (sprite as Group3D).RotationY=val; };
-      Animation.RegisterType("Group3D.RotationX",RotXSetter);
-      Animation.RegisterType("Group3D.RotationY",RotYSetter);
+      velleza.Animation.RegisterType("Group3D.RotationX",RotXSetter);
+      velleza.Animation.RegisterType("Group3D.RotationY",RotYSetter);
     }
     public Group3D() {
     }

@@ -1,6 +1,7 @@
 using System;
 using velleza.geom;
 using velleza.layout;
+using AlignEnum = velleza.UISprite.AlignEnum;
 
 namespace velleza.layout {
   

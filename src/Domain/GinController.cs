@@ -7,6 +7,7 @@ using calrario;
 using velleza.binding;
 using gin.dialogs;
 using gin.model;
+using gin.table;
 using gin.ui;
 using System.Linq;
 using Calrario.Module;
@@ -333,6 +334,7 @@ namespace gin
 					
 					Stage2D.I.Animation = "LevelBar:UpdateLevel";
 
+					G.SetNewPlayer();
 					if (args.ContainsKey("RFDS") && args.ContainsKey("RSDS"))
 					{
 						Rate.Singleton.Setup(args.ToInt("RFDS"), args.ToInt("RSDS"), 7, GlobalModel.myId, IsNewPlayer);

@@ -13,7 +13,6 @@ using velleza.behaviour;
 using velleza.tween;
 using velleza.geom;
 using velleza.util;
-using gin.behaviour;
 using gin.table;
 using gin.dialogs;
 using Calrario.Module;

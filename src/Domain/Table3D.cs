@@ -3,7 +3,6 @@ using velleza.behaviour;
 using velleza.tween;
 using velleza.util;
 using gin.model;
-using gin.behaviour;
 using System;
 using Random = velleza.util.Random;
 
@@ -66,7 +65,7 @@ namespace gin
 		{
 			set
 			{
-				if (TableMesh != null && TableMesh.parts != null && TableMesh.parts.Count>0)
+				if (TableMesh != null && TableMesh.parts != null && TableMesh.parts.Length>0)
 				{
 					var material = TableMesh.parts[0].material;
 					if (material.texture != null)

@@ -167,7 +167,7 @@ namespace velleza
         }
 
         private static bool Initialized = false;
-        public static void prepare(bool clear, bool frameStart)
+        public static void prepare(bool clear = false, bool frameStart = false)
         {
             if (!Initialized)
             {
@@ -561,7 +561,7 @@ namespace velleza
             IndexCount += 6;
         }
 
-        public static void fillRect(float x, float y, float width, float height, uint color, float alpha)
+        public static void fillRect(float x, float y, float width, float height, uint color, float alpha = 1f)
         {
             alpha *= ((color >> 24) & 0xff) / 255f;
             if (alpha > 0f)

@@ -20,7 +20,7 @@ namespace velleza
 	public static class Audio
 	{
 		internal static SoundPool _pool;
-		internal static AudioManager _manager;
+		internal static Android.Media.AudioManager _manager;
 		internal static MediaPlayer _mediaPlayer; 
         internal static float _musicVolume = 1;
 
@@ -48,7 +48,7 @@ namespace velleza
 			_pool.LoadComplete += Pool_LoadComplete;
 
 			GameActivity activity = GameActivity.I;
-			_manager = (AudioManager)activity.GetSystemService(Context.AudioService);
+			_manager = (Android.Media.AudioManager)activity.GetSystemService(Android.Content.Context.AudioService);
 			activity.VolumeControlStream = Android.Media.Stream.Music;
 			
 			GameActivity.ResumeEvent += _ResumeAudioSystem;

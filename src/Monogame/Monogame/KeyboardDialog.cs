@@ -29,7 +29,7 @@ namespace velleza
 
 			if (hasWindowFocus)
 			{
-				InputMethodManager imm = (InputMethodManager)Context.GetSystemService(Context.InputMethodService);
+				InputMethodManager imm = (InputMethodManager)Context.GetSystemService(Android.Content.Context.InputMethodService);
 				imm.ShowSoftInput(this, ShowFlags.None);
 			}
 		}

@@ -268,7 +268,7 @@ namespace calrario.net
             });
         }
 
-        internal static Task<EndTransactionModel> EndTransaction(string purchaseReceipt, long playerId , long transactionId, int errorCode)
+        internal static Task<EndTransactionModel> EndTransaction(string purchaseReceipt, long playerId , long transactionId, int errorCode = 0)
         {
             var api = "payment/androidendpay";
             return HttpCall<EndTransactionModel>(api, new Dynamic

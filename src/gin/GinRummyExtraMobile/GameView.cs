@@ -16,7 +16,7 @@ namespace Velleza
         public TouchListener touchListener;
         public static bool GameInitialized;
         
-        public GameView(Context ctx) : base(ctx)
+        public GameView(Android.Content.Context ctx) : base(ctx)
         {
             SetEGLContextClientVersion(2);
             SetEGLContextFactory(new ContextFactory());

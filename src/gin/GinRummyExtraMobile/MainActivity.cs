@@ -22,8 +22,8 @@ namespace Velleza
     {
         public GinRummyExtraActivity()
         {
-            AppCenter.Start("APPCENTER_APP_SECRET", typeof(Analytics), typeof(Crashes));
-            Analytics.SetEnabledAsync(true);
+            AppCenter.Start("APPCENTER_APP_SECRET", typeof(Microsoft.AppCenter.Analytics.Analytics), typeof(Crashes));
+            Microsoft.AppCenter.Analytics.Analytics.SetEnabledAsync(true);
             OneSignal
                 .Current
                 .StartInit("ONESIGNAL_APP_ID")

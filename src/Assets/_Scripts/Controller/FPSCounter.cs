@@ -17,7 +17,7 @@ namespace calrario
         static int FPS = 0;
         static Scene2D LastScene = null;
 
-        public static void Init(string[] sceneNames)
+        public static void Init(params string[] sceneNames)
         {
             GameActivity.PauseEvent += OnPause;
             GameActivity.ResumeEvent += OnResume;

@@ -327,7 +327,7 @@ namespace calrario.net {
 				});
         }
 
-		public static void sendSitdownByLocation(string loc, int seat, object args)
+		public static void sendSitdownByLocation(string loc, int seat, object args = null)
 		{
 			if (args == null) {
 				args = new Dynamic ();

@@ -43,7 +43,7 @@ namespace velleza {
             if (value)
               renderFlags = renderFlags | Image.REPEATX_BIT;
             else
-              renderFlags = renderFlags & -Image.REPEATX_BIT - Image.REPEATX_BIT;
+              renderFlags = renderFlags & -Image.REPEATX_BIT - 1;
           }
         }
 
@@ -58,7 +58,7 @@ namespace velleza {
             if (value)
               renderFlags = renderFlags | Image.REPEATY_BIT;
             else
-              renderFlags = renderFlags & -Image.REPEATY_BIT - Image.REPEATY_BIT;
+              renderFlags = renderFlags & -Image.REPEATY_BIT - 1;
           }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using velleza.geom;
 
 namespace velleza {
     class Image9 : Image

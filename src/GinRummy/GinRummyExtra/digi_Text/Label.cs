@@ -296,14 +296,14 @@ namespace velleza {
                 if (VAlign == 1)
                     yoffset /= 2;
             }
-            _Builder.BuildQuads(ref _quads, ref _quadCount, Font, _Kerning, LineHeight, Width > 0f ? HAlign : 0, width, 0f, yoffset);
+            _Builder.BuildQuads(ref _quads, ref _quadCount, Font, _Kerning, LineHeight, Width > 0f ? HAlign : 0, width / scale, 0f, yoffset / scale);
 
             _shadowQuadCount = 0;
             if (_quadCount > 0 && _ShadowColor != null) {
                 if (_shadowQuads == null) {
                     _shadowQuads = QuadCache.Get(_quadCount);
                 }
-                _Builder.BuildQuads(ref _shadowQuads, ref _shadowQuadCount, _shadowFont != null ? _shadowFont : Font, _Kerning, LineHeight, Width > 0f ? HAlign : 0, width, ShadowX, ShadowY + yoffset);
+                _Builder.BuildQuads(ref _shadowQuads, ref _shadowQuadCount, _shadowFont != null ? _shadowFont : Font, _Kerning, LineHeight, Width > 0f ? HAlign : 0, width / scale, ShadowX, ShadowY + yoffset / scale);
             }
 
             _quadMatrixVersion = -1;

@@ -790,8 +790,8 @@ namespace velleza
 
         public float Left { get { return this.X - this.PivotX * this.GetNaturalWidth() * Mathf.Abs(_ScaleX); } set { this.X = value + this.PivotX * this.GetNaturalWidth() * Mathf.Abs(_ScaleX); } }
         public float Top { get { return this.Y - this.PivotY * this.GetNaturalHeight() * Mathf.Abs(_ScaleY); } set { this.Y = value + this.PivotY * this.GetNaturalHeight() * Mathf.Abs(_ScaleY); } }
-        public float Right { get { return this.X + this.PivotX * this.GetNaturalWidth() * Mathf.Abs(_ScaleX); } set { this.X = value - (1 - this.PivotX) * this.GetNaturalWidth() * Mathf.Abs(_ScaleX); } }
-        public float Bottom { get { return this.Y + this.PivotY * this.GetNaturalHeight() * Mathf.Abs(_ScaleY); } set { this.Y = value - (1 - this.PivotY) * this.GetNaturalHeight() * Mathf.Abs(_ScaleY); } }
+        public float Right { get { return this.X + (1 - this.PivotX) * this.GetNaturalWidth() * Mathf.Abs(_ScaleX); } set { this.X = value - (1 - this.PivotX) * this.GetNaturalWidth() * Mathf.Abs(_ScaleX); } }
+        public float Bottom { get { return this.Y + (1 - this.PivotY) * this.GetNaturalHeight() * Mathf.Abs(_ScaleY); } set { this.Y = value - (1 - this.PivotY) * this.GetNaturalHeight() * Mathf.Abs(_ScaleY); } }
 
 
 

@@ -1129,5 +1129,33 @@ namespace gin.table {
 
             Audio.CardSlam();
         }
+
+        public class CardDragBehaviour : Behaviour {
+            float _offsetX, _offsetY;
+
+            public override void init() {
+                var layer = parent as CardLayer;
+                var pointer = layer.LocalPointerPos;
+                _offsetX = layer.DraggingCard.X - pointer.x;
+                _offsetY = layer.DraggingCard.Y - pointer.y;
+                layer.DraggingCard.Dragging = true;
+                layer.DraggingCard.AnimScale = 0.1f;
+            }
+
+            public override bool update(float time) {
+                var layer = parent as CardLayer;
+                var card = layer.DraggingCard;
+                if (card == null) {
+                    return false;
+                }
+
+                var pointer = layer.LocalPointerPos;
+                card.MoveTo(pointer.x + _offsetX, pointer.y + _offsetY);
+                if (card.Source == Card.HAND) {
+                    layer.CalculateHandCardPositions(card);
+                }
+                return true;
+            }
+        }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Calrario.core.common;
 using Calrario.model;
 using velleza;
 using velleza.binding;

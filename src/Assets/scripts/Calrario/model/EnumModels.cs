@@ -10,7 +10,8 @@ namespace calrario.model
     }
     public enum Company
     {
-        Wellevex, Lanvinia
+        Wellevex, Lanvinia, Bro3,
+        WellevexGames = Wellevex
     }
     public enum GiftName
     {
@@ -73,7 +74,13 @@ namespace calrario.model
         InternetFilter = -17,
         PrivacyError = -20,
         InvalidAppleLogin = -21,
-        TooManyNewAccounts = -22
+        TooManyNewAccounts = -22,
+        SESSION_QUEUE = -23,
+        Success = 0,
+        OtherProblem = -1,
+        onerrornetworksocketkill = NetworkKilled,
+        onerrornetworkdisconnectedmsg = GameserverDc,
+        UPDATE = OldVersion
     }
     public enum LoginType
     {
@@ -85,7 +92,9 @@ namespace calrario.model
         LeavedAfterStart,
         Successful,
         NotEnoughMoney,
-        LeavedAfterRound
+        LeavedAfterRound,
+        GameCanceled,
+        RoundCanceled
     }
 
     public enum OfferShowType

@@ -5,6 +5,7 @@ namespace velleza
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
     public struct Vertex2D
     {
+        public const int Byte = 24;
         public Vec3 Pos;
         public Color Color;
         public Vec2 UV;
@@ -13,6 +14,7 @@ namespace velleza
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
     public struct Vertex3D
     {
+        public const int Byte = 20;
         public Vec3 Pos;
         public Vec2 UV;
     }

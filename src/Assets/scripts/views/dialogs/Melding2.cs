@@ -335,7 +335,7 @@ namespace gin.dialogs
 			foreach (LayoffInfo m in Moves)
 			{
 				List<object> melds = Melds[EndGameModel.Knocker];
-				if (m.PerIndex >= 0 && m.PerIndex <= melds.Count)
+				if (m.PerIndex >= 0 && m.PerIndex < melds.Count)
 				{
 					List<object> per = melds[m.PerIndex] as List<object>;
 					int position = -1;
@@ -378,6 +378,8 @@ namespace gin.dialogs
 			List<object> melds = Melds[EndGameModel.Knocker];
 			LayoffInfo l;
 			int position = FindLayoff(out l);
+			if (l == null)
+				return 0f;
 			List<object> per = melds[l.PerIndex] as List<object>;
 
 			Moves.Remove(l);

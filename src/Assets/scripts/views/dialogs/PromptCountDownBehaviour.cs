@@ -1,6 +1,7 @@
 using velleza;
 using velleza.behaviour;
 using gin.model;
+using calrario.model;
 
 namespace gin.dialogs
 {

@@ -38,7 +38,7 @@ namespace gin.table
 				return true;
 			}
 			int Turn = _model.isMyTurn ? 0 : 1;
-			int currentState = _seat.Index == Turn ? 1 : 0;
+			int currentState = _seat.VisualPos == Turn ? 1 : 0;
 			if (currentState != _previousState)
 			{
 				this._seat.Timer.Value = currentState == 1;

@@ -1,0 +1,7 @@
+namespace calrario.model.enums
+{
+    public enum GameModes
+    {
+        MULTI
+    }
+}

@@ -1,0 +1,7 @@
+namespace Velleza.Net
+{
+	public static class NetEvent
+	{
+		public const string LoginSuccess = "LoginSuccess";
+	}
+}

@@ -1,0 +1,4 @@
+namespace Calrario.model {
+	public class MergeFbFriendsModel : velleza.JsonModel {
+	}
+}

@@ -1,0 +1,30 @@
+using System;
+
+namespace velleza {
+    public static class Locale {
+        public static string Current;
+        private static Dynamic _strings = new Dynamic();
+
+        public static void Init(string lang, string fallback, Action done) {
+            Current = lang;
+            _strings = new Dynamic();
+            if (fallback != null && fallback != lang) load(fallback);
+            load(lang);
+            done?.Invoke();
+        }
+
+        private static void load(string lang) {
+            _strings.AddAll(Json.parse<Dynamic>(Asset.Load<string>("locale/" + lang + ".json")));
+        }
+
+        public static string getLocalizedText(string key) {
+            if (key == null) return null;
+            return _strings[key] as string ?? key;
+        }
+
+        public static string get(string key, params object[] args) {
+            var text = getLocalizedText(key);
+            return args.Length == 0 || text == null ? text : string.Format(System.Globalization.CultureInfo.InvariantCulture, text, args);
+        }
+    }
+}

@@ -1,0 +1,213 @@
+// The stand-in game server (part): login over HTTP (auth/mobile, the privacy agreement) and on the game connection.
+using System;
+using System.Collections.Generic;
+using calrario.model;
+using calrario.net;
+using velleza;
+using Velleza.Net;
+
+namespace StandIn
+{
+    public partial class StandInServer
+    {
+        public readonly Dictionary<string, Player> DeviceKeys = new Dictionary<string, Player>();
+        public readonly Dictionary<string, Player> FacebookTokens = new Dictionary<string, Player>();
+        public readonly Dictionary<string, Player> Sessions = new Dictionary<string, Player>();
+        public readonly HashSet<long> BannedPlayers = new HashSet<long>();
+        public readonly HashSet<string> BannedDevices = new HashSet<string>();
+        public long StartMoney = 10000;
+        public int Version;             // the latest client build; 0 = the build the client says it is
+        public bool AskAgreement;       // new players have yet to accept the privacy agreement
+        public int RateFirstDayScore = 3;
+        public int RateScore = 5;
+        long nextPlayerId = 1;
+
+        public const string AgreementLayout =
+            "<PrivacyModule Name=\"Agreement\" OnAgreementSuccess=\"{call(^AuthModule,'StartNetwork');call(^Agreement,'RemoveSelf')}\">" +
+            "<Label Text=\"By playing you accept the Terms of Service and the Privacy Policy.\"/>" +
+            "<Label Name=\"Accept\" Text=\"Accept\" OnClick=\"{call($,'AcceptAgreement')}\"/>" +
+            "</PrivacyModule>";
+
+        public Player NewPlayer(string name)
+        {
+            var player = new Player { Id = nextPlayerId++, Money = StartMoney, Registered = Now(), Agreed = !AskAgreement };
+            player.Name = name + player.Id;
+            Players[player.Id] = player;
+            return player;
+        }
+
+        static Dynamic Refusal(int code, string msg)
+        {
+            return new Dynamic { { "success", false }, { "code", code }, { "msg", msg } };
+        }
+
+        [Api("auth/mobile")]
+        object AuthMobile(Player unused, Dynamic args)
+        {
+            LoginType type;
+            Enum.TryParse(args.ToString("logintype"), true, out type);
+            string device = args.ToString("devicekey");
+            string storedDevice = args.ToString("sdevicekey");
+            string token = args.ToString("fbtoken");
+            Player player = null;
+            if (type == LoginType.Facebook)
+            {
+                if (string.IsNullOrEmpty(token)) return Refusal((int)LoginError.InvalidFbToken, "no facebook token");
+                FacebookTokens.TryGetValue(token, out player);
+            }
+            else if (type == LoginType.AppleSignIn)
+            {
+                return Refusal((int)LoginError.InvalidAppleLogin, "no apple sign-in here");
+            }
+            else if (!DeviceKeys.TryGetValue(device ?? "", out player) && storedDevice != null)
+            {
+                DeviceKeys.TryGetValue(storedDevice, out player);
+            }
+            if (BannedDevices.Contains(device ?? "") || BannedDevices.Contains(storedDevice ?? "") || player != null && BannedPlayers.Contains(player.Id))
+            {
+                return Refusal((int)LoginError.Banned, "banned");
+            }
+            bool isNew = player == null;
+            if (isNew)
+            {
+                player = NewPlayer(args.ToString("mbname"));
+                if (type == LoginType.Facebook) FacebookTokens[token] = player;
+            }
+            if (type != LoginType.Facebook)
+            {
+                DeviceKeys[device ?? ""] = player;
+            }
+            player.DeviceKey = device;
+            player.Session = Guid.NewGuid().ToString("N");
+            Sessions[player.Session] = player;
+            return new Dynamic {
+                { "success", true },
+                { "code", 0 },
+                { "pid", player.Id },
+                { "psid", player.Session },
+                { "mbkey", device },
+                { "serviceHost", ApiUrl + "/s/" + player.Session },
+                { "gameHost", Host },
+                { "gamePort", GamePort.ToString() },
+                { "gamePortAlternatives", GamePort.ToString() },
+                { "isNew", isNew },
+                { "version", Version != 0 ? Version : args.ToInt("clientversion") },
+                { "privacy", player.Agreed ? 1 : 0 },
+            };
+        }
+
+        [Api("showAgreement")]
+        object ShowAgreement(Player player, Dynamic args)
+        {
+            return player != null && player.Agreed ? "-1" : AgreementLayout;
+        }
+
+        [Api("acceptAgreement")]
+        object AcceptAgreement(Player player, Dynamic args)
+        {
+            if (player != null) player.Agreed = true;
+            return new Dynamic { { "success", player != null } };
+        }
+
+        // the game connection: the first packet {c:0, player, session, mk, ...} logs in
+
+        static Dynamic Packet(int c)
+        {
+            return new Dynamic { { "c", c } };
+        }
+
+        public static Dynamic PlayerPacket(Player player, string reason)
+        {
+            return new Dynamic { { "c", GameNetwork.UPDATE }, { "t", GameNetwork.TARGET_PLAYER }, { "player", player.Update() }, { "reason", reason } };
+        }
+
+        public void SendPlayer(Player player, string reason)
+        {
+            if (player.Client != null) player.Client.Send(PlayerPacket(player, reason));
+        }
+
+        [Packet(GameNetwork.GET)]
+        void Login(Client client, Dynamic msg)
+        {
+            Player player;
+            Players.TryGetValue(msg.ToLong("player"), out player);
+            if (player == null || player.Session != msg.ToString("session") || BannedPlayers.Contains(player.Id))
+            {
+                client.Send(Packet(BaseNetwork.CMD_KILL));
+                client.Close();
+                return;
+            }
+            if (player.Client != null)
+            {
+                player.Client.Send(Packet(BaseNetwork.CMD_KILL));
+                player.Client.Close();
+            }
+            client.Player = player;
+            player.Client = client;
+            player.LastLogin = Now();
+            client.Send(PlayerPacket(player, "login"));
+        }
+
+        [Packet(GameNetwork.UPDATE, GameNetwork.TARGET_EVENT, NetEvent.LoginSuccess)]
+        void LoginSuccess(Client client, Dynamic msg)
+        {
+            client.Send(new Dynamic { { "c", GameNetwork.UPDATE }, { "t", GameNetwork.TARGET_EVENT }, { "TYPE", NetEvent.LoginSuccess }, { "RFDS", RateFirstDayScore }, { "RSDS", RateScore } });
+            Lobby lobby = client.Player.Lobby = DefaultLobby(client.Player);
+            SendLobbyList(client);
+            JoinLobby(client, lobby);
+        }
+
+        [Packet(BaseNetwork.CMD_PING)]
+        void Ping(Client client, Dynamic msg)
+        {
+            client.Send(Packet(BaseNetwork.CMD_PING));
+        }
+
+        [Packet(BaseNetwork.CMD_KILL)]
+        void KillRequest(Client client, Dynamic msg)
+        {
+            client.Send(Packet(BaseNetwork.CMD_KILL));
+            client.Close();
+        }
+
+        [Packet(GameNetwork.LOGOUT)]
+        void CloseRequest(Client client, Dynamic msg)
+        {
+            client.Close();
+        }
+
+        // what the server does to a player's connection (for tests and later parts)
+
+        public void Send(long playerId, Dynamic packet)
+        {
+            lock (Sync)
+            {
+                Player player;
+                if (Players.TryGetValue(playerId, out player) && player.Client != null) player.Client.Send(packet);
+            }
+        }
+
+        public void Kill(long playerId)
+        {
+            lock (Sync)
+            {
+                Send(playerId, Packet(BaseNetwork.CMD_KILL));
+                Drop(playerId);
+            }
+        }
+
+        public void Logout(long playerId)
+        {
+            Send(playerId, Packet(GameNetwork.LOGOUT));
+        }
+
+        public void Drop(long playerId)
+        {
+            lock (Sync)
+            {
+                Player player;
+                if (Players.TryGetValue(playerId, out player) && player.Client != null) player.Client.Close();
+            }
+        }
+    }
+}

@@ -1,0 +1,31 @@
+// The stand-in game server (part): the command line, `--http <port> --game <port> [--ban <devicekey>] [--agreement] [--version <build>]`.
+using System;
+using System.Threading;
+
+namespace StandIn
+{
+    public static class Program
+    {
+        public static void Main(string[] args)
+        {
+            var server = new StandInServer { Log = Console.WriteLine };
+            int httpPort = 0, gamePort = 0;
+            for (int i = 0; i < args.Length; i++)
+            {
+                switch (args[i])
+                {
+                    case "--http": httpPort = int.Parse(args[++i]); break;
+                    case "--game": gamePort = int.Parse(args[++i]); break;
+                    case "--ban": server.BannedDevices.Add(args[++i]); break;
+                    case "--agreement": server.AskAgreement = true; break;
+                    case "--version": server.Version = int.Parse(args[++i]); break;
+                    default: Console.Error.WriteLine("unknown option " + args[i]); return;
+                }
+            }
+            server.Start(httpPort, gamePort);
+            Console.WriteLine("api: http://" + StandInServer.Host + ":" + server.HttpPort + "/api/ (__api_url__ " + server.ApiUrl + ")");
+            Console.WriteLine("game: " + StandInServer.Host + ":" + server.GamePort);
+            Thread.Sleep(Timeout.Infinite);
+        }
+    }
+}

@@ -1,0 +1,63 @@
+// The stand-in game server (part): the friend list (c=233) and presence on the friends' channels (c=232).
+using System.Collections.Generic;
+using System.Linq;
+using calrario.model;
+using calrario.net;
+using velleza;
+
+namespace StandIn
+{
+    public partial class StandInServer
+    {
+        Dynamic FriendRow(Player friend, int rel)
+        {
+            var row = friend.Online ? new Dynamic().AddAll(friend.Presence) : new Dynamic();
+            row["id"] = friend.Id;
+            row["name"] = friend.Name;
+            row["avatar"] = friend.Avatar;
+            row["money"] = friend.Money;
+            row["level"] = friend.Level;
+            row["rel"] = rel;
+            row["online"] = friend.Online;
+            row["login"] = friend.LastLogin;
+            row["isGinner"] = true;
+            return row;
+        }
+
+        [Packet(SocialNetwork.CMD_FRIENDLIST)]
+        void GetFriendList(Client client, Dynamic msg)
+        {
+            var rows = client.Player.Relations
+                .Where(r => r.Value != SocialModel.REL_NOTHING && Players.ContainsKey(r.Key))
+                .Select(r => (object)FriendRow(Players[r.Key], r.Value))
+                .ToList();
+            client.Send(new Dynamic { { "c", SocialNetwork.CMD_FRIENDLIST }, { "f", rows } });
+        }
+
+        [Packet(SocialNetwork.CMD_CHANNEL_PROPERTY)]
+        void Presence(Client client, Dynamic msg)
+        {
+            Dynamic props = msg.ToDynamic("p");
+            if (props == null || msg.ToString("s") != "f/" + client.Player.Id) return;
+            client.Player.Presence.AddAll(props);
+            TellFriends(client.Player, new Dynamic().AddAll(props));
+        }
+
+        void Offline(Player player)
+        {
+            player.Presence.Clear();
+            TellFriends(player, new Dynamic { { "login", player.LastLogin } });
+        }
+
+        void TellFriends(Player player, Dynamic props)
+        {
+            props["online"] = player.Online;
+            var packet = new Dynamic { { "c", SocialNetwork.CMD_CHANNEL_PROPERTY }, { "s", "f/" + player.Id }, { "p", props } };
+            foreach (KeyValuePair<long, int> r in player.Relations)
+            {
+                Player friend;
+                if (r.Value == SocialModel.REL_FRIEND && Players.TryGetValue(r.Key, out friend) && friend.Online) friend.Client.Send(packet);
+            }
+        }
+    }
+}
