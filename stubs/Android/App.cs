@@ -97,6 +97,12 @@ namespace Android.App
 			OnDestroy();
 		}
 
+		public bool MoveTaskToBack(bool nonRoot)
+		{
+			if (resumed == this) Pause();
+			return true;
+		}
+
 		public bool RequestWindowFeature(WindowFeatures featureId) => true;
 		public void SetContentView(int layoutResID) { }
 		public void SetContentView(View view) => Window.DecorView.AddView(view);

@@ -1,0 +1,107 @@
+// The Android host's part, for the start and the tests: it launches the MainLauncher activity as Android does,
+// gives the GL surface its size, passes touches, the back button, pause and resume, and shows what the screen holds.
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using Android.App;
+using Android.Content;
+using Android.Views;
+using velleza;
+using Velleza;
+
+namespace GinRummyExtra.Example
+{
+	public static class Host
+	{
+		public static void Launch(int width, int height)
+		{
+			var main = typeof(gin.GinGame).Assembly.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
+			Application.Context.StartActivity(new Intent(Application.Context, main));
+			while (GameActivity.I?.GameView == null) Thread.Sleep(10);
+			GameActivity.I.GameView.SurfaceChanged(width, height);
+		}
+
+		public static T OnGame<T>(Func<T> work)
+		{
+			T result = default(T);
+			Exception error = null;
+			using (var done = new ManualResetEventSlim())
+			{
+				Threading.RunOnGameThread(() =>
+				{
+					try { result = work(); }
+					catch (Exception e) { error = e; }
+					done.Set();
+				});
+				if (!done.Wait(30000)) throw new TimeoutException("the game thread did not run");
+			}
+			if (error != null) throw new Exception("on the game thread", error);
+			return result;
+		}
+
+		public static void OnGame(Action work) => OnGame(() => { work(); return true; });
+
+		public static bool WaitFor(Func<bool> condition, int millis = 10000)
+		{
+			var until = DateTime.UtcNow.AddMilliseconds(millis);
+			while (!OnGame(condition))
+			{
+				if (DateTime.UtcNow > until) return false;
+				Thread.Sleep(20);
+			}
+			return true;
+		}
+
+		static void Touch(MotionEventActions action, float x, float y) =>
+			GameActivity.I.GameView.DispatchTouchEvent(MotionEvent.Obtain(0, 0, action, x, y, 0));
+
+		public static void Tap(float x, float y)
+		{
+			Touch(MotionEventActions.Down, x, y);
+			Touch(MotionEventActions.Up, x, y);
+			OnGame(() => { });
+		}
+
+		public static void Drag(float x1, float y1, float x2, float y2)
+		{
+			Touch(MotionEventActions.Down, x1, y1);
+			for (int i = 1; i <= 10; i++)
+			{
+				Thread.Sleep(20);
+				Touch(MotionEventActions.Move, x1 + (x2 - x1) * i / 10, y1 + (y2 - y1) * i / 10);
+			}
+			Thread.Sleep(20);
+			Touch(MotionEventActions.Up, x2, y2);
+			OnGame(() => { });
+		}
+
+		public static void Back() => GameActivity.I.OnBackPressed();
+
+		public static void Pause() => GameActivity.I.MoveTaskToBack(true);
+
+		public static void Resume() => Application.Context.StartActivity(new Intent(Application.Context, GameActivity.I.GetType()));
+
+		public static string Screen() => OnGame(() =>
+		{
+			var text = new StringBuilder();
+			Show(Stage2D.I, 0, text);
+			return text.ToString();
+		});
+
+		static void Show(Sprite2D sprite, int depth, StringBuilder text)
+		{
+			if (!sprite.Visible) return;
+			var a = sprite.LocalToGlobal(0, 0);
+			float x = a.x, y = a.y;
+			var b = sprite.LocalToGlobal(sprite.GetNaturalWidth(), sprite.GetNaturalHeight());
+			text.Append(' ', depth * 2).Append(sprite.GetType().Name);
+			if (sprite.Name != null) text.Append(" \"").Append(sprite.Name).Append('"');
+			text.AppendFormat(" [{0:0},{1:0} {2:0}x{3:0}]", Math.Min(x, b.x), Math.Min(y, b.y), Math.Abs(b.x - x), Math.Abs(b.y - y));
+			if (sprite is Label label && !string.IsNullOrEmpty(label.Text)) text.Append(" \"").Append(label.Text).Append('"');
+			text.AppendLine();
+			for (var child = sprite.FirstChild; child != null; child = child.Next) Show(child, depth + 1, text);
+		}
+	}
+}

@@ -1,0 +1,46 @@
+// The start: the Android host's part. Options: --size WxH (1440x960), --api <url> (the stored __api_url__ setting).
+// Standard input: tap x y | drag x1 y1 x2 y2 | back | pause | resume | screen | quit
+using System;
+using System.Globalization;
+using System.Linq;
+
+namespace GinRummyExtra.Example
+{
+	public static class Program
+	{
+		public static void Main(string[] args)
+		{
+			int width = 1440, height = 960;
+			for (int i = 0; i < args.Length; i++)
+			{
+				if (args[i] == "--size")
+				{
+					var size = args[++i].Split('x');
+					width = int.Parse(size[0]);
+					height = int.Parse(size[1]);
+				}
+				else if (args[i] == "--api") velleza.Storage.Save("__api_url__", args[++i]);
+			}
+			Host.Launch(width, height);
+			Console.WriteLine("started at " + width + "x" + height);
+			string line;
+			while ((line = Console.ReadLine()) != null)
+			{
+				var word = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+				if (word.Length == 0) continue;
+				var n = word.Skip(1).Select(w => float.Parse(w, CultureInfo.InvariantCulture)).ToArray();
+				switch (word[0])
+				{
+					case "tap": Host.Tap(n[0], n[1]); break;
+					case "drag": Host.Drag(n[0], n[1], n[2], n[3]); break;
+					case "back": Host.Back(); break;
+					case "pause": Host.Pause(); break;
+					case "resume": Host.Resume(); break;
+					case "screen": Console.Write(Host.Screen()); break;
+					case "quit": return;
+					default: Console.WriteLine("tap x y | drag x1 y1 x2 y2 | back | pause | resume | screen | quit"); break;
+				}
+			}
+		}
+	}
+}
