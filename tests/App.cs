@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
+using Calrario.Module;
+using calrario.model;
 using GinRummyExtra.Example;
 using StandIn;
 using velleza;
@@ -30,6 +32,27 @@ namespace GinRummyExtra.Tests
 			Storage.Save("__api_url__", Server.ApiUrl);
 			Host.Launch(1440, 960);
 			Assert.True(Host.WaitFor(() => Scene2D.currentScene is gin.LoginScene, 20000), "the login scene did not show");
+		}
+
+		// from the login scene, the guest login as its button does, until the lobby shows with ME filled; the player's id
+		public static long LoginAsGuest()
+		{
+			Host.OnGame(() => ((AuthModule)Stage2D.I.GetChildByNameRecursive("AuthModule")).GuestLogin());
+			Assert.True(Host.WaitFor(() => Scene2D.currentScene is gin.LobbyScene && GlobalModel.myNick != null, 20000), "the lobby did not show");
+			return Host.OnGame(() => GlobalModel.myId);
+		}
+
+		// back to the login scene as the logout button does, until the server has let the connection go
+		public static void Logout()
+		{
+			long id = Host.OnGame(() => GlobalModel.myId);
+			Host.OnGame(() => new AuthModule().Logout());
+			Assert.True(Host.WaitFor(() => Scene2D.currentScene is gin.LoginScene && !Online(id)), "the login scene did not show");
+		}
+
+		public static bool Online(long player)
+		{
+			lock (Server.Sync) return Server.Players[player].Online;
 		}
 	}
 

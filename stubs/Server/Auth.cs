@@ -23,9 +23,9 @@ namespace StandIn
         long nextPlayerId = 1;
 
         public const string AgreementLayout =
-            "<PrivacyModule Name=\"Agreement\" OnAgreementSuccess=\"{call(^AuthModule,'StartNetwork');call(^Agreement,'RemoveSelf')}\">" +
-            "<Label Text=\"By playing you accept the Terms of Service and the Privacy Policy.\"/>" +
-            "<Label Name=\"Accept\" Text=\"Accept\" OnClick=\"{call($,'AcceptAgreement')}\"/>" +
+            "<PrivacyModule Name=\"Agreement\" Snap=\"Center\" Depth=\"100\" OnAgreementSuccess=\"{call(^AuthModule,'StartNetwork');call(^Agreement,'RemoveSelf')}\">" +
+            "<Label Face=\"regular\" Size=\"32\" Color=\"#ffffff\" Position=\"0,-60\" Text=\"By playing you accept the Terms of Service and the Privacy Policy.\"/>" +
+            "<Label Name=\"Accept\" Face=\"regular\" Size=\"40\" Color=\"#ffffff\" Position=\"0,40\" Text=\"Accept\"><ButtonBehaviour Click=\"{call($,'AcceptAgreement')}\"/></Label>" +
             "</PrivacyModule>";
 
         public Player NewPlayer(string name)

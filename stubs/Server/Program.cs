@@ -1,4 +1,5 @@
-// The stand-in game server (part): the command line, `--http <port> --game <port> [--ban <devicekey>] [--agreement] [--version <build>]`.
+// The stand-in game server (part): the command line, `--http <port> --game <port> [--ban <devicekey>] [--agreement] [--version <build>]`;
+// standard input: `drop <player>`, `kill <player>`, `logout <player>` (what the server does to that player's connection).
 using System;
 using System.Threading;
 
@@ -25,6 +26,19 @@ namespace StandIn
             server.Start(httpPort, gamePort);
             Console.WriteLine("api: http://" + StandInServer.Host + ":" + server.HttpPort + "/api/ (__api_url__ " + server.ApiUrl + ")");
             Console.WriteLine("game: " + StandInServer.Host + ":" + server.GamePort);
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                var word = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                long player;
+                if (word.Length != 2 || !long.TryParse(word[1], out player)) continue;
+                switch (word[0])
+                {
+                    case "drop": server.Drop(player); break;
+                    case "kill": server.Kill(player); break;
+                    case "logout": server.Logout(player); break;
+                }
+            }
             Thread.Sleep(Timeout.Infinite);
         }
     }

@@ -1,4 +1,4 @@
-// The stand-in game server (part): the friend list (c=233) and presence on the friends' channels (c=232).
+// The stand-in game server (part): the friend list (c=233), presence on the friends' channels (c=232) and merging Facebook friends.
 using System.Collections.Generic;
 using System.Linq;
 using calrario.model;
@@ -32,6 +32,14 @@ namespace StandIn
                 .Select(r => (object)FriendRow(Players[r.Key], r.Value))
                 .ToList();
             client.Send(new Dynamic { { "c", SocialNetwork.CMD_FRIENDLIST }, { "f", rows } });
+        }
+
+        // the Graph friends ({id, name} rows); none of their Facebook ids is known here, as the stand-in has no Graph to ask whose a token is
+        [Api("social/mergefbfriends")]
+        object MergeFbFriends(Player player, Dynamic args)
+        {
+            var friends = Json.parse(args.ToString("list")) as List<object>;
+            return new Dynamic { { "success", player != null && friends != null }, { "count", friends == null ? 0 : friends.Count } };
         }
 
         [Packet(SocialNetwork.CMD_CHANNEL_PROPERTY)]

@@ -1,0 +1,66 @@
+using System.Text.RegularExpressions;
+using calrario;
+using calrario.model;
+using gin.dialogs;
+using GinRummyExtra.Example;
+using velleza;
+using Xunit;
+
+namespace GinRummyExtra.Tests
+{
+	[Collection("app")]
+	public class LoginTests
+	{
+		static int? Dialog() => Host.OnGame(() => Stage2D.I.GetChild<Connection>()?.Type.Value.ToInt());
+
+		[Fact]
+		public void GuestLoginReachesTheLobbyShowingThePlayersNameAndMoney()
+		{
+			long id = App.LoginAsGuest();
+			string name;
+			long money;
+			lock (App.Server.Sync)
+			{
+				name = App.Server.Players[id].Name;
+				money = App.Server.Players[id].Money;
+			}
+			string screen = Host.Screen();
+			Assert.Matches("Label \"Nick\" .* \"" + name + "\"", screen);
+			Assert.Matches("Label \"Money\" .* \"" + Regex.Escape(Host.OnGame(() => velleza.util.Format.moneyFormat(money))) + "\"", screen);
+			App.Logout();
+		}
+
+		[Fact]
+		public void ABannedLoginShowsItsErrorCode()
+		{
+			string device = Host.OnGame(() => Key.Value);
+			lock (App.Server.Sync) App.Server.BannedDevices.Add(device);
+			try
+			{
+				Host.OnGame(() => ((Calrario.Module.AuthModule)Stage2D.I.GetChildByNameRecursive("AuthModule")).GuestLogin());
+				Assert.True(Host.WaitFor(() => Stage2D.I.GetChild<Connection>() != null), "no dialog");
+				Assert.Equal((int)LoginError.Banned, Dialog());
+				Assert.Contains("\"Login error -3\"", Host.Screen());
+				Assert.IsType<gin.LoginScene>(Host.OnGame(() => Scene2D.currentScene));
+			}
+			finally
+			{
+				lock (App.Server.Sync) App.Server.BannedDevices.Remove(device);
+				Host.OnGame(() => Connection.Close());
+				Assert.True(Host.WaitFor(() => Stage2D.I.GetChild<Connection>() == null), "the dialog did not close");
+			}
+		}
+
+		[Fact]
+		public void ADroppedConnectionOpensTheConnectionDialogAndReconnects()
+		{
+			long id = App.LoginAsGuest();
+			App.Server.Drop(id);
+			Assert.True(Host.WaitFor(() => Stage2D.I.GetChild<Connection>() != null), "no dialog");
+			Assert.Equal((int)LoginError.GameserverDc, Dialog());
+			Assert.True(Host.WaitFor(() => Stage2D.I.GetChild<Connection>() == null && App.Online(id), 15000), "no reconnect");
+			Assert.IsType<gin.LobbyScene>(Host.OnGame(() => Scene2D.currentScene));
+			App.Logout();
+		}
+	}
+}

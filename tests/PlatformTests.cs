@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading.Tasks;
+using calrario;
+using GinRummyExtra.Example;
+using velleza;
+using velleza.net;
+using Xunit;
+
+namespace GinRummyExtra.Tests
+{
+	[Collection("app")]
+	public class PlatformTests
+	{
+		const string Body = "hello ş";
+
+		// a loopback HTTP listener answering `count` requests with `status` and Body; it keeps each request line
+		static int Listen(int status, int count, List<string> requests)
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			Task.Run(() =>
+			{
+				for (int i = 0; i < count; i++)
+					using (var client = listener.AcceptTcpClient())
+					using (var stream = client.GetStream())
+					{
+						var reader = new StreamReader(stream, Encoding.ASCII);
+						lock (requests) requests.Add(reader.ReadLine());
+						while (reader.ReadLine() != "") { }
+						var body = Encoding.UTF8.GetBytes(Body);
+						var head = Encoding.ASCII.GetBytes("HTTP/1.1 " + status + " X\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
+						stream.Write(head, 0, head.Length);
+						stream.Write(body, 0, body.Length);
+					}
+				listener.Stop();
+			});
+			return ((IPEndPoint)listener.LocalEndpoint).Port;
+		}
+
+		// Http.load's answer and the thread its callback ran on
+		static (T, int) Load<T>(string url, Dynamic args = null)
+		{
+			var done = new TaskCompletionSource<(T, int)>();
+			Http.load<T>(url, r => done.SetResult((r, Environment.CurrentManagedThreadId)), args);
+			Assert.True(done.Task.Wait(10000), "no callback");
+			return done.Task.Result;
+		}
+
+		[Fact]
+		public void StorageKeepsADynamicAcrossAReloadOfThePreferences()
+		{
+			var saved = new Dynamic { { "id", 5000000000L }, { "rate", 1.5 }, { "shown", true }, { "text", "a \"b\" <c> & d\\e\nş" }, { "days", new List<object> { 1, 2 } }, { "none", null } };
+			Host.OnGame(() => { Storage.Save("p1.rate", saved); Storage.Save("p1.zero", 0); });
+			Assert.Contains("p1.rate", File.ReadAllText(Path.Combine(Environment.GetEnvironmentVariable("ANDROID_APP_DATA"), "shared_prefs", "velleza.xml")));
+			Assert.Equal(saved.ToString(), Host.OnGame(() => Storage.Load<Dynamic>("p1.rate")).ToString());
+			Assert.Equal(0, Host.OnGame(() => Storage.Load("p1.zero", -1)));
+
+			Host.OnGame(() => { Storage.Delete("p1.rate"); Storage.Delete("p1.zero"); });
+			Assert.Equal(-1, Host.OnGame(() => Storage.Load("p1.zero", -1)));
+			Assert.Null(Host.OnGame(() => Storage.Load<Dynamic>("p1.rate")));
+		}
+
+		// a `//host` URL, the params added to its query, a byte[] body; the callbacks come on the game thread
+		[Fact]
+		public void HttpLoadGetsABodyFromALoopbackListenerOnTheGameThread()
+		{
+			var requests = new List<string>();
+			int port = Listen(200, 2, requests);
+			int game = Host.OnGame(() => Environment.CurrentManagedThreadId);
+			Assert.Equal((Body, game), Load<string>("//127.0.0.1:" + port + "/api/x?v=1", new Dynamic { { "a", "b c&d" }, { "none", null }, { "f", 1.5 } }));
+			var (bytes, thread) = Load<byte[]>("http://127.0.0.1:" + port + "/img.png");
+			Assert.Equal(Encoding.UTF8.GetBytes(Body), bytes);
+			Assert.Equal(game, thread);
+			Assert.Equal(new[] { "GET /api/x?v=1&a=b%20c%26d&f=1.5 HTTP/1.1", "GET /img.png HTTP/1.1" }, requests);
+		}
+
+		[Fact]
+		public void HttpLoadGivesNullFromARefusedPortAndAnErrorStatus()
+		{
+			var closed = new TcpListener(IPAddress.Loopback, 0);
+			closed.Start();
+			int refused = ((IPEndPoint)closed.LocalEndpoint).Port;
+			closed.Stop();
+			int game = Host.OnGame(() => Environment.CurrentManagedThreadId);
+			Assert.Equal((null, game), Load<string>("//127.0.0.1:" + refused + "/api/x"));
+			Assert.Equal((null, game), Load<string>("//127.0.0.1:" + Listen(404, 1, new List<string>()) + "/api/x"));
+		}
+
+		// worked out again, as after a restart, the device key stays the same
+		[Fact]
+		public void KeyValueIsTheSameOnTwoReadsAndWhenWorkedOutAgain()
+		{
+			var cache = typeof(Key).GetField("_Value", BindingFlags.NonPublic | BindingFlags.Static);
+			var (first, second, again) = Host.OnGame(() =>
+			{
+				var a = Key.Value;
+				var b = Key.Value;
+				cache.SetValue(null, null);
+				return (a, b, Key.Value);
+			});
+			Assert.Matches("^[0-9A-F]{32}$", first);
+			Assert.Equal(first, second);
+			Assert.Equal(first, again);
+		}
+	}
+}
