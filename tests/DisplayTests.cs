@@ -1,0 +1,275 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using GinRummyExtra.Example;
+using gin;
+using velleza;
+using velleza.geom;
+using Velleza;
+using Xunit;
+
+namespace GinRummyExtra.Tests
+{
+	// The engine's display part: touches, text, scrolling, the 3D table, as the running app does them.
+	[Collection("app")]
+	public class DisplayTests
+	{
+		// a container on the current scene for a test's own sprites; the test removes it afterwards
+		static UISprite Box() => Host.OnGame(() =>
+		{
+			var box = new UISprite();
+			Scene2D.currentScene.AddChild(box);
+			return box;
+		});
+
+		static void Remove(Sprite2D box) => Host.OnGame(() => box.RemoveSelf());
+
+		static void Pointer(int action, float x, float y) => Host.OnGame(() => Input.dispatchPointer(action, x, y));
+
+		[Fact]
+		public void ATapReachesTheSpriteOnTopAndNotTheOneBehind()
+		{
+			var box = Box();
+			var seen = new List<string>();
+			Host.OnGame(() =>
+			{
+				foreach (var name in new[] { "back", "front" })
+				{
+					var s = new UISprite { Name = name, Width = 200, Height = 200, X = name == "back" ? 200 : 300, Y = name == "back" ? 200 : 300 };
+					s.OnPointerDown = _ => seen.Add(name + " down");
+					s.OnPointerUp = _ => seen.Add(name + " up");
+					s.OnClick = _ => seen.Add(name + " click");
+					box.AddChild(s);
+				}
+			});
+			try
+			{
+				Pointer(Input.PointerDown, 250, 250);
+				Pointer(Input.PointerUp, 250, 250);
+				Assert.Equal(new[] { "front down", "front up", "front click" }, Host.OnGame(() => seen.ToArray()));
+				seen.Clear();
+				Pointer(Input.PointerDown, 150, 150);
+				Pointer(Input.PointerUp, 150, 150);
+				Assert.Equal(new[] { "back down", "back up", "back click" }, Host.OnGame(() => seen.ToArray()));
+				seen.Clear();
+				Pointer(Input.PointerDown, 250, 250);
+				Pointer(Input.PointerUp, 330, 250);
+				Assert.Equal(new[] { "front down", "front up" }, Host.OnGame(() => seen.ToArray()));
+			}
+			finally { Remove(box); }
+		}
+
+		[Fact]
+		public void ALongLabelWrapsAndEllipsizesToItsMeasuredSize()
+		{
+			var box = Box();
+			try
+			{
+				Host.OnGame(() =>
+				{
+					var font = Font.getBest("regular", 40);
+					Assert.IsType<TruetypeFont>(font);
+					float two = font.measureText("Meld Meld", 0, 9, 0), cut = font.measureText("Meld Meld...", 0, 12, 0);
+					Assert.True(two < cut && cut < font.measureText("Meld Meld M", 0, 11, 0));
+					string text = string.Join(" ", Enumerable.Repeat("Meld", 10));
+					var wrapped = new Label { Face = "regular", Size = 40, Multiline = true, MaxWidth = cut, Text = text };
+					var cutOff = new Label { Face = "regular", Size = 40, Multiline = true, MaxWidth = cut, Height = font.lineHeight + font.lineStep, Ellipsis = "...", Text = text };
+					box.AddChild(wrapped);
+					box.AddChild(cutOff);
+					Assert.Equal(two, wrapped.TextWidth);
+					Assert.Equal(font.lineHeight + 4 * font.lineStep, wrapped.TextHeight);
+					Assert.Equal(cut, cutOff.TextWidth);
+					Assert.Equal(font.lineHeight + font.lineStep, cutOff.TextHeight);
+				});
+			}
+			finally { Remove(box); }
+		}
+
+		[Fact]
+		public void AScrollerDraggedPastItsEndComesBackInsideItsBounds()
+		{
+			var box = Box();
+			var scroller = Host.OnGame(() =>
+			{
+				var s = new Scroller { X = 300, Y = 300, Width = 400, Height = 300 };
+				s.AddChild(new UISprite { Width = 400, Height = 1000, PivotX = 0, PivotY = 0 });
+				box.AddChild(s);
+				return s;
+			});
+			try
+			{
+				Assert.True(Host.WaitFor(() => { scroller.ScrollY = 700; return scroller.ScrollY == 700; }));
+				Pointer(Input.PointerDown, 300, 300);
+				for (int y = 280; y >= 100; y -= 20)
+				{
+					Pointer(Input.PointerMove, 300, y);
+					Thread.Sleep(20);
+				}
+				Assert.True(Host.WaitFor(() => scroller.ScrollY > 800));
+				Pointer(Input.PointerUp, 300, 100);
+				Assert.True(Host.WaitFor(() => scroller.ScrollY == 700, 3000));
+			}
+			finally { Remove(box); }
+		}
+
+		[Fact]
+		public void Table3DMovesItsCameraWithItsState()
+		{
+			var table = Host.OnGame(() => Table3D.Singleton);
+			var was = Host.OnGame(() => new { table.State, table.Visible, table.Depth, table.cameraX, table.cameraY, table.cameraZ, table.lookAtX, table.lookAtY, table.lookAtZ });
+			var images = Host.OnGame(() => new[] { "Background", "TableShadow" }.Select(n => Stage2D.I.GetChildByName(n)).ToArray());
+			var shown = Host.OnGame(() => images.Select(i => (i.Visible, i.Alpha)).ToArray());
+			try
+			{
+				Host.OnGame(() => table.State = Table3DState.Playing);
+				Assert.True(Host.WaitFor(() => table.cameraY == 5 && table.cameraZ == 6 && table.Visible, 3000));
+				Host.OnGame(() => table.State = Table3DState.Melding);
+				Assert.True(Host.WaitFor(() => table.cameraY == 6 && table.cameraZ == 0.1f, 3000));
+				Host.OnGame(() => table.State = Table3DState.Hidden);
+				Assert.True(Host.WaitFor(() => table.cameraY == 2 && table.cameraZ == 10 && !table.Visible, 3000));
+			}
+			finally
+			{
+				Thread.Sleep(700);
+				Host.OnGame(() =>
+				{
+					table.To(was.State, false);
+					table.MoveCamera(was.cameraX, was.cameraY, was.cameraZ, was.lookAtX, was.lookAtY, was.lookAtZ, 0, false, was.Visible);
+					table.Depth = was.Depth;
+					for (int i = 0; i < images.Length; i++)
+						(images[i].Visible, images[i].Alpha) = shown[i];
+				});
+			}
+		}
+
+		[Fact]
+		public void TheStageLetterboxesTheDesignOnAWiderScreenAndMapsTapsBack()
+		{
+			var box = Box();
+			var clicks = new List<Sprite2D>();
+			var target = Host.OnGame(() =>
+			{
+				var s = new UISprite { Width = 100, Height = 100, X = 100, Y = 100 };
+				s.OnClick = clicks.Add;
+				box.AddChild(s);
+				return s;
+			});
+			try
+			{
+				GameActivity.I.GameView.SurfaceChanged(1920, 1080);
+				Assert.True(Host.WaitFor(() => Stage2D.I.scaleFactor == 1.125f));
+				Assert.Equal((150f, 0f, 1.125f), Host.OnGame(() => (Stage2D.I.X, Stage2D.I.Y, Stage2D.I.ScaleY)));
+				Pointer(Input.PointerDown, 150 + 140 * 1.125f, 140 * 1.125f);
+				Pointer(Input.PointerUp, 150 + 140 * 1.125f, 140 * 1.125f);
+				Pointer(Input.PointerDown, 150 + 160 * 1.125f, 160 * 1.125f);
+				Pointer(Input.PointerUp, 150 + 160 * 1.125f, 160 * 1.125f);
+				Assert.Equal(new[] { target }, Host.OnGame(() => clicks.ToArray()));
+			}
+			finally
+			{
+				GameActivity.I.GameView.SurfaceChanged(1440, 960);
+				Assert.True(Host.WaitFor(() => Stage2D.I.scaleFactor == 1 && Stage2D.I.X == 0));
+				Remove(box);
+			}
+		}
+
+		[Fact]
+		public void GlyphLayoutPutsEachLineLeftCentredOrRightInItsWidth()
+		{
+			Host.OnGame(() =>
+			{
+				var font = Font.getBest("regular", 40);
+				var layout = new GlyphLayout();
+				layout.Build("Gin\nRummy Extra", font, 0, 1000, 0, -1, true, null);
+				Assert.Equal(font.measureText("Rummy Extra", 0, 11, 0), layout.Width);
+				Assert.Equal(font.lineHeight + font.lineStep, layout.Height);
+				var quads = new Quad[0];
+				int count = 0;
+				foreach (var align in new[] { 0, 1, 2 })
+				{
+					layout.BuildQuads(ref quads, ref count, font, 0, -1, align, 400, 0, 0);
+					Assert.Equal(13, count);
+					foreach (var line in new[] { quads.Take(3), quads.Skip(3).Take(10) })
+					{
+						var edges = line.Select(q => { q.UpdateCache(new Matrix2D()); return (left: q.P1.X, right: q.P3.X); }).ToArray();
+						float left = edges.Min(e => e.left), right = edges.Max(e => e.right);
+						float at = align == 0 ? left : align == 1 ? (left + right) / 2 : right;
+						Assert.InRange(at, new[] { 0f, 200f, 400f }[align] - 2, new[] { 0f, 200f, 400f }[align] + 2);
+					}
+				}
+			});
+		}
+
+		[Fact]
+		public void ABitmapFontLabelScalesTheGoldfontMetricsToItsSize()
+		{
+			var box = Box();
+			try
+			{
+				Host.OnGame(() =>
+				{
+					var native = new Label { Face = "goldfont", Size = 32, Text = "$1,234" };
+					var twice = new Label { Face = "goldfont", Size = 64, Text = "$1,234" };
+					box.AddChild(native);
+					box.AddChild(twice);
+					Assert.IsNotType<TruetypeFont>(Font.getBest("goldfont", 32));
+					Assert.Equal(40, native.TextHeight);
+					Assert.Equal(22 * 5 + 10, native.TextWidth);
+					Assert.Equal(2 * native.TextWidth, twice.TextWidth);
+					Assert.Equal(80, twice.TextHeight);
+				});
+			}
+			finally { Remove(box); }
+		}
+
+		[Fact]
+		public void AScrollViewScrollsByCallAndByDragWithinItsContent()
+		{
+			var box = Box();
+			var view = Host.OnGame(() =>
+			{
+				var v = new ScrollView { Width = 400, Height = 300, X = 700, Y = 300, colCount = 1 };
+				for (int i = 0; i < 10; i++)
+					v.AddChild(new UISprite { Width = 400, Height = 100 });
+				box.AddChild(v);
+				return v;
+			});
+			try
+			{
+				Assert.True(Host.WaitFor(() => view.contentSize.y == 1000));
+				Host.OnGame(() => view.scrollTo(0, 5000));
+				Assert.True(Host.WaitFor(() => view.GetChildOffsetY() == 700, 3000));
+				Host.OnGame(() => view.scrollTo(0, 300));
+				Assert.True(Host.WaitFor(() => view.GetChildOffsetY() == 300, 3000));
+				Pointer(Input.PointerDown, 700, 300);
+				Thread.Sleep(800);
+				Pointer(Input.PointerMove, 700, 150);
+				Assert.True(Host.WaitFor(() => view.GetChildOffsetY() == 450));
+				Pointer(Input.PointerMove, 700, -600);
+				Assert.True(Host.WaitFor(() => view.GetChildOffsetY() == 700));
+				Pointer(Input.PointerUp, 700, -600);
+			}
+			finally { Remove(box); }
+		}
+
+		[Fact]
+		public void TheCardThrowDustParticlesBurstFadeAndRetire()
+		{
+			var box = Box();
+			try
+			{
+				var dust = Host.OnGame(() =>
+				{
+					var p = new ParticleSprite { System = "particle/CardThrowDust.xml", X = 700, Y = 400 };
+					box.AddChild(p);
+					return p;
+				});
+				Assert.True(Host.WaitFor(() => dust.Systems.Count == 1 && dust.Systems[0].Emitters.ParticleCount >= 12, 1000));
+				Assert.True(Host.OnGame(() => dust.Systems[0].Emitters.Textures.Length == 1));
+				Assert.True(Host.WaitFor(() => dust.Systems.Count == 0, 3000));
+			}
+			finally { Remove(box); }
+		}
+	}
+}
