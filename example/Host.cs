@@ -60,6 +60,7 @@ namespace GinRummyExtra.Example
 		public static void Tap(float x, float y)
 		{
 			Touch(MotionEventActions.Down, x, y);
+			OnGame(() => { });
 			Touch(MotionEventActions.Up, x, y);
 			OnGame(() => { });
 		}
@@ -82,6 +83,20 @@ namespace GinRummyExtra.Example
 		public static void Pause() => GameActivity.I.MoveTaskToBack(true);
 
 		public static void Resume() => Application.Context.StartActivity(new Intent(Application.Context, GameActivity.I.GetType()));
+
+		public static void Type(string text) => OnGame(() =>
+		{
+			var manager = (Android.Views.InputMethods.InputMethodManager)Application.Context.GetSystemService(Android.Content.Context.InputMethodService);
+			var edit = (Android.Widget.TextView)manager.ServedView;
+			edit.Text = text;
+			edit.OnEditorAction(Android.Views.InputMethods.ImeAction.Done);
+		});
+
+		public static void Push(string key, string value) =>
+			Com.OneSignal.OneSignal.Current.Open(new System.Collections.Generic.Dictionary<string, object> { { key, value } });
+
+		public static void Link(string url) =>
+			Application.Context.StartActivity(new Intent(Application.Context, GameActivity.I.GetType()).SetData(Android.Net.Uri.Parse(url)));
 
 		public static string Screen() => OnGame(() =>
 		{

@@ -3,6 +3,8 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using System.Text.Json;
 using Android.App;
 using Android.Content;
@@ -27,6 +29,9 @@ namespace Com.Android.Vending.Billing
 		public static readonly List<(string Sku, string Data, string Signature)> Bought = new List<(string, string, string)>();
 
 		public static IInAppBillingService AsInterface(IBinder obj) => obj as IInAppBillingService;
+
+		// Play's signature over the purchase data; here an HMAC with a plain key that the stand-in server knows too
+		public static string Sign(string data) => Convert.ToBase64String(HMACSHA256.HashData(Encoding.UTF8.GetBytes("stand-in play key"), Encoding.UTF8.GetBytes(data)));
 
 		public int IsBillingSupported(int apiVersion, string packageName, string type) => apiVersion == 3 && type == "inapp" ? 0 : 3;
 

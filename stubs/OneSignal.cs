@@ -1,4 +1,4 @@
-// Stands in for OneSignal's Xamarin SDK (Com.OneSignal): takes the set-up and keeps nothing; no push ever arrives.
+// Stands in for OneSignal's Xamarin SDK (Com.OneSignal): keeps the opened-notification handler, which the host calls with a push the user opened.
 using System;
 using System.Collections.Generic;
 using Com.OneSignal.Abstractions;
@@ -13,9 +13,15 @@ namespace Com.OneSignal
 
 		public OneSignal StartInit(string appId) => this;
 		public OneSignal InFocusDisplaying(OSInFocusDisplayOption display) => this;
-		public OneSignal HandleNotificationOpened(NotificationOpened handler) => this;
+		NotificationOpened opened;
+
+		public OneSignal HandleNotificationOpened(NotificationOpened handler) { opened = handler; return this; }
 		public void EndInit() { }
 		public void IdsAvailable(IdsAvailableCallback callback) => callback(playerId, null);
+
+		// the host's part: the user opened a push carrying this additional data
+		public void Open(Dictionary<string, object> additionalData) =>
+			opened?.Invoke(new OSNotificationOpenedResult { notification = new OSNotification { payload = new OSNotificationPayload { additionalData = additionalData } } });
 	}
 }
 

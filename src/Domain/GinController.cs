@@ -212,7 +212,14 @@ namespace gin
 
 		public override void refreshChat(Dynamic chat = null)
 		{
+			Binding.DispatchByTag(TableChatModule.TableChatTag, chat);
 			(Scene2D.currentScene as TableScene)?.RefreshChat(chat);
+		}
+
+		public override void receiveGift(Dynamic gift)
+		{
+			GlobalModel.tableModel.refreshPlayer(new Dynamic { { "id", gift.ToLong("receiver") }, { "gift", gift } }, "gift");
+			(Scene2D.currentScene as TableScene)?.Refresh(false);
 		}
 
 		public override void receiveTableInvite(object source)
@@ -233,6 +240,11 @@ namespace gin
 		public override void receiveEvent(List<object> events, long startTime)
 		{
 			EventModel.Setup(events, startTime);
+		}
+
+		public override void receiveBonusList(List<object> bonusList, int index)
+		{
+			UpdateDailyBonus(bonusList, bonusList[index].ToLong(), 0);
 		}
 
 		public override void UpdatePlayBonus(List<object> list, int index)
@@ -285,6 +297,7 @@ namespace gin
 					SummaryModel.Setup(oldPlayer, player);
 					break;
 				case "LevelUp":
+					System.Console.Error.WriteLine("DEBUG levelup " + player.ToLong("money") + " " + oldPlayer.ToLong("money"));
 					_levelUpMoney += player.ToLong("money") - oldPlayer.ToLong("money");
 					break;
 				case "pagepost":
@@ -305,8 +318,9 @@ namespace gin
 			Binding.DispatchByTag("ME", GlobalModel.ME);
 		}
 		
-		public void ClaimLevelUpBonus()
+		public static void ClaimLevelUpBonus()
 		{
+			System.Console.Error.WriteLine("DEBUG claim " + _levelUpMoney);
 			if (_levelUpMoney <= 0) return;
 
 			var oldMoney = GlobalModel.myMoney;

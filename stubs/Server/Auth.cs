@@ -152,6 +152,7 @@ namespace StandIn
         void LoginSuccess(Client client, Dynamic msg)
         {
             client.Send(new Dynamic { { "c", GameNetwork.UPDATE }, { "t", GameNetwork.TARGET_EVENT }, { "TYPE", NetEvent.LoginSuccess }, { "RFDS", RateFirstDayScore }, { "RSDS", RateScore } });
+            SendRewards(client);
             Lobby lobby = client.Player.Lobby = DefaultLobby(client.Player);
             SendLobbyList(client);
             JoinLobby(client, lobby);

@@ -9,9 +9,9 @@ namespace StandIn
     public partial class StandInServer
     {
         public readonly List<Lobby> Lobbies = new List<Lobby> {
-            new Lobby { Id = "novice", Name = "Novice", MinBet = 100, MaxBet = 2500, FreeChat = true },
-            new Lobby { Id = "pro", Name = "Pro", Entry = 25000, MinBet = 1000, MaxBet = 25000 },
-            new Lobby { Id = "master", Name = "Master", Entry = 250000, MinBet = 10000, MaxBet = 250000, MinXp = 1000 },
+            new Lobby { Id = "1", Name = "Novice", MinBet = 100, MaxBet = 2500, FreeChat = true },
+            new Lobby { Id = "2", Name = "Pro", Entry = 25000, MinBet = 1000, MaxBet = 25000 },
+            new Lobby { Id = "3", Name = "Master", Entry = 250000, MinBet = 10000, MaxBet = 250000, MinXp = 1000 },
         };
 
         public static Dynamic Error(int code, int message = 0)
@@ -42,6 +42,7 @@ namespace StandIn
 
         void JoinLobby(Client client, Lobby lobby)
         {
+            LeaveTable(client.Player);
             client.Player.Lobby = lobby;
             client.Send(new Dynamic {
                 { "c", GameNetwork.UPDATE },

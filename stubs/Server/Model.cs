@@ -55,6 +55,8 @@ namespace StandIn
                 { "xp", Xp },
                 { "minxp", MinXpOf(level) },
                 { "maxxp", MinXpOf(level + 1) },
+                { "referral", ReferralCode },
+                { "rfbns", ReferralBonus },
             };
         }
     }

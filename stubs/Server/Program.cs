@@ -1,6 +1,8 @@
 // The stand-in game server (part): the command line, `--http <port> --game <port> [--ban <devicekey>] [--agreement] [--version <build>]`;
-// standard input: `drop <player>`, `kill <player>`, `logout <player>` (what the server does to that player's connection).
+// standard input: `drop <player>`, `kill <player>`, `logout <player>` (what the server does to that player's connection),
+// `deck <52 cards>` (the next deal's deck, as NextDeck).
 using System;
+using System.Linq;
 using System.Threading;
 
 namespace StandIn
@@ -9,7 +11,7 @@ namespace StandIn
     {
         public static void Main(string[] args)
         {
-            var server = new StandInServer { Log = Console.WriteLine };
+            var server = new StandInServer { Log = Console.WriteLine, BotKnocks = true };
             int httpPort = 0, gamePort = 0;
             for (int i = 0; i < args.Length; i++)
             {
@@ -30,6 +32,11 @@ namespace StandIn
             while ((line = Console.ReadLine()) != null)
             {
                 var word = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                if (word.Length == 53 && word[0] == "deck")
+                {
+                    lock (server.Sync) server.NextDeck = word.Skip(1).Select(int.Parse).ToList();
+                    continue;
+                }
                 long player;
                 if (word.Length != 2 || !long.TryParse(word[1], out player)) continue;
                 switch (word[0])

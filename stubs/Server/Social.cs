@@ -28,8 +28,8 @@ namespace StandIn
         void GetFriendList(Client client, Dynamic msg)
         {
             var rows = client.Player.Relations
-                .Where(r => r.Value != SocialModel.REL_NOTHING && Players.ContainsKey(r.Key))
-                .Select(r => (object)FriendRow(Players[r.Key], r.Value))
+                .Where(r => r.Value != SocialModel.REL_NOTHING && r.Value != SocialModel.REL_BLOCKED && Players.ContainsKey(r.Key))
+                .Select(r => (object)FriendRow(Players[r.Key], r.Value).AddAll(new Dynamic { { "unreadcount", UnreadFrom(client.Player, r.Key) } }))
                 .ToList();
             client.Send(new Dynamic { { "c", SocialNetwork.CMD_FRIENDLIST }, { "f", rows } });
         }

@@ -42,6 +42,7 @@ namespace calrario.net
                 UserPreferences.LastLoginType = type;
 
                 Api.ApiUrl = response.ServiceHost;
+                Api.LeagueApiUrl = response.ServiceHost;
 
                 var isNew = response.IsNew;
                 GlobalModel.isNewPlayer = isNew;

@@ -8,7 +8,7 @@ namespace Calrario.model {
 		public readonly int LEAGUE_STATE_INGROUP = 1;
 		public readonly int LEAGUE_STATE_RESTARTING = 2;
 
-		public static LeagueModel League { get; set; }
+		public static LeagueModel League { get; set; } = new LeagueModel();
 		public static Dynamic PlayCount = new Dynamic();
 
 		public bool Success;

@@ -36,8 +36,8 @@ namespace Calrario.Module
         public Binding MyRank = new Binding(MyLeagueModel.Rank, MyRankTag);
         public Binding MyLeague = new Binding(MyLeagueModel.LeagueId, MyLeagueTag);
         public Binding MyLeagueCombined = new Binding(MyLeagueModel.CombinedLeagueId, MyLeagueCombinedTag);
-        public Binding MyRemainingPlayCount = new Binding(MyRemainingPlayCountTag);
-        public Binding MyGroupListCount = new Binding(MyGroupListCountTag);
+        public Binding MyRemainingPlayCount = new Binding(0, MyRemainingPlayCountTag);
+        public Binding MyGroupListCount = new Binding(0, MyGroupListCountTag);
         public Binding MyId = new Binding(GlobalModel.myId);
         public Binding MyScore = new Binding(MyLeagueModel.Score, MyScoreTag);
         public Binding OldRank = new Binding(0);

@@ -1,0 +1,38 @@
+// The stand-in game server (part): the leaderboard (HTTP leaderboard): general by money, daily by money with today's players first, xp by experience.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using velleza;
+
+namespace StandIn
+{
+    public partial class StandInServer
+    {
+        public int LeaderboardSize = 10;
+
+        List<object> Leaders(IEnumerable<Player> players)
+        {
+            return players.Take(LeaderboardSize).Select((p, i) => (object)new Dynamic {
+                { "rank", i + 1 },
+                { "id", p.Id },
+                { "nick", p.Name },
+                { "avatar", p.Avatar },
+                { "money", p.Money },
+                { "level", p.Level },
+                { "xp", p.Xp },
+            }).ToList();
+        }
+
+        [Api("leaderboard")]
+        object Leaderboard(Player player, Dynamic args)
+        {
+            long today = new DateTimeOffset(DateTime.UtcNow.Date).ToUnixTimeSeconds();
+            var byMoney = Players.Values.OrderByDescending(p => p.Money).ThenBy(p => p.Id).ToList();
+            return new Dynamic {
+                { "general", Leaders(byMoney) },
+                { "daily", Leaders(byMoney.OrderByDescending(p => p.Online || p.LastLogin >= today)) },
+                { "xp", Leaders(Players.Values.OrderByDescending(p => p.Xp).ThenBy(p => p.Id)) },
+            };
+        }
+    }
+}

@@ -1,0 +1,305 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using calrario.model;
+using gin.dialogs;
+using gin.model;
+using gin.table;
+using GinRummyExtra.Example;
+using StandIn;
+using velleza;
+using Xunit;
+
+namespace GinRummyExtra.Tests
+{
+	// The end of a hand against the stand-in server's bot, from stacked decks: the knock or gin, Melding2 playing out the melds, the layoffs
+	// and the scores, XP, level and money, and closing the summary. Each starts at the login scene and ends back there.
+	[Collection("app")]
+	public class EndOfHandTests
+	{
+		// No = suit * 13 + rank, rank 0 the ace. Mine: A-2-3 of suit 0, three fives, 9-10-J of suit 3 and the king of suit 0
+		static readonly int[] Melded = { 0, 1, 2, 4, 17, 30, 47, 48, 49, 12 };
+		// the bot's: three queens; 4 of suit 0, 5 and 8, 7 of suit 3 lay off on my melds; two nines and a jack stay: 28
+		static readonly int[] Queens = { 11, 24, 37, 3, 43, 46, 45, 8, 21, 23 };
+		const int TwoOfHearts = 14, QueenOfDiamonds = 50, KingOfDiamonds = 51, SixOfSpades = 5;
+
+		static GinTableModel Model => (GinTableModel)GlobalModel.tableModel;
+		static TableScene Scene => Scene2D.currentScene as TableScene;
+		static Sprite2D Named(string name) => Stage2D.I.GetChildByNameRecursive(name);
+
+		// on the game thread: the sprite and all above it are visible
+		static bool Shown(string name)
+		{
+			for (var s = Named(name); s != null; s = s.Parent) if (!s.Visible) return false;
+			return Named(name) != null;
+		}
+
+		static string Label(string name) => (Named(name) as Label)?.Text;
+		static string Text(string name) => Host.OnGame(() => Label(name));
+
+		// the card numbers a melding row shows, laid-off cards negative
+		static List<int> Row(string name) => Host.OnGame(() =>
+		{
+			var nos = new List<int>();
+			for (var k = Named(name).FirstChild; k != null; k = k.Next) if (k.FirstChild is Card c && c.No != -999) nos.Add(c.No);
+			return nos;
+		});
+
+		static void Tap(string name)
+		{
+			var (x, y) = Host.OnGame(() =>
+			{
+				var b = Named(name);
+				var p = b.LocalToGlobal(b.GetNaturalWidth() / 2, b.GetNaturalHeight() / 2);
+				return (p.x, p.y);
+			});
+			Host.Tap(x, y);
+		}
+
+		static T OnServer<T>(Func<T> read)
+		{
+			lock (App.Server.Sync) return read();
+		}
+
+		// my ten cards, the bot's ten, the upcard, then the stock with the given cards drawn first
+		static List<int> Deck(int[] mine, int[] bot, int upcard, params int[] drawn)
+		{
+			var deck = mine.Concat(bot).Append(upcard).ToList();
+			deck.AddRange(Enumerable.Range(0, 52).Except(deck).Except(drawn));
+			deck.AddRange(drawn.Reverse());
+			return deck;
+		}
+
+		// login, Play Now, Ready when the bot has sat, until the deal is over and the bot has passed on the upcard
+		static Player Play(List<int> deck, Action<Player> before = null)
+		{
+			long id = App.LoginAsGuest();
+			Player me = OnServer(() => App.Server.Players[id]);
+			lock (App.Server.Sync)
+			{
+				player = me;
+				saved = (me.Money, me.Xp, me.Played, me.Won, me.Lost, me.Gins, me.Knocks, me.Undercuts);
+				App.Server.NextDeck = deck;
+				before?.Invoke(me);
+			}
+			Tap("PlayNowButton");
+			Assert.True(Host.WaitFor(() => Scene != null && Model.playerCount == 2 && Named("ReadyButton").Visible), "no opponent");
+			Tap("ReadyButton");
+			Assert.True(Host.WaitFor(() => Model.isPlaying() && !Scene.CardLayer.DealingCards && Model.isMyTurn && Model.IsPassState(), 25000), "no deal");
+			return me;
+		}
+
+		static void TakeTheUpcard()
+		{
+			var (x, y) = Host.OnGame(() =>
+			{
+				Card c = Scene.CardLayer.CollectCardsBySource(Card.THROW).OrderBy(k => k.Depth).Last();
+				var p = c.Parent.LocalToGlobal(c.X, c.Y);
+				return (p.x, p.y);
+			});
+			Host.Drag(x, y, 720, 800);
+			Assert.True(Host.WaitFor(() => Model.myCards.Count == 11), "the upcard was not taken");
+		}
+
+		// Melding2 has played out to its last state, which shows the given button
+		static void Summary(string button) => Assert.True(Host.WaitFor(() => Dialog.find<Melding2>() != null && Shown(button), 20000), "the summary did not end with " + button);
+
+		static void Setting(Action<StandInServer> set)
+		{
+			lock (App.Server.Sync) set(App.Server);
+		}
+
+		// the player the tests share, as it was before the hand
+		static Player player;
+		static (long, long, int, int, int, int, int, int) saved;
+
+		static void Finish()
+		{
+			Setting(s => { s.NextRoundTime = 20000; s.ScoreLimit = 100; s.BotKnocks = false; });
+			lock (App.Server.Sync) if (player != null) (player.Money, player.Xp, player.Played, player.Won, player.Lost, player.Gins, player.Knocks, player.Undercuts) = saved;
+			player = null;
+			Host.OnGame(() => Melding2.Close(true));
+			if (Host.OnGame(() => Scene != null))
+			{
+				Host.OnGame(() => { G.LeaveTable(); Scene.Leave(); });
+				Assert.True(Host.WaitFor(() => Scene2D.currentScene is gin.LobbyScene), "the lobby did not show");
+			}
+			if (Host.OnGame(() => Scene2D.currentScene is gin.LobbyScene)) App.Logout();
+		}
+
+		[Fact]
+		public void AKnockShowsTheMeldsTheLayoffsAndTheScoresThenANewRoundAfterReady()
+		{
+			Setting(s => s.NextRoundTime = 60000);
+			try
+			{
+				Player me = Play(Deck(Melded, Queens, TwoOfHearts));
+				long xp = OnServer(() => me.Xp);
+				TakeTheUpcard();
+				Assert.True(Host.WaitFor(() => Shown("KnockButton")), "no knock");
+				Tap("KnockButton");
+				Summary("MeldingContinue");
+
+				Assert.True(Host.OnGame(() => EndGameModel.IsKnock && EndGameModel.AmIKnocker && EndGameModel.AmIWinner));
+				Assert.Equal("Knock", Text("MeldingTitle"));
+				// my melds below with the bot's cards laid off on them (each but the last turned negative), the bot's above
+				Assert.Equal(new[] { 0, 1, 2, 3, 47, 48, 49, 46, 45, 4, 17, 30, 43 }.OrderBy(c => c), Row("PER1").Select(Math.Abs).OrderBy(c => c));
+				Assert.Equal(3, Row("PER1").Count(c => c < 0));
+				Assert.Equal(new[] { 14 }, Row("DED1"));
+				Assert.Equal(new[] { 11, 24, 37 }, Row("PER0"));
+				Assert.Equal(new[] { 8, 21, 23 }, Row("DED0"));
+				Assert.Equal("Deadwood 28", Text("DEDSCORE0"));
+				Assert.Equal("Deadwood 2", Text("DEDSCORE1"));
+				Assert.False(Host.OnGame(() => Shown("MeldingGin") || Shown("MeldingUndercut") || Shown("MeldingAdd25")));
+				Assert.Equal("You win 26 points.  Score 26 : 0", Text("MeldingScore"));
+				// 10 for the hand and the 26 points
+				Assert.Equal(xp + 36, OnServer(() => me.Xp));
+				int level = OnServer(() => me.Level);
+				Assert.True(Host.WaitFor(() => Label("MeldingXp") == "+36 XP  Level " + level), "no XP: " + Text("MeldingXp"));
+				Assert.Equal("Score 26 of 100", Text("SeatMeScore"));
+				Assert.Equal(new[] { 26, 0 }, OnServer(() => me.Table.Scores.ToArray()));
+
+				int hands = Host.OnGame(() => Model.HandSetVersion);
+				Tap("MeldingContinue");
+				Assert.True(Host.WaitFor(() => Dialog.find<Melding2>() == null && Model.isPlaying() && Model.HandSetVersion > hands && Model.myCards.Count == 10), "no new round");
+				Assert.Equal(OnServer(() => me.Hand.OrderBy(c => c).ToList()), Host.OnGame(() => Model.myCards.OrderBy(c => c).ToList()));
+				Assert.Equal(26, Host.OnGame(() => Model.GetScoreBySeat(Model.mySeat)));
+			}
+			finally { Finish(); }
+		}
+
+		[Fact]
+		public void GinShowsTheBonusAndAGameOverWithMoneyXpLevelAndTheLevelUpClaimThenLeaves()
+		{
+			Setting(s => { s.NextRoundTime = 60000; s.ScoreLimit = 50; });
+			try
+			{
+				Player me = Play(Deck(Melded, Queens, QueenOfDiamonds), p => p.Xp = 20);
+				var (money, bet, won, gins) = OnServer(() => (me.Money, me.Table.Bet, me.Won, me.Gins));
+				TakeTheUpcard();
+				Assert.True(Host.WaitFor(() => Shown("GinButton")), "no gin");
+				Tap("GinButton");
+				Summary("MeldingGameOverLeave");
+
+				Assert.True(Host.OnGame(() => EndGameModel.IsGin && EndGameModel.GameOver && EndGameModel.AmIWinner));
+				Assert.Equal("Gin", Text("MeldingTitle"));
+				Assert.True(Host.OnGame(() => Shown("MeldingGin") && Shown("MeldingAdd25") && !Shown("MeldingUndercut")));
+				// no layoffs on a gin: the bot's deadwood stays 52, and 25 more
+				Assert.Equal("Deadwood 52", Text("DEDSCORE0"));
+				Assert.Equal("You win 77 points.  Score 77 : 0", Text("MeldingScore"));
+				Assert.Equal(52, Host.OnGame(() => EndGameModel.WinnerDeadwoodScore));
+				Assert.Equal("Game over. You won " + velleza.util.Format.moneyFormat(bet), Text("MeldingMoney"));
+				Assert.False(Host.OnGame(() => Shown("MeldingNewRound")));
+
+				// 10 for the hand and the 77 points: level 2, whose gift waits for the claim
+				Assert.True(Host.WaitFor(() => Label("MeldingXp") == "+87 XP  Level 2" && Shown("MeldingClaim")), "no level up");
+				long gift = StandInServer.LevelGift;
+				Assert.Equal(money + bet + gift, OnServer(() => me.Money));
+				Assert.Equal(money + bet, Host.OnGame(() => GlobalModel.myMoney));
+				Tap("MeldingClaim");
+				Assert.True(Host.WaitFor(() => Label("CoinsAmount") == "+" + velleza.util.Format.moneyFormat(gift)), "no coins");
+				Assert.Equal(money + bet + gift, Host.OnGame(() => GlobalModel.myMoney));
+				Assert.Equal((2, won + 1, gins + 1, "0 0"), OnServer(() => (me.Level, me.Won, me.Gins, string.Join(" ", me.Table.Scores))));
+
+				Tap("MeldingGameOverLeave");
+				Assert.True(Host.WaitFor(() => Scene2D.currentScene is gin.LobbyScene && Dialog.find<Melding2>() == null), "not back in the lobby");
+				Assert.Null(OnServer(() => me.Table));
+			}
+			finally { Finish(); }
+		}
+
+		[Fact]
+		public void TheBotKnocksAndAnUndercutShowsItsBonusThenTheSummaryClosesBackToTheTable()
+		{
+			Setting(s => { s.NextRoundTime = 60000; s.BotKnocks = true; });
+			try
+			{
+				// the bot: three sevens, three queens, 8-9-10 of suit 2 and the ten of suit 0; it draws the six of suit 0 and knocks with 6.
+				// Mine: the ace of suit 1 for the king, 1 deadwood
+				int[] mine = Melded.Take(9).Append(13).ToArray(), bot = { 6, 19, 32, 11, 24, 37, 33, 34, 35, 9 };
+				Player me = Play(Deck(mine, bot, KingOfDiamonds, SixOfSpades));
+				int undercuts = OnServer(() => me.Undercuts);
+				Tap("PassButton");
+				Summary("MeldingContinue");
+
+				Assert.True(Host.OnGame(() => EndGameModel.IsUndercut && !EndGameModel.AmIKnocker && EndGameModel.AmIWinner && EndGameModel.ThrowCard == 9));
+				Assert.True(Host.OnGame(() => Shown("MeldingUndercut") && Shown("MeldingAdd25") && !Shown("MeldingGin")));
+				Assert.Equal("Deadwood 6", Text("DEDSCORE0"));
+				Assert.Equal("Deadwood 1", Text("DEDSCORE1"));
+				Assert.Equal("You win 30 points.  Score 30 : 0", Text("MeldingScore"));
+				Assert.Equal(5, Host.OnGame(() => EndGameModel.WinnerDeadwoodScore));
+				Assert.Equal(undercuts + 1, OnServer(() => me.Undercuts));
+
+				Tap("MeldingContinue");
+				Assert.True(Host.WaitFor(() => Dialog.find<Melding2>() == null && Scene != null && Named("SEATMEPLAYING") != null), "not back at the table");
+				Assert.True(OnServer(() => me.Ready || me.Table.State == TableModel.STATE_PLAYING));
+			}
+			finally { Finish(); }
+		}
+
+		[Fact]
+		public void AHandWhoseStockRunsDownToTwoCardsIsDealtAgainWithoutScore()
+		{
+			try
+			{
+				Player me = Play(Deck(Melded, Queens, KingOfDiamonds));
+				int hands = Host.OnGame(() => Model.HandSetVersion);
+				lock (App.Server.Sync) me.Table.Stock.RemoveRange(0, me.Table.Stock.Count - 3);
+				Tap("PassButton");
+				// the bot draws the third last card and discards: the hand is void
+				Assert.True(Host.WaitFor(() => Model.HandSetVersion > hands && Model.isPlaying() && Model.myCards.Count == 10), "no new deal");
+				Assert.Equal((31, "0 0"), OnServer(() => (me.Table.Stock.Count, string.Join(" ", me.Table.Scores))));
+				Assert.Equal(OnServer(() => me.Hand.OrderBy(c => c).ToList()), Host.OnGame(() => Model.myCards.OrderBy(c => c).ToList()));
+				Assert.Null(Host.OnGame(() => Dialog.find<Melding2>()));
+			}
+			finally { Finish(); }
+		}
+
+		// Melding2's own three end-of-hand packets (gin, undercut, knock) against the server's rules on the same hands:
+		// the knock discard, melds and deadwood, the layoffs onto a run's ends or a set, the points with the gin and undercut bonuses
+		[Fact]
+		public void TheServersRulesGiveMelding2sOwnEndOfHandPacketsAndEndGameModelReadsTheirScores()
+		{
+			for (int type = 1; type <= 3; type++)
+			{
+				Dynamic raw = null;
+				var (runs, deadwood, isGin, isUndercut) = Host.OnGame(() =>
+				{
+					Melding2.type = type;
+					var melding = new Melding2();
+					Melding2.type = 0;
+					raw = EndGameModel.Raw;
+					var pers = EndGameModel.GetMelds(0).Concat(EndGameModel.GetMelds(1)).Cast<List<object>>();
+					return (pers.Select(melding.IsPerRun).ToList(), EndGameModel.WinnerDeadwoodScore, EndGameModel.IsGin, EndGameModel.IsUndercut);
+				});
+				int kn = raw.ToInt("kn"), ws = raw.ToInt("ws");
+				List<List<int>> Melds(int seat) => raw.ToList<object>("per" + seat).Select(m => ((List<object>)m).Select(c => c.ToInt()).ToList()).ToList();
+				var knocker = Melds(kn).SelectMany(m => m).Concat(raw.ToIntList("dw" + kn)).Append(raw.ToInt("s")).ToList();
+				var defender = Melds(1 - kn).SelectMany(m => m).Concat(raw.ToIntList("dw" + (1 - kn))).ToList();
+
+				HandEnd end = StandInServer.EndHand(knocker, defender, 10);
+				Assert.Equal(raw.ToInt("fn"), end.End);
+				Assert.Equal(raw.ToInt("s"), end.Discard);
+				Assert.Equal(raw.ToIntList("scs")[ws] - raw.ToIntList("osc")[ws], end.Points);
+				Assert.Equal(ws == kn, end.KnockerWins);
+				string Sets(IEnumerable<List<int>> melds) => string.Join(" ", melds.Select(m => string.Join(",", m.OrderBy(c => c))).OrderBy(m => m));
+				Assert.Equal(Sets(Melds(kn)), Sets(end.Knocker.pers));
+				Assert.Equal(Sets(Melds(1 - kn)), Sets(end.Defender.pers));
+				Assert.Equal(raw.ToIntList("dw" + (1 - kn)).OrderBy(c => c), end.Defender.deadWood);
+				// each layoff goes onto the same meld
+				var layoffs = raw.ToDynamic("mv").ToDictionary(p => p.Key, p => string.Join(",", Melds(kn)[p.Value.ToInt()].OrderBy(c => c)));
+				Assert.Equal(layoffs.OrderBy(p => p.Key), end.Layoffs.ToDictionary(p => p.Key, p => string.Join(",", end.Knocker.pers[p.Value.ToInt()].OrderBy(c => c))).OrderBy(p => p.Key));
+
+				// EndGameModel's deadwood score is the winner's points less the gin or undercut bonus; Melding2 tells a run from a set
+				Assert.Equal(end.Points - (isGin || isUndercut ? 25 : 0), deadwood);
+				Assert.Equal(Melds(0).Concat(Melds(1)).Select(m => m[0] / 13 == m[1] / 13).ToList(), runs);
+			}
+
+			// a layoff: a run's suit at either end, a set's rank up to four cards
+			Assert.True(StandInServer.Extends(new List<int> { 42, 43, 44 }, 41) && StandInServer.Extends(new List<int> { 42, 43, 44 }, 45));
+			Assert.False(StandInServer.Extends(new List<int> { 13, 14, 15 }, 12));
+			Assert.True(StandInServer.Extends(new List<int> { 9, 22, 35 }, 48));
+			Assert.False(StandInServer.Extends(new List<int> { 9, 22, 35 }, 47));
+		}
+	}
+}

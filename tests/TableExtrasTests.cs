@@ -1,0 +1,296 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Threading;
+using Calrario.Module;
+using calrario.model;
+using calrario.net;
+using gin.dialogs;
+using gin.model;
+using gin.table;
+using GinRummyExtra.Example;
+using StandIn;
+using Velleza.Net;
+using velleza;
+using Xunit;
+
+namespace GinRummyExtra.Tests
+{
+	// The table's extras: invites to the table, emoji and quick chat, gifts and the server's errors. Each starts at the login scene,
+	// sits at a table by Play Now, and ends back at the login scene. The other seat is a Peer: a guest with its own game connection.
+	[Collection("app")]
+	public class TableExtrasTests
+	{
+		// a second player: a guest login over HTTP, then its own game connection speaking the project's Codec frames
+		sealed class Peer : IDisposable
+		{
+			public readonly long Id;
+			public readonly string Name;
+			readonly TcpClient tcp;
+			readonly Codec encoder = new Codec();
+			readonly List<Dynamic> received = new List<Dynamic>();
+
+			public Peer(string device)
+			{
+				using (var http = new HttpClient())
+				{
+					var login = (Dynamic)Json.parse(http.GetStringAsync("http://" + StandInServer.Host + ":" + App.Server.HttpPort + "/api/auth/mobile?logintype=Guest&mbname=Peer&devicekey=" + device).Result);
+					Id = login.ToLong("pid");
+					Name = OnServer(() => App.Server.Players[Id].Name);
+					tcp = new TcpClient(StandInServer.Host, App.Server.GamePort);
+					Send(new Dynamic { { "c", GameNetwork.GET }, { "player", Id }, { "session", login.ToString("psid") }, { "mk", device } });
+				}
+				new Thread(Read) { IsBackground = true }.Start();
+				Send(new Dynamic { { "c", GameNetwork.UPDATE }, { "t", GameNetwork.TARGET_EVENT }, { "y", NetEvent.LoginSuccess } });
+				Assert.True(SpinWait.SpinUntil(() => OnServer(() => App.Server.Players[Id].Lobby != null && App.Server.Players[Id].Online), 5000), "the peer did not log in");
+			}
+
+			public void Send(Dynamic packet)
+			{
+				lock (encoder)
+				{
+					ByteArray frame = encoder.encode(packet);
+					tcp.GetStream().Write(frame.Buffer, 0, frame.Length);
+				}
+			}
+
+			void Read()
+			{
+				var decoder = new Codec();
+				var head = new byte[2];
+				try
+				{
+					while (true)
+					{
+						tcp.GetStream().ReadExactly(head);
+						var body = new byte[head[0] << 8 | head[1]];
+						tcp.GetStream().ReadExactly(body);
+						if (decoder.decode(new ByteArray(body)) is Dynamic packet) lock (received) received.Add(packet);
+					}
+				}
+				catch (Exception e) when (e is System.IO.IOException || e is ObjectDisposedException || e is System.IO.EndOfStreamException) { }
+			}
+
+			// the table packets (c=1 t=2) this player got that have the key
+			public List<Dynamic> Table(string key)
+			{
+				lock (received) return received.Where(p => p.ToInt("c") == GameNetwork.UPDATE && p.ToInt("t") == GameNetwork.TARGET_TABLE && p.ContainsKey(key)).ToList();
+			}
+
+			public Dynamic WaitFor(Func<Dynamic, bool> match)
+			{
+				Dynamic found = null;
+				Assert.True(SpinWait.SpinUntil(() => { lock (received) return (found = received.FirstOrDefault(match)) != null; }, 5000), "the peer got nothing of the kind");
+				return found;
+			}
+
+			public void Dispose()
+			{
+				tcp.Close();
+				Assert.True(SpinWait.SpinUntil(() => !App.Online(Id), 5000), "the peer stayed online");
+			}
+		}
+
+		static GinTableModel Model => (GinTableModel)GlobalModel.tableModel;
+		static TableScene Scene => Scene2D.currentScene as TableScene;
+		static Sprite2D Named(string name) => Stage2D.I.GetChildByNameRecursive(name);
+		static string Label(string name) => (Named(name) as Label)?.Text;
+		static string Text(string name) => Host.OnGame(() => Label(name));
+
+		static T OnServer<T>(Func<T> read)
+		{
+			lock (App.Server.Sync) return read();
+		}
+
+		static void Tap(Func<Sprite2D> sprite)
+		{
+			var (x, y) = Host.OnGame(() =>
+			{
+				var b = sprite();
+				var p = b.LocalToGlobal(b.GetNaturalWidth() / 2, b.GetNaturalHeight() / 2);
+				return (p.x, p.y);
+			});
+			Host.Tap(x, y);
+		}
+
+		static void Tap(string name) => Tap(() => Named(name));
+
+		static IEnumerable<Label> Labels(Sprite2D root)
+		{
+			for (var c = root?.FirstChild; c != null; c = c.Next)
+			{
+				if (c is Label l && l.Visible) yield return l;
+				foreach (var d in Labels(c)) yield return d;
+			}
+		}
+
+		static bool HasLabel(string root, string text) => Labels(Named(root)).Any(l => l.Text != null && l.Text.StartsWith(text));
+
+		static void TapLabel(string root, string text)
+		{
+			Assert.True(Host.WaitFor(() => HasLabel(root, text)), "no " + text + " in " + root);
+			Tap(() => Labels(Named(root)).First(l => l.Text != null && l.Text.StartsWith(text)));
+		}
+
+		// login, Play Now in the lobby, until the bot has sat
+		static Player Sit()
+		{
+			long id = App.LoginAsGuest();
+			Tap("PlayNowButton");
+			Assert.True(Host.WaitFor(() => Scene != null && Model.playerCount == 2), "no opponent");
+			return OnServer(() => App.Server.Players[id]);
+		}
+
+		// the table's other seat as the app shows it
+		static string Opponent() => Scene.SEATOPP.Player.Value.ToString("name");
+
+		static void Finish()
+		{
+			Host.OnGame(() =>
+			{
+				foreach (string root in new[] { "TableInvite", "TableGift" }) Named(root)?.RemoveSelf();
+				Stage2D.I.GetChild<NotificationModule>()?.RemoveSelf();
+				Stage2D.I.GetChild<Prompt>()?.RemoveSelf();
+			});
+			if (Host.OnGame(() => Scene != null))
+			{
+				Host.OnGame(() => { G.LeaveTable(); Scene.Leave(); });
+				Assert.True(Host.WaitFor(() => Scene2D.currentScene is gin.LobbyScene), "the lobby did not show");
+			}
+			if (Host.OnGame(() => Scene2D.currentScene is gin.LobbyScene)) App.Logout();
+		}
+
+		[Fact]
+		public void AnInviteToTheTableReachesThePlayerWhoAcceptsAndTakesTheBotsSeat()
+		{
+			try
+			{
+				using (var peer = new Peer("p8-invited"))
+				{
+					Player me = Sit();
+					Tap("InviteButton");
+					TapLabel("TableInvite", peer.Name + "  ");
+					Dynamic invite = peer.WaitFor(p => p.ToInt("t") == GameNetwork.TARGET_INVITE && p.ContainsKey("from")).ToDynamic("from");
+					Assert.Equal((me.Name, me.Table.Lobby.Id + "/" + me.Table.Id, me.Table.Bet), (invite.ToString("name"), invite.ToString("loc"), invite.ToLong("bet")));
+
+					// accepting: the location and a seat, as G.Join sends it
+					peer.Send(new Dynamic { { "c", GameNetwork.GET }, { "target", invite.ToString("loc") + "/1" } });
+					Assert.True(Host.WaitFor(() => Opponent() == peer.Name && Model.playerCount == 2), "the peer is not at the table");
+					Assert.Equal(new[] { me.Id, peer.Id }, OnServer(() => me.Table.Players.Select(p => p.Id).OrderBy(i => i).ToArray()));
+					Assert.Equal(me.Table.Id, peer.WaitFor(p => p.ContainsKey("table")).ToDynamic("table").ToInt("id"));
+				}
+			}
+			finally { Finish(); }
+		}
+
+		[Fact]
+		public void AcceptingAnInviteSeatsMeAtTheInvitersTable()
+		{
+			try
+			{
+				using (var peer = new Peer("p8-inviter"))
+				{
+					long me = App.LoginAsGuest();
+					peer.Send(new Dynamic { { "c", GameNetwork.GET }, { "target", "*" } });
+					Assert.True(SpinWait.SpinUntil(() => OnServer(() => App.Server.Players[peer.Id].Table?.Players.Count == 2), 5000), "the peer's bot did not sit");
+					peer.Send(new Dynamic { { "c", GameNetwork.UPDATE }, { "t", GameNetwork.TARGET_INVITE }, { "player", me } });
+					Assert.True(Host.WaitFor(() => Label("NotificationText")?.StartsWith(peer.Name + " invites you") == true), "no invite shown");
+					Tap("NotificationJoinButton");
+					Assert.True(Host.WaitFor(() => Scene != null && Opponent() == peer.Name), "not at the peer's table");
+					Assert.Same(OnServer(() => App.Server.Players[peer.Id].Table), OnServer(() => App.Server.Players[me].Table));
+					Assert.Equal(2, OnServer(() => App.Server.Players[me].Table.Players.Count(p => !p.IsBot)));
+				}
+			}
+			finally { Finish(); }
+		}
+
+		[Fact]
+		public void AnEmojiAndAQuickMessageReachTheOtherSeatAndTheEmojiFloodIsLimited()
+		{
+			try
+			{
+				using (var peer = new Peer("p8-chat"))
+				{
+					Player me = Sit();
+					peer.Send(new Dynamic { { "c", GameNetwork.GET }, { "target", me.Table.Lobby.Id + "/" + me.Table.Id + "/1" } });
+					Assert.True(Host.WaitFor(() => Opponent() == peer.Name), "the peer did not sit");
+
+					Tap(() => Named("ChatEmojiContainer").FirstChild);
+					Dynamic chat = peer.WaitFor(p => p.ContainsKey("chat")).ToDynamic("chat");
+					Assert.Equal((me.Id, me.Name, "emoji-1"), (chat.ToDynamic("sender").ToLong("id"), chat.ToDynamic("sender").ToString("name"), chat.ToString("text")));
+					Assert.True(Host.WaitFor(() => Named("MyEmoji").Visible && ((Image)Named("MyEmoji")).Src == "emoji-1"), "my emoji did not show");
+
+					Tap("QuickMessage0");
+					Assert.True(SpinWait.SpinUntil(() => peer.Table("chat").Any(p => p.ToDynamic("chat").ToString("text") == "Hurry Up"), 5000), "the quick message did not reach the peer");
+					Assert.True(Host.WaitFor(() => HasLabel("TableChat", me.Name + ": Hurry Up")), "my message is not in the chat");
+
+					peer.Send(new Dynamic { { "c", GameNetwork.UPDATE }, { "t", GameNetwork.TARGET_TABLE }, { "chat", "Thanks" } });
+					Assert.True(Host.WaitFor(() => HasLabel("TableChat", peer.Name + ": Thanks")), "the peer's message is not in the chat");
+					peer.Send(new Dynamic { { "c", GameNetwork.UPDATE }, { "t", GameNetwork.TARGET_TABLE }, { "chat", "emoji-2" } });
+					Assert.True(Host.WaitFor(() => Named("OpponentEmoji").Visible && ((Image)Named("OpponentEmoji")).Src == "emoji-2"), "the peer's emoji did not show");
+
+					// three more within 1.5 s each: the third is held back with the prompt
+					for (int i = 0; i < 3; i++) Tap(() => Named("ChatEmojiContainer").FirstChild);
+					Assert.True(Host.WaitFor(() => Stage2D.I.GetChild<Prompt>()?.Type.Value.ToInt() == (int)PromptMessage.ChatLimit), "no chat limit");
+					Thread.Sleep(500);
+					Assert.Equal(3, peer.Table("chat").Count(p => p.ToDynamic("chat").ToString("text") == "emoji-1"));
+				}
+			}
+			finally { Finish(); }
+		}
+
+		[Fact]
+		public void AGiftIsSentAndShownAtTheTableAndRefusedWhenTheMoneyIsShort()
+		{
+			try
+			{
+				Player me = Sit();
+				Player bot = OnServer(() => me.Table.Players.Find(p => p.IsBot));
+				long money = OnServer(() => me.Money);
+				Tap("GiftButton");
+				TapLabel("TableGift", "Tea  ");
+				Assert.True(Host.WaitFor(() => Label("SeatOppGift") == me.Name + " sent Tea"), "the gift is not shown");
+				Assert.Equal(money - 100, OnServer(() => me.Money));
+				Assert.True(Host.WaitFor(() => GlobalModel.myMoney == money - 100), "the money did not change");
+
+				lock (App.Server.Sync)
+				{
+					me.Money = 50;
+					App.Server.SendPlayer(me, "update");
+				}
+				Assert.True(Host.WaitFor(() => GlobalModel.myMoney == 50), "no money update");
+				TapLabel("TableGift", "Tea  ");
+				Assert.True(Host.WaitFor(() => Named("GiftNoMoney").Visible), "no refusal");
+				Thread.Sleep(300);
+				Assert.Equal(50, OnServer(() => me.Money));
+				lock (App.Server.Sync) me.Money = money;
+			}
+			finally { Finish(); }
+		}
+
+		[Fact]
+		public void TheServersErrorsAtTheTableAreShownAsTheirCodesSay()
+		{
+			try
+			{
+				Player me = Sit();
+				foreach (var (code, text) in new[] {
+					(GameNetwork.ERR_NO_TABLE_FOUND, "There is no table for you now"),
+					(GameNetwork.ERR_NOSAMEIP, "You cannot play with a player from your IP"),
+					(GameNetwork.ERR_TABLE_FULL, "There is no table for you now"),
+					(GameNetwork.ERR_MONTHLYLIMIT, "You have reached your monthly limit") })
+				{
+					Host.OnGame(() => Stage2D.I.GetChild<NotificationModule>()?.RemoveSelf());
+					App.Server.Send(me.Id, StandInServer.Error(code));
+					Assert.True(Host.WaitFor(() => Label("NotificationText") == text), "error " + code + " shows " + Text("NotificationText"));
+				}
+				App.Server.Send(me.Id, StandInServer.Error(GameNetwork.ERR_TIMEOUT));
+				Assert.True(Host.WaitFor(() => Stage2D.I.GetChild<Prompt>()?.Type.Value.ToInt() == (int)PromptMessage.TimeoutTurn), "no timeout prompt");
+				Assert.NotNull(Host.OnGame(() => Scene));
+			}
+			finally { Finish(); }
+		}
+	}
+}
