@@ -39,10 +39,7 @@ namespace Java.Util
 
 namespace Java.IO
 {
-	public sealed class FileDescriptor : Java.Lang.Object
-	{
-		internal string Path;
-	}
+	public sealed class FileDescriptor : Java.Lang.Object { }
 }
 
 namespace Org.Json

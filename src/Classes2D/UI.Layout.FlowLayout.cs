@@ -9,11 +9,11 @@ namespace velleza.layout {
       float x=0,y=0,lineHeight=0,contentWidth=0;
       for(var sprite=FirstChild;sprite!=null;sprite=sprite.Next) {
         UISprite uisprite=sprite as UISprite;
-        if(sprite==Background || (uisprite!=null && uisprite.Hidden)) continue;
+        if(uisprite!=null && uisprite.Hidden) continue;
         sprite.InvalidateContentIfRequired();
         float naturalWidth=sprite.GetNaturalWidth()*Math.Abs(sprite._ScaleX);
         float naturalHeight=sprite.GetNaturalHeight()*Math.Abs(sprite._ScaleY);
-        if(maxWidth>0 && x>0 && x+naturalWidth>maxWidth) { //wrap
+        if(maxWidth>0 && x>0 && x+naturalWidth>maxWidth) {
           x=0; y+=lineHeight; lineHeight=0;
         }
         sprite.X=x+sprite.PivotX*naturalWidth;
@@ -24,11 +24,6 @@ namespace velleza.layout {
       }
       ContentWidth=contentWidth;
       ContentHeight=y+lineHeight;
-      UISprite bg=Background as UISprite;
-      if(bg!=null) {
-        bg.Width=ContentWidth; bg.Height=ContentHeight;
-        bg.Left=bg.Top=0;
-      }
     }
   }
   

@@ -297,7 +297,6 @@ namespace gin
 					SummaryModel.Setup(oldPlayer, player);
 					break;
 				case "LevelUp":
-					System.Console.Error.WriteLine("DEBUG levelup " + player.ToLong("money") + " " + oldPlayer.ToLong("money"));
 					_levelUpMoney += player.ToLong("money") - oldPlayer.ToLong("money");
 					break;
 				case "pagepost":
@@ -320,7 +319,6 @@ namespace gin
 		
 		public static void ClaimLevelUpBonus()
 		{
-			System.Console.Error.WriteLine("DEBUG claim " + _levelUpMoney);
 			if (_levelUpMoney <= 0) return;
 
 			var oldMoney = GlobalModel.myMoney;

@@ -1,22 +1,17 @@
-using System.Collections.Generic;
+using velleza;
 
 namespace calrario.model
 {
     public class AdModel
     {
-        private static Dictionary<string, AdModel> _adMap = new Dictionary<string, AdModel>();
+        private static Map<string, AdModel> _adMap = new Map<string, AdModel>();
 
         public string Text;
         public long Amount;
 
         public static AdModel Get(string id)
         {
-            AdModel result;
-            if (_adMap.TryGetValue(id, out result))
-            {
-                return result;
-            }
-            return null;
+            return _adMap[id];
         }
     }
 }

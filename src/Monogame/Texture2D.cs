@@ -11,15 +11,13 @@ namespace velleza
 		public int drawX, drawY, drawWidth, drawHeight;
 		public float x1, y1, x2, y2, x3, y3, x4, y4;
 
-		private static Dictionary<string, Texture2D> registry = new Dictionary<string, Texture2D>();
+		private static Map<string, Texture2D> registry = new Map<string, Texture2D>();
 		private static HashSet<Texture> uncollectible = new HashSet<Texture>();
 
 		public static Texture2D get(string name)
 		{
-			Texture2D t;
-			if (name == null)
-				return null;
-			if (registry.TryGetValue(name, out t))
+			var t = registry[name];
+			if (t != null || name == null)
 				return t;
 			var tex = new AssetTexture();
 			tex.load("img/" + name + ".png");

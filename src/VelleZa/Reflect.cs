@@ -22,6 +22,12 @@ namespace velleza
 			return null;
 		}
 
+		public static Type TypeOf(object o, string member)
+		{
+			var m = Find(o, member, true);
+			return m is FieldInfo ? ((FieldInfo)m).FieldType : (m as PropertyInfo)?.PropertyType;
+		}
+
 		public static T Get<T>(object o, string member)
 		{
 			try {

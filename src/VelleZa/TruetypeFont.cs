@@ -82,7 +82,6 @@ namespace velleza
 			stb.GetHMetrics( idx, out int adv, out int lsb );
 			g = new Glyph( tex, tex.drawX + w, (int)MathF.Round( adv * scale ), code );
 			g.leftSideBearing = x0;
-			g.nativeCode = idx;
 			glyphMap[ code ] = g;
 			return g;
 		}
@@ -92,12 +91,6 @@ namespace velleza
 			return size > 0 ? size / this.size : 1;
 		}
 
-		public override float getKerning( Glyph g1, Glyph g2 )
-		{
-			stb.GetHMetrics( g1.nativeCode, out int adv, out int lsb );
-			return adv * scale;
-		}
-
 		public static void Step()
 		{
 			bool cleared = false;
@@ -105,7 +98,6 @@ namespace velleza
 				if (!f.full) continue;
 				f.atlas.clear();
 				f.glyphMap = new Map<int,Glyph>();
-				f.version++;
 				f.full = false;
 				cleared = true;
 			}

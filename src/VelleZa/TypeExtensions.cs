@@ -84,12 +84,8 @@ namespace velleza
 			if (o == null || name == null) return default(T);
 			var map = o as IDictionary;
 			if (map == null) return Reflect.Get<T>(o, name);
-			try {
-				var v = map[name];
-				return v is T ? (T)v : default(T);
-			} catch (Exception) {
-				return default(T);
-			}
+			var v = map[name];
+			return v is T ? (T)v : default(T);
 		}
 
 		public static T Deserialize<T>(this object json)

@@ -25,8 +25,7 @@ namespace Android.App
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public sealed class IntentFilterAttribute : Attribute
 	{
-		public IntentFilterAttribute(string[] actions) { Actions = actions; }
-		public string[] Actions { get; }
+		public IntentFilterAttribute(string[] actions) { }
 		public string[] Categories { get; set; }
 		public string DataScheme { get; set; }
 	}

@@ -119,13 +119,12 @@ namespace Android.Content
 		public string Action { get; private set; }
 		public Android.Net.Uri Data { get; private set; }
 		public string Package { get; private set; }
-		public string Type { get; private set; }
 		internal Type Component { get; }
 
 		public Intent SetAction(string action) { Action = action; return this; }
 		public Intent SetData(Android.Net.Uri data) { Data = data; return this; }
 		public Intent SetPackage(string packageName) { Package = packageName; return this; }
-		public Intent SetType(string type) { Type = type; return this; }
+		public Intent SetType(string type) => this;
 		public Intent AddCategory(string category) => this;
 		public Intent PutExtra(string name, string value) { extras.PutString(name, value); return this; }
 		public Intent PutExtra(string name, int value) { extras.PutInt(name, value); return this; }
@@ -157,11 +156,7 @@ namespace Android.Content
 
 	public class ClipboardManager : Android.Text.ClipboardManager
 	{
-		public ClipData PrimaryClip
-		{
-			get => new ClipData { Text = Text };
-			set => Text = value?.Text;
-		}
+		public ClipData PrimaryClip { set => Text = value?.Text; }
 	}
 
 	public interface ISharedPreferences
@@ -272,7 +267,7 @@ namespace Android.Content.Res
 		public AssetFileDescriptor OpenFd(string fileName)
 		{
 			var path = Path.Combine(root, fileName);
-			return new AssetFileDescriptor { FileDescriptor = new Java.IO.FileDescriptor { Path = path }, Length = new FileInfo(path).Length };
+			return new AssetFileDescriptor { FileDescriptor = new Java.IO.FileDescriptor(), Length = new FileInfo(path).Length };
 		}
 	}
 

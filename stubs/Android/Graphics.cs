@@ -23,18 +23,15 @@ namespace Android.Graphics
 
 	public class Bitmap : Java.Lang.Object
 	{
-		byte[] pixels;
-
-		internal Bitmap(int width, int height, byte[] pixels)
+		internal Bitmap(int width, int height)
 		{
 			Width = width;
 			Height = height;
-			this.pixels = pixels;
 		}
 
 		public int Width { get; }
 		public int Height { get; }
-		public void Recycle() => pixels = null;
+		public void Recycle() { }
 	}
 
 	public static class BitmapFactory
@@ -49,7 +46,7 @@ namespace Android.Graphics
 			try
 			{
 				var image = ImageResult.FromStream(stream, ColorComponents.RedGreenBlueAlpha);
-				return new Bitmap(image.Width, image.Height, image.Data);
+				return new Bitmap(image.Width, image.Height);
 			}
 			catch (Exception)
 			{

@@ -12,7 +12,7 @@ namespace Android.Views
 {
 	public enum WindowFeatures { NoTitle = 1 }
 
-	public enum StatusBarVisibility { Visible = 0, Hidden = 1 }
+	public enum StatusBarVisibility { Hidden = 1 }
 
 	[Flags]
 	public enum SystemUiFlags { HideNavigation = 2, Fullscreen = 4, LayoutStable = 256, LayoutHideNavigation = 512, LayoutFullscreen = 1024, ImmersiveSticky = 4096 }

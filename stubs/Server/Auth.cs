@@ -13,7 +13,6 @@ namespace StandIn
         public readonly Dictionary<string, Player> DeviceKeys = new Dictionary<string, Player>();
         public readonly Dictionary<string, Player> FacebookTokens = new Dictionary<string, Player>();
         public readonly Dictionary<string, Player> Sessions = new Dictionary<string, Player>();
-        public readonly HashSet<long> BannedPlayers = new HashSet<long>();
         public readonly HashSet<string> BannedDevices = new HashSet<string>();
         public long StartMoney = 10000;
         public int Version;             // the latest client build; 0 = the build the client says it is
@@ -21,12 +20,6 @@ namespace StandIn
         public int RateFirstDayScore = 3;
         public int RateScore = 5;
         long nextPlayerId = 1;
-
-        public const string AgreementLayout =
-            "<PrivacyModule Name=\"Agreement\" Snap=\"Center\" Depth=\"100\" OnAgreementSuccess=\"{call(^AuthModule,'StartNetwork');call(^Agreement,'RemoveSelf')}\">" +
-            "<Label Face=\"regular\" Size=\"32\" Color=\"#ffffff\" Position=\"0,-60\" Text=\"By playing you accept the Terms of Service and the Privacy Policy.\"/>" +
-            "<Label Name=\"Accept\" Face=\"regular\" Size=\"40\" Color=\"#ffffff\" Position=\"0,40\" Text=\"Accept\"><ButtonBehaviour Click=\"{call($,'AcceptAgreement')}\"/></Label>" +
-            "</PrivacyModule>";
 
         public Player NewPlayer(string name)
         {
@@ -63,7 +56,7 @@ namespace StandIn
             {
                 DeviceKeys.TryGetValue(storedDevice, out player);
             }
-            if (BannedDevices.Contains(device ?? "") || BannedDevices.Contains(storedDevice ?? "") || player != null && BannedPlayers.Contains(player.Id))
+            if (BannedDevices.Contains(device ?? "") || BannedDevices.Contains(storedDevice ?? ""))
             {
                 return Refusal((int)LoginError.Banned, "banned");
             }
@@ -99,14 +92,18 @@ namespace StandIn
         [Api("showAgreement")]
         object ShowAgreement(Player player, Dynamic args)
         {
-            return player != null && player.Agreed ? "-1" : AgreementLayout;
+            return player != null && player.Agreed ? "-1" :
+                "<PrivacyModule Name=\"Agreement\" Snap=\"Center\" Depth=\"100\" OnAgreementSuccess=\"{call(^AuthModule,'StartNetwork');call(^Agreement,'RemoveSelf')}\">" +
+                "<Label Face=\"regular\" Size=\"32\" Color=\"#ffffff\" Position=\"0,-60\" Text=\"By playing you accept the Terms of Service and the Privacy Policy.\"/>" +
+                "<Label Name=\"Accept\" Face=\"regular\" Size=\"40\" Color=\"#ffffff\" Position=\"0,40\" Text=\"Accept\"><ButtonBehaviour Click=\"{call($,'AcceptAgreement')}\"/></Label>" +
+                "</PrivacyModule>";
         }
 
         [Api("acceptAgreement")]
         object AcceptAgreement(Player player, Dynamic args)
         {
             if (player != null) player.Agreed = true;
-            return new Dynamic { { "success", player != null } };
+            return Success(player != null);
         }
 
         // the game connection: the first packet {c:0, player, session, mk, ...} logs in
@@ -123,25 +120,31 @@ namespace StandIn
 
         public void SendPlayer(Player player, string reason)
         {
-            if (player.Client != null) player.Client.Send(PlayerPacket(player, reason));
+            player.Client?.Send(PlayerPacket(player, reason));
+        }
+
+        void Credit(Player player, long money, string reason)
+        {
+            player.Money += money;
+            SendPlayer(player, reason);
+        }
+
+        static void Kill(Client client)
+        {
+            client.Send(Packet(BaseNetwork.CMD_KILL));
+            client.Close();
         }
 
         [Packet(GameNetwork.GET)]
         void Login(Client client, Dynamic msg)
         {
-            Player player;
-            Players.TryGetValue(msg.ToLong("player"), out player);
-            if (player == null || player.Session != msg.ToString("session") || BannedPlayers.Contains(player.Id))
+            Player player = Players.GetValueOrDefault(msg.ToLong("player"));
+            if (player == null || player.Session != msg.ToString("session"))
             {
-                client.Send(Packet(BaseNetwork.CMD_KILL));
-                client.Close();
+                Kill(client);
                 return;
             }
-            if (player.Client != null)
-            {
-                player.Client.Send(Packet(BaseNetwork.CMD_KILL));
-                player.Client.Close();
-            }
+            if (player.Client != null) Kill(player.Client);
             client.Player = player;
             player.Client = client;
             player.LastLogin = Now();
@@ -167,8 +170,7 @@ namespace StandIn
         [Packet(BaseNetwork.CMD_KILL)]
         void KillRequest(Client client, Dynamic msg)
         {
-            client.Send(Packet(BaseNetwork.CMD_KILL));
-            client.Close();
+            Kill(client);
         }
 
         [Packet(GameNetwork.LOGOUT)]
@@ -181,20 +183,13 @@ namespace StandIn
 
         public void Send(long playerId, Dynamic packet)
         {
-            lock (Sync)
-            {
-                Player player;
-                if (Players.TryGetValue(playerId, out player) && player.Client != null) player.Client.Send(packet);
-            }
+            lock (Sync) Players.GetValueOrDefault(playerId)?.Client?.Send(packet);
         }
 
         public void Kill(long playerId)
         {
-            lock (Sync)
-            {
-                Send(playerId, Packet(BaseNetwork.CMD_KILL));
-                Drop(playerId);
-            }
+            Send(playerId, Packet(BaseNetwork.CMD_KILL));
+            Drop(playerId);
         }
 
         public void Logout(long playerId)
@@ -204,11 +199,7 @@ namespace StandIn
 
         public void Drop(long playerId)
         {
-            lock (Sync)
-            {
-                Player player;
-                if (Players.TryGetValue(playerId, out player) && player.Client != null) player.Client.Close();
-            }
+            lock (Sync) Players.GetValueOrDefault(playerId)?.Client?.Close();
         }
     }
 }

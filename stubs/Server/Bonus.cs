@@ -18,8 +18,6 @@ namespace StandIn
     public class BonusDefinition
     {
         public string Id;
-        public BonusType Type = BonusType.Time;
-        public int Order;
         public (int Seconds, long Money)[] Steps;
     }
 
@@ -37,16 +35,6 @@ namespace StandIn
             new BonusDefinition { Id = "hourly", Steps = new[] { (30, 500L), (300, 1000L), (3600, 2500L) } },
         };
         public long[] DailyBonuses = { 1000, 1500, 2000, 3000, 4000, 5000, 7500 };
-
-        static long Today()
-        {
-            return Now() / 86400;
-        }
-
-        static Dynamic EventPacket(string key, object value)
-        {
-            return new Dynamic { { "c", GameNetwork.UPDATE }, { "t", GameNetwork.TARGET_EVENT }, { key, value } };
-        }
 
         // at LoginSuccess: the timed bonuses, the daily bonus when it is there to claim, the missions
         void SendRewards(Client client)
@@ -70,15 +58,15 @@ namespace StandIn
         {
             TimedBonus state = BonusState(player, bonus);
             var info = new Dynamic {
-                { "d", new Dynamic { { "t", (int)bonus.Type }, { "l", bonus.Steps.Select(s => (object)new Dynamic { { "d", s.Seconds }, { "m", s.Money } }).ToList() } } },
+                { "d", new Dynamic { { "t", (int)BonusType.Time }, { "l", bonus.Steps.Select(s => new Dynamic { { "d", s.Seconds }, { "m", s.Money } }).ToList() } } },
                 { "c", state.Step },
                 { "r", System.Math.Max(0, state.ReadyAt - Now()) },
                 { "w", false },
                 { "n", (Today() + 1) * 86400 - Now() },
-                { "o", bonus.Order },
+                { "o", 0 },
             };
             if (claim != null) info["m"] = claim;
-            return EventPacket("bonusinfo", new Dynamic { { bonus.Id, info } });
+            return UpdatePacket(GameNetwork.TARGET_EVENT, "bonusinfo", new Dynamic { { bonus.Id, info } });
         }
 
         [Packet(GameNetwork.UPDATE, GameNetwork.TARGET_EVENT, "BonusClaim")]
@@ -105,10 +93,9 @@ namespace StandIn
             {
                 long money = bonus.Steps[state.Step].Money * times;
                 claim = new Dynamic { { "c", state.Step }, { "m", money } };
-                player.Money += money;
                 state.Step = (state.Step + 1) % bonus.Steps.Length;
                 state.ReadyAt = Now() + bonus.Steps[state.Step].Seconds;
-                SendPlayer(player, "ClaimBonus");
+                Credit(player, money, "ClaimBonus");
             }
             client.Send(BonusInfo(player, bonus, claim));
         }
@@ -129,7 +116,7 @@ namespace StandIn
         void SendDailyBonus(Client client)
         {
             if (client.Player.DailyClaimedDay == Today()) return;
-            var packet = EventPacket("bonus", DailyBonuses.Select(m => (object)m).ToList());
+            var packet = UpdatePacket(GameNetwork.TARGET_EVENT, "bonus", DailyBonuses);
             packet["index"] = DailyIndex(client.Player);
             client.Send(packet);
         }
@@ -139,11 +126,11 @@ namespace StandIn
         {
             Player player = client.Player;
             if (player.DailyClaimedDay == Today()) return;
-            player.Money += DailyBonuses[DailyIndex(player)];
+            long money = DailyBonuses[DailyIndex(player)];
             player.DailyStreak++;
             player.DailyClaimedDay = Today();
-            client.Send(EventPacket("TYPE", "ClaimDailyBonus"));
-            SendPlayer(player, "ClaimBonus");
+            client.Send(UpdatePacket(GameNetwork.TARGET_EVENT, "TYPE", "ClaimDailyBonus"));
+            Credit(player, money, "ClaimBonus");
         }
     }
 }

@@ -60,37 +60,22 @@ namespace StandIn
 
         void Read()
         {
-            object packet;
-            while (ReadFrame(out packet))
-            {
-                if (packet is Dynamic) server.Receive(this, (Dynamic)packet);
-            }
-            tcp.Close();
-            server.Closed(this);
-        }
-
-        bool ReadFrame(out object packet)
-        {
-            packet = null;
-            byte[] head = ReadBytes(2);
-            byte[] body = head == null ? null : ReadBytes((head[0] << 8) | head[1]);
-            if (body == null) return false;
-            packet = decoder.decode(new ByteArray(body));
-            return true;
-        }
-
-        byte[] ReadBytes(int count)
-        {
-            var bytes = new byte[count];
+            var head = new byte[2];
             try
             {
-                stream.ReadExactly(bytes, 0, count);
+                while (true)
+                {
+                    stream.ReadExactly(head);
+                    var body = new byte[head[0] << 8 | head[1]];
+                    stream.ReadExactly(body);
+                    if (decoder.decode(new ByteArray(body)) is Dynamic packet) server.Receive(this, packet);
+                }
             }
             catch (Exception e) when (e is IOException || e is ObjectDisposedException)
             {
-                return null;
             }
-            return bytes;
+            tcp.Close();
+            server.Closed(this);
         }
     }
 }

@@ -13,9 +13,9 @@ namespace StandIn
         object Contact(Player player, Dynamic args)
         {
             string email = args.ToString("email") ?? "";
-            if (player == null || !Regex.IsMatch(email, "^[^@\\s]+@[^@\\s]+$")) return new Dynamic { { "success", false } };
+            if (player == null || !Regex.IsMatch(email, "^[^@\\s]+@[^@\\s]+$")) return Success(false);
             ContactMessages.Add(new Dynamic { { "player", player.Id }, { "email", email }, { "msg", args.ToString("msg") }, { "subject", args.ToString("s") }, { "p", args.ToInt("p") } });
-            return new Dynamic { { "success", true } };
+            return Success(true);
         }
     }
 }

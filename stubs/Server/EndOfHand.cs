@@ -129,7 +129,7 @@ namespace StandIn
 
             if (end.End == (int)EndGameModel.EndStatus.Gin) player.Gins++; else player.Knocks++;
             if (!end.KnockerWins) other.Undercuts++;
-            var updates = new List<KeyValuePair<Player, Dynamic>>();
+            var updates = new List<(Player, Dynamic)>();
             foreach (Player p in table.Players)
             {
                 int level = p.Level;
@@ -139,10 +139,10 @@ namespace StandIn
                 Dynamic update = PlayerPacket(p, "xpup");
                 update.ToDynamic("player")["gndxp"] = gained;
                 update.ToDynamic("player")["gift"] = gift;
-                updates.Add(new KeyValuePair<Player, Dynamic>(p, update));
+                updates.Add((p, update));
                 if (gift == 0) continue;
                 p.Money += gift;
-                updates.Add(new KeyValuePair<Player, Dynamic>(p, PlayerPacket(p, "LevelUp")));
+                updates.Add((p, PlayerPacket(p, "LevelUp")));
             }
             if (over)
             {
@@ -150,9 +150,9 @@ namespace StandIn
                 winner.Money += money;
                 winner.Won++;
                 loser.Lost++;
-                table.Players.ForEach(p => { p.Played++; updates.Add(new KeyValuePair<Player, Dynamic>(p, PlayerPacket(p, "game"))); });
+                table.Players.ForEach(p => { p.Played++; updates.Add((p, PlayerPacket(p, "game"))); });
             }
-            table.Updates = new System.Threading.Timer(_ => { lock (Sync) updates.ForEach(u => u.Key.Client?.Send(u.Value)); }, null, FinishTime, System.Threading.Timeout.Infinite);
+            table.Updates = new System.Threading.Timer(_ => { lock (Sync) updates.ForEach(u => u.Item1.Client?.Send(u.Item2)); }, null, FinishTime, System.Threading.Timeout.Infinite);
             table.Players.FindAll(p => p.IsBot).ForEach(Ready);
             return true;
         }

@@ -54,9 +54,9 @@ namespace StandIn
             {
                 int progress = MissionProgress(player, m);
                 int status = player.MissionsClaimed.Contains(m.Id) ? 2 : progress >= m.Total ? 1 : 0;
-                return (object)new Dynamic { { "i", m.Id }, { "m", m.Money }, { "t", (Today() + 1) * 1440 - 1 }, { "s", status }, { "p", progress }, { "c", m.Total } };
+                return new Dynamic { { "i", m.Id }, { "m", m.Money }, { "t", (Today() + 1) * 1440 - 1 }, { "s", status }, { "p", progress }, { "c", m.Total } };
             }).ToList();
-            var packet = EventPacket("event", list);
+            var packet = UpdatePacket(GameNetwork.TARGET_EVENT, "event", list);
             packet["start"] = Now() / 60;
             player.Client.Send(packet);
         }
@@ -75,8 +75,7 @@ namespace StandIn
             if (mission != null && !player.MissionsClaimed.Contains(mission.Id) && MissionProgress(player, mission) >= mission.Total)
             {
                 player.MissionsClaimed.Add(mission.Id);
-                player.Money += mission.Money;
-                SendPlayer(player, "ClaimBonus");
+                Credit(player, mission.Money, "ClaimBonus");
             }
             SendEvents(player);
         }

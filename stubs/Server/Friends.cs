@@ -1,4 +1,5 @@
 // The stand-in game server (part): friendship operations (c=234), each side told its new relation on its friends channel (c=232).
+using System.Collections.Generic;
 using calrario.model;
 using calrario.net;
 using velleza;
@@ -16,8 +17,8 @@ namespace StandIn
         // what player does to target: SocialNetwork.OP_* (add 1, accept 2, block 3, deny -1, remove -2, unblock -3)
         public void Friendship(Player player, long targetId, int op)
         {
-            Player target;
-            if (!Players.TryGetValue(targetId, out target) || target == player) return;
+            Player target = Players.GetValueOrDefault(targetId);
+            if (target == null || target == player) return;
             int mine = Relation(player, target), theirs = Relation(target, player);
             switch (op)
             {
@@ -62,7 +63,7 @@ namespace StandIn
             if (rel == SocialModel.REL_NOTHING) player.Relations.Remove(other.Id); else player.Relations[other.Id] = rel;
             if (old == rel || player.Client == null) return;
             bool listed = rel != SocialModel.REL_NOTHING && rel != SocialModel.REL_BLOCKED;
-            player.Client.Send(new Dynamic { { "c", SocialNetwork.CMD_CHANNEL_PROPERTY }, { "s", "f/" + other.Id }, { "p", listed ? FriendRow(other, rel) : null } });
+            player.Client.Send(FriendChannel(other, listed ? FriendRow(other, rel) : null));
         }
     }
 }

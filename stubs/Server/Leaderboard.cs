@@ -1,5 +1,4 @@
 // The stand-in game server (part): the leaderboard (HTTP leaderboard): general by money, daily by money with today's players first, xp by experience.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using velleza;
@@ -10,9 +9,9 @@ namespace StandIn
     {
         public int LeaderboardSize = 10;
 
-        List<object> Leaders(IEnumerable<Player> players)
+        List<Dynamic> Leaders(IEnumerable<Player> players)
         {
-            return players.Take(LeaderboardSize).Select((p, i) => (object)new Dynamic {
+            return players.Take(LeaderboardSize).Select((p, i) => new Dynamic {
                 { "rank", i + 1 },
                 { "id", p.Id },
                 { "nick", p.Name },
@@ -26,11 +25,10 @@ namespace StandIn
         [Api("leaderboard")]
         object Leaderboard(Player player, Dynamic args)
         {
-            long today = new DateTimeOffset(DateTime.UtcNow.Date).ToUnixTimeSeconds();
             var byMoney = Players.Values.OrderByDescending(p => p.Money).ThenBy(p => p.Id).ToList();
             return new Dynamic {
                 { "general", Leaders(byMoney) },
-                { "daily", Leaders(byMoney.OrderByDescending(p => p.Online || p.LastLogin >= today)) },
+                { "daily", Leaders(byMoney.OrderByDescending(p => p.Online || p.LastLogin >= Today() * 86400)) },
                 { "xp", Leaders(Players.Values.OrderByDescending(p => p.Xp).ThenBy(p => p.Id)) },
             };
         }

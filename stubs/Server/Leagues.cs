@@ -66,8 +66,7 @@ namespace StandIn
         [Api("getLeaguePlayer")]
         object GetLeaguePlayer(Player player, Dynamic args)
         {
-            if (player == null) Players.TryGetValue(Json.parse(args.ToString("playerdata") ?? "{}").ToLong("player"), out player);
-            if (player == null) return new Dynamic { { "success", false } };
+            if (player == null) return Success(false);
             EndLeagueSeasons();
             var reply = new Dynamic {
                 { "success", true },
@@ -89,7 +88,7 @@ namespace StandIn
             bool restarting = Now() >= LeagueEnd;
             reply["state"] = restarting ? 2 : 1;
             reply["leagueInfo"] = new Dynamic { { "leagueId", player.League }, { "endDate", restarting ? LeagueEnd + LeagueRestart : LeagueEnd } };
-            reply["groupList"] = LeagueGroups(player.League).First(g => g.Contains(player)).Select(p => (object)new Dynamic {
+            reply["groupList"] = LeagueGroups(player.League).First(g => g.Contains(player)).Select(p => new Dynamic {
                 { "nick", p.Name }, { "score", LeagueScore(p) }, { "avatar", p.Avatar }, { "playerid", p.Id },
             }).ToList();
             if (player.PrevLeague > 0)
@@ -109,7 +108,7 @@ namespace StandIn
                 var info = new Dynamic();
                 if (player != null && player.League == league)
                 {
-                    info["divisions"] = LeagueGroups(league).Select((g, i) => (object)new Dynamic { { "group", i + 1 }, { "players", g.Count } }).ToList();
+                    info["divisions"] = LeagueGroups(league).Select((g, i) => new Dynamic { { "group", i + 1 }, { "players", g.Count } }).ToList();
                 }
                 return info;
             }).ToList();

@@ -32,7 +32,7 @@ namespace StandIn
 
         void SendLobbyList(Client client)
         {
-            client.Send(new Dynamic { { "c", GameNetwork.UPDATE }, { "t", GameNetwork.TARGET_LOBBIES }, { "list", Lobbies.ConvertAll(l => (object)LobbyRow(l)) }, { "status", true } });
+            client.Send(new Dynamic { { "c", GameNetwork.UPDATE }, { "t", GameNetwork.TARGET_LOBBIES }, { "list", Lobbies.ConvertAll(LobbyRow) }, { "status", true } });
         }
 
         Lobby DefaultLobby(Player player)
@@ -50,7 +50,7 @@ namespace StandIn
                 { "id", lobby.Id },
                 { "name", lobby.Name },
                 { "params", lobby.Params() },
-                { "l", lobby.Tables.ConvertAll(t => (object)t.Row()) },
+                { "l", lobby.Tables.ConvertAll(t => t.Row()) },
             });
         }
 

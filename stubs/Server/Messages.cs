@@ -21,9 +21,9 @@ namespace StandIn
         public readonly List<Message> Messages = new List<Message>();
         long nextMessageId = 1;
 
-        IEnumerable<Message> Thread(long a, long b)
+        static bool Between(Message m, long a, long b)
         {
-            return Messages.Where(m => m.From == a && m.To == b || m.From == b && m.To == a);
+            return m.From == a && m.To == b || m.From == b && m.To == a;
         }
 
         public int UnreadFrom(Player player, long from)
@@ -35,13 +35,12 @@ namespace StandIn
         object Msg(Player player, Dynamic args)
         {
             long target = args.ToLong("t");
-            Player friend;
-            if (player == null || player.Id != args.ToLong("p")) return new Dynamic { { "success", false } };
+            if (player == null || player.Id != args.ToLong("p")) return Success(false);
             switch (args.ToString("a"))
             {
                 case MessageModel.ACTION_FETCH:
-                    var thread = Thread(player.Id, target).ToList();
-                    var rows = thread.Select(m => (object)new Dynamic {
+                    var thread = Messages.FindAll(m => Between(m, player.Id, target));
+                    var rows = thread.Select(m => new Dynamic {
                         { "mid", m.Id },
                         { "sender", new Dynamic { { "id", m.From } } },
                         { "text", m.Text },
@@ -53,17 +52,17 @@ namespace StandIn
                     return rows;
                 case MessageModel.ACTION_SEND:
                     string text = args.ToString("m")?.Trim();
-                    if (string.IsNullOrEmpty(text) || !Players.TryGetValue(target, out friend) || Relation(player, friend) != SocialModel.REL_FRIEND)
-                        return new Dynamic { { "success", false } };
+                    Player friend = Players.GetValueOrDefault(target);
+                    if (string.IsNullOrEmpty(text) || friend == null || Relation(player, friend) != SocialModel.REL_FRIEND) return Success(false);
                     Messages.Add(new Message { Id = nextMessageId++, From = player.Id, To = target, Text = text, Time = DateTime.UtcNow });
-                    return new Dynamic { { "success", true } };
+                    return Success(true);
                 case MessageModel.ACTION_DELETE:
-                    Messages.RemoveAll(m => m.From == player.Id && m.To == target || m.From == target && m.To == player.Id);
-                    return new Dynamic { { "success", true } };
+                    Messages.RemoveAll(m => Between(m, player.Id, target));
+                    return Success(true);
                 case MessageModel.ACTION_UNREAD:
                     return Messages.Count(m => m.To == player.Id && m.Unread);
             }
-            return new Dynamic { { "success", false } };
+            return Success(false);
         }
 
         // {s:"f/<friend>", p:{unreadcount}}: the friend hears it on the sender's channel
@@ -72,11 +71,10 @@ namespace StandIn
         {
             Dynamic props = msg.ToDynamic("p");
             string s = msg.ToString("s") ?? "";
-            Player friend;
-            if (props == null || !s.StartsWith("f/") || !Players.TryGetValue(s.Substring(2).ToLong(), out friend)) return;
-            if (Relation(client.Player, friend) != SocialModel.REL_FRIEND || friend.Client == null) return;
+            Player friend = s.StartsWith("f/") ? Players.GetValueOrDefault(s.Substring(2).ToLong()) : null;
+            if (props == null || friend?.Client == null || Relation(client.Player, friend) != SocialModel.REL_FRIEND) return;
             props["online"] = client.Player.Online;
-            friend.Client.Send(new Dynamic { { "c", SocialNetwork.CMD_CHANNEL_PROPERTY }, { "s", "f/" + client.Player.Id }, { "p", props } });
+            friend.Client.Send(FriendChannel(client.Player, props));
         }
     }
 }

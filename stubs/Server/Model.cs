@@ -69,9 +69,7 @@ namespace StandIn
         public long MinBet;
         public long MaxBet;
         public int MinXp;
-        public int MaxPlayers = 1000;
         public bool FreeChat;
-        public int TableListBetRatio = 10;
         public readonly List<Table> Tables = new List<Table>();
 
         public Dynamic Params()
@@ -80,9 +78,9 @@ namespace StandIn
                 { "entry", Entry },
                 { "minBet", MinBet },
                 { "maxBet", MaxBet },
-                { "maxPlayers", MaxPlayers },
+                { "maxPlayers", 1000 },
                 { "freeChat", FreeChat ? 1 : 0 },
-                { "tableListBetRatio", TableListBetRatio },
+                { "tableListBetRatio", 10 },
                 { "name_en", Name },
             };
         }

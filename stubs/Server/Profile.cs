@@ -1,5 +1,6 @@
 // The stand-in game server (part): a player's profile (HTTP profile, keys as ProfileModel and GinProfileModel read them).
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using calrario.model;
 using velleza;
@@ -13,14 +14,11 @@ namespace StandIn
         [Api("profile")]
         object Profile(Player player, Dynamic args)
         {
-            Player source, target;
-            Players.TryGetValue(args.ToLong("source"), out source);
-            if (!Players.TryGetValue(args.ToLong("target"), out target))
+            Player target = Players.GetValueOrDefault(args.ToLong("target"));
+            if (target == null)
             {
                 return new Dynamic { { "Success", false }, { "code", -1 }, { "msg", "no such player" } };
             }
-            int rel;
-            if (source == null || !source.Relations.TryGetValue(target.Id, out rel)) rel = SocialModel.REL_NOTHING;
             int level = target.Level;
             return new Dynamic {
                 { "Success", true },
@@ -43,7 +41,7 @@ namespace StandIn
                 { "QuitCount", target.Quit },
                 { "LastLogin", target.LastLogin },
                 { "Registered", target.Registered },
-                { "Relation", rel },
+                { "Relation", player == null ? SocialModel.REL_NOTHING : Relation(player, target) },
                 { "IsBt", target.IsBot },
                 { "GinCount", target.Gins },
                 { "KnockCount", target.Knocks },

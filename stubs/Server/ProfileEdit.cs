@@ -21,7 +21,7 @@ namespace StandIn
         [Api("listavatar")]
         object ListAvatar(Player player, Dynamic args)
         {
-            return Enumerable.Range(1, AvatarCount - 1).Select(id => (object)new Dynamic {
+            return Enumerable.Range(1, AvatarCount - 1).Select(id => new Dynamic {
                 { "id", id },
                 { "path", "avatar/" + args.ToString("size") + "/" + id },
                 { "chip", AvatarPrice(id) },
@@ -54,9 +54,9 @@ namespace StandIn
         [Api("complain")]
         object Complain(Player player, Dynamic args)
         {
-            if (player == null || !Players.ContainsKey(args.ToLong("target"))) return new Dynamic { { "success", false } };
+            if (player == null || !Players.ContainsKey(args.ToLong("target"))) return Success(false);
             Complaints.Add(new Dynamic { { "player", player.Id }, { "target", args.ToLong("target") }, { "table", args.ToString("table") }, { "message", args.ToString("message") } });
-            return new Dynamic { { "success", true } };
+            return Success(true);
         }
     }
 }

@@ -1,6 +1,4 @@
-// The stand-in game server (part): the command line, `--http <port> --game <port> [--ban <devicekey>] [--agreement] [--version <build>]`;
-// standard input: `drop <player>`, `kill <player>`, `logout <player>` (what the server does to that player's connection),
-// `deck <52 cards>` (the next deal's deck, as NextDeck).
+// The stand-in game server (part): the command line `--http <port> --game <port> [--ban <devicekey>] [--agreement] [--version <build>]`; stdin `drop|kill|logout <player>`, `deck <52 cards>`.
 using System;
 using System.Linq;
 using System.Threading;

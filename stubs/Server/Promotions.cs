@@ -29,14 +29,10 @@ namespace StandIn
 
         object Promote(Player player, Dictionary<string, long> promotions, string code, string reason)
         {
-            long coins;
+            long coins = 0;
             bool credited = player != null && code != null && promotions.TryGetValue(code, out coins) && player.PromotionsUsed.Add(reason + "/" + code);
-            if (credited)
-            {
-                player.Money += promotions[code];
-                SendPlayer(player, reason);
-            }
-            return new Dynamic { { "success", credited } };
+            if (credited) Credit(player, coins, reason);
+            return Success(credited);
         }
     }
 }

@@ -22,11 +22,10 @@ namespace StandIn
         [Api("social/mobilerate")]
         object MobileRate(Player player, Dynamic args)
         {
-            if (player == null || player.Rated) return new Dynamic { { "success", false } };
+            if (player == null || player.Rated) return Success(false);
             player.Rated = true;
-            player.Money += RateReward;
-            SendPlayer(player, "rate");
-            return new Dynamic { { "success", true } };
+            Credit(player, RateReward, "rate");
+            return Success(true);
         }
     }
 }

@@ -40,11 +40,9 @@ namespace StandIn
             if (error != 0) return new Dynamic { { "success", false }, { "code", error.ToString() }, { "msg", "referral refused" } };
             player.ReferredBy = owner.Id;
             if (device != null) ReferredDevices.Add(device);
-            owner.Money += Player.ReferralBonus;
-            player.Money += Player.ReferralBonus;
+            Credit(owner, Player.ReferralBonus, "referral");
+            Credit(player, Player.ReferralBonus, "referral");
             if (Relation(player, owner) == SocialModel.REL_NOTHING) Relate(owner, player, SocialModel.REL_REQUESTED, SocialModel.REL_PENDING);
-            SendPlayer(owner, "referral");
-            SendPlayer(player, "referral");
             return new Dynamic { { "success", true }, { "code", "0" }, { "targetId", owner.Id }, { "avatar", owner.Avatar }, { "name", owner.Name } };
         }
     }

@@ -52,7 +52,7 @@ namespace StandIn
         [Api("payment/product")]
         object ProductList(Player player, Dynamic args)
         {
-            return Products.Select(p => (object)new Dynamic {
+            return Products.Select(p => new Dynamic {
                 { "success", true },
                 { "id", p.Id },
                 { "chipamount", p.Chips },
@@ -65,7 +65,7 @@ namespace StandIn
         object StartPay(Player player, Dynamic args)
         {
             string sku = args.ToString("product");
-            if (player == null || ProductBySku(sku) == null) return new Dynamic { { "success", false } };
+            if (player == null || ProductBySku(sku) == null) return Success(false);
             var transaction = new Transaction { Id = nextTransactionId++, Player = player, Sku = sku };
             Transactions[transaction.Id] = transaction;
             return new Dynamic { { "success", true }, { "transactionid", transaction.Id } };
@@ -75,11 +75,10 @@ namespace StandIn
         [Api("payment/androidendpay")]
         object EndPay(Player player, Dynamic args)
         {
-            Transaction transaction;
-            Transactions.TryGetValue(args.ToLong("transactionid"), out transaction);
+            Transaction transaction = Transactions.GetValueOrDefault(args.ToLong("transactionid"));
             if (transaction != null && (transaction.Player != player || transaction.State != "started")) transaction = null;
-            var receipt = args.ToString("receipt") == null ? null : Json.parse(args.ToString("receipt")) as Dynamic;
-            var data = receipt == null ? null : Json.parse(receipt.ToString("data")) as Dynamic;
+            var receipt = Json.parse<Dynamic>(args.ToString("receipt"));
+            var data = Json.parse<Dynamic>(receipt?.ToString("data"));
             if (args.ToInt("errorcode") != 0 || data == null || IInAppBillingServiceStub.Sign(receipt.ToString("data")) != receipt.ToString("signature")
                 || data.ToInt("purchaseState") != 0 || player == null)
             {
@@ -90,15 +89,14 @@ namespace StandIn
             if (product == null) return new Dynamic { { "chip", 0 }, { "verified", true }, { "completed", false } };
             long chips = PurchaseTokens.Add(data.ToString("purchaseToken")) ? product.Chips : 0;
             if (transaction != null) transaction.State = "completed";
-            player.Money += chips;
-            if (chips > 0) SendPlayer(player, "purchase");
+            if (chips > 0) Credit(player, chips, "purchase");
             return new Dynamic { { "chip", chips }, { "verified", true }, { "completed", true } };
         }
 
         [Api("getOfferList")]
         object OfferList(Player player, Dynamic args)
         {
-            return Offers.Select(o => (object)new Dynamic {
+            return Offers.Select(o => new Dynamic {
                 { "id", o.Id },
                 { "autoShow", o.AutoShow },
                 { "interval", o.Interval },

@@ -9,7 +9,12 @@ namespace StandIn
 {
     public partial class StandInServer
     {
-        Dynamic FriendRow(Player friend, int rel)
+        static Dynamic FriendChannel(Player friend, Dynamic props)
+        {
+            return new Dynamic { { "c", SocialNetwork.CMD_CHANNEL_PROPERTY }, { "s", "f/" + friend.Id }, { "p", props } };
+        }
+
+        static Dynamic FriendRow(Player friend, int rel)
         {
             var row = friend.Online ? new Dynamic().AddAll(friend.Presence) : new Dynamic();
             row["id"] = friend.Id;
@@ -28,8 +33,8 @@ namespace StandIn
         void GetFriendList(Client client, Dynamic msg)
         {
             var rows = client.Player.Relations
-                .Where(r => r.Value != SocialModel.REL_NOTHING && r.Value != SocialModel.REL_BLOCKED && Players.ContainsKey(r.Key))
-                .Select(r => (object)FriendRow(Players[r.Key], r.Value).AddAll(new Dynamic { { "unreadcount", UnreadFrom(client.Player, r.Key) } }))
+                .Where(r => r.Value != SocialModel.REL_BLOCKED && Players.ContainsKey(r.Key))
+                .Select(r => FriendRow(Players[r.Key], r.Value).AddAll(new Dynamic { { "unreadcount", UnreadFrom(client.Player, r.Key) } }))
                 .ToList();
             client.Send(new Dynamic { { "c", SocialNetwork.CMD_FRIENDLIST }, { "f", rows } });
         }
@@ -60,11 +65,10 @@ namespace StandIn
         void TellFriends(Player player, Dynamic props)
         {
             props["online"] = player.Online;
-            var packet = new Dynamic { { "c", SocialNetwork.CMD_CHANNEL_PROPERTY }, { "s", "f/" + player.Id }, { "p", props } };
+            Dynamic packet = FriendChannel(player, props);
             foreach (KeyValuePair<long, int> r in player.Relations)
             {
-                Player friend;
-                if (r.Value == SocialModel.REL_FRIEND && Players.TryGetValue(r.Key, out friend) && friend.Online) friend.Client.Send(packet);
+                if (r.Value == SocialModel.REL_FRIEND) Players.GetValueOrDefault(r.Key)?.Client?.Send(packet);
             }
         }
     }

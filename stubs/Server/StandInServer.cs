@@ -1,8 +1,6 @@
 // The stand-in game server (core): HTTP API and TCP game protocol on 127.0.0.1, its handler registries and state.
 using System;
 using System.Collections.Generic;
-using System.Collections.Specialized;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -11,7 +9,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Web;
 using calrario.net;
 using velleza;
 
@@ -46,7 +43,6 @@ namespace StandIn
         public readonly Dictionary<string, Action<Client, Dynamic>> Packets = new Dictionary<string, Action<Client, Dynamic>>();
         public readonly List<KeyValuePair<Regex, Action<Client, Dynamic>>> GetPatterns = new List<KeyValuePair<Regex, Action<Client, Dynamic>>>();
         public readonly Dictionary<long, Player> Players = new Dictionary<long, Player>();
-        public readonly List<Client> Clients = new List<Client>();
         public Action<string> Log;
 
         public int HttpPort { get; private set; }
@@ -99,16 +95,6 @@ namespace StandIn
             Task.Run(Listen);
         }
 
-        public void Stop()
-        {
-            http.Close();
-            game.Stop();
-            lock (Sync)
-            {
-                Clients.ToList().ForEach(c => c.Close());
-            }
-        }
-
         static int FreePort()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -121,6 +107,22 @@ namespace StandIn
         public static long Now()
         {
             return DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        }
+
+        // days since 1970 (UTC)
+        static long Today()
+        {
+            return Now() / 86400;
+        }
+
+        static Dynamic UpdatePacket(int t, string key, object value)
+        {
+            return new Dynamic { { "c", GameNetwork.UPDATE }, { "t", t }, { key, value } };
+        }
+
+        static Dynamic Success(bool success)
+        {
+            return new Dynamic { { "success", success } };
         }
 
         // HTTP: .../api/<action> under any path prefix; a prefix .../s/<session> names the player.
@@ -155,7 +157,11 @@ namespace StandIn
             object reply = null;
             if (action != null)
             {
-                Dynamic args = Params(context.Request);
+                var args = new Dynamic();
+                foreach (string key in context.Request.QueryString.AllKeys)
+                {
+                    if (key != null) args[key] = context.Request.QueryString[key];
+                }
                 lock (Sync)
                 {
                     Log?.Invoke("http " + path + " " + Json.stringify(args));
@@ -178,31 +184,6 @@ namespace StandIn
             context.Response.Close();
         }
 
-        static Dynamic Params(HttpListenerRequest request)
-        {
-            var args = new Dynamic();
-            AddAll(args, request.QueryString);
-            string body = new StreamReader(request.InputStream, Encoding.UTF8).ReadToEnd();
-            if (body.TrimStart().StartsWith("{"))
-            {
-                var json = Json.parse(body) as Dynamic;
-                if (json != null) args.AddAll(json);
-            }
-            else
-            {
-                AddAll(args, HttpUtility.ParseQueryString(body));
-            }
-            return args;
-        }
-
-        static void AddAll(Dynamic args, NameValueCollection values)
-        {
-            foreach (string key in values.AllKeys)
-            {
-                if (key != null) args[key] = values[key];
-            }
-        }
-
         Player RequestPlayer(string prefix, Dynamic args)
         {
             string[] parts = prefix.Split('/');
@@ -212,8 +193,7 @@ namespace StandIn
             {
                 return player;
             }
-            Players.TryGetValue(args.ToLong("player"), out player);
-            return player;
+            return Players.GetValueOrDefault(args.ToLong("player"));
         }
 
         // TCP: one Client per connection; each frame it reads comes here.
@@ -231,12 +211,7 @@ namespace StandIn
                 {
                     return;
                 }
-                var client = new Client(this, tcp);
-                lock (Sync)
-                {
-                    Clients.Add(client);
-                }
-                client.Start();
+                new Client(this, tcp).Start();
             }
         }
 
@@ -282,7 +257,6 @@ namespace StandIn
             lock (Sync)
             {
                 Log?.Invoke("tcp " + (client.Player == null ? "-" : client.Player.Id.ToString()) + " closed");
-                Clients.Remove(client);
                 Player player = client.Player;
                 if (player != null && player.Client == client)
                 {

@@ -1,7 +1,6 @@
 // The stand-in game server (part): the table's extras: chat (t=2 chat, relayed to the table), gifts (listgift; t=2 receiver/gift, paid by the sender),
 // and the bot giving its seat to a player who joins before the game starts (an invited friend).
 using System.Collections.Generic;
-using System.Linq;
 using calrario.model;
 using velleza;
 

@@ -7,18 +7,12 @@ namespace velleza {
 
         public static void Init(string lang, string fallback, Action done) {
             Current = lang;
-            _strings = new Dynamic();
-            if (fallback != null && fallback != lang) load(fallback);
-            load(lang);
+            foreach (var l in new[] { fallback, lang })
+                _strings.AddAll(Json.parse<Dynamic>(Asset.Load<string>("locale/" + l + ".json")));
             done?.Invoke();
         }
 
-        private static void load(string lang) {
-            _strings.AddAll(Json.parse<Dynamic>(Asset.Load<string>("locale/" + lang + ".json")));
-        }
-
         public static string getLocalizedText(string key) {
-            if (key == null) return null;
             return _strings[key] as string ?? key;
         }
 

@@ -1,11 +1,10 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml;
 
 namespace velleza {
     public class Xml {
-        public enum NodeType { Element, PCData, CData, Comment, DocType, ProcessingInstruction, Document }
+        public enum NodeType { Element, PCData, Document }
 
         public NodeType nodeType;
         public string nodeName;
@@ -34,32 +33,17 @@ namespace velleza {
                 using (var r = XmlReader.Create(new StringReader(text), settings)) {
                     var current = doc;
                     while (r.Read()) {
-                        var n = new Xml { parent = current, nodeName = r.Name, nodeValue = r.Value };
-                        switch (r.NodeType) {
-                            case XmlNodeType.Element:
-                                n.nodeValue = null;
-                                var empty = r.IsEmptyElement;
-                                while (r.MoveToNextAttribute()) n._attributes.Add(new KeyValuePair<string, string>(r.Name, r.Value));
-                                current.children.Add(n);
-                                if (!empty) current = n;
-                                continue;
-                            case XmlNodeType.EndElement:
-                                current = current.parent;
-                                continue;
-                            case XmlNodeType.Text:
-                            case XmlNodeType.Whitespace:
-                            case XmlNodeType.SignificantWhitespace:
-                                n.nodeType = NodeType.PCData;
-                                break;
-                            case XmlNodeType.CDATA: n.nodeType = NodeType.CData; break;
-                            case XmlNodeType.Comment: n.nodeType = NodeType.Comment; break;
-                            case XmlNodeType.DocumentType: n.nodeType = NodeType.DocType; break;
-                            case XmlNodeType.ProcessingInstruction:
-                            case XmlNodeType.XmlDeclaration: n.nodeType = NodeType.ProcessingInstruction; break;
-                            default: continue;
+                        if (r.NodeType == XmlNodeType.EndElement) {
+                            current = current.parent;
+                        } else if (r.NodeType == XmlNodeType.Text || r.NodeType == XmlNodeType.CDATA) {
+                            current.children.Add(new Xml { nodeType = NodeType.PCData, nodeValue = r.Value });
+                        } else if (r.NodeType == XmlNodeType.Element) {
+                            var n = new Xml { parent = current, nodeName = r.Name };
+                            var empty = r.IsEmptyElement;
+                            while (r.MoveToNextAttribute()) n._attributes.Add(new KeyValuePair<string, string>(r.Name, r.Value));
+                            current.children.Add(n);
+                            if (!empty) current = n;
                         }
-                        n.nodeName = null;
-                        current.children.Add(n);
                     }
                 }
             } catch (XmlException) {

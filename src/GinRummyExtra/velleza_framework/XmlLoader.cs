@@ -64,7 +64,6 @@ namespace velleza {
                 Assembly asm = typeof(XmlLoader).Assembly;
                 for (int i = 0; type == null && i < SearchPath.Count; i++)
                     type = asm.GetType(SearchPath[i] + "." + name);
-                type = type ?? asm.GetType(name);
                 if (type == null)
                     throw new Exception("XmlLoader: unknown element " + name);
                 TYPES[name] = type;
@@ -97,7 +96,7 @@ namespace velleza {
         // a named sprite goes into the same-named field or property of the nearest context that has one
         private static void Inject(Sprite2D sprite) {
             for (object c = Binding.FindContext(sprite.Parent); c != null; c = c is Sprite2D ? Binding.FindContext(((Sprite2D)c).Parent) : null) {
-                Type type = MemberType(c.GetType(), sprite.Name);
+                Type type = Reflect.TypeOf(c, sprite.Name);
                 if (type != null && type.IsInstanceOfType(sprite)) {
                     Reflect.Set(c, sprite.Name, sprite);
                     return;
@@ -111,46 +110,22 @@ namespace velleza {
                 if (tn.nodeType != Xml.NodeType.Element)
                     continue;
                 if (tn.nodeName == "Call") {
-                    anim.Call(Number(tn["Time"], anim, ctx), (Action)Handler(typeof(Action), Script.compile(tn["Callback"]), anim, ctx, host));
-                    continue;
-                }
-                if (tn.nodeName == "Sound") {
-                    anim.Sound(Number(tn["Time"], anim, ctx), tn["Name"], tn["Multi"] == null || tn["Multi"].ToBool());
+                    anim.Call(tn["Time"].ToFloat(), (Action)Handler(typeof(Action), Script.compile(tn["Callback"]), anim, ctx, host));
                     continue;
                 }
                 MethodInfo factory = typeof(Animation).GetMethod(tn.nodeName, Type.EmptyTypes);
-                Timeline tl = factory != null && factory.ReturnType == typeof(Timeline) ? (Timeline)factory.Invoke(anim, null)
-                    : tn.nodeName == "Property1" ? anim.Property1(tn["Name"]) : anim.CreateTimeline(tn.nodeName);
-                if (tl == null)
+                if (factory == null || factory.ReturnType != typeof(Timeline))
                     throw new Exception("XmlLoader: unknown timeline " + tn.nodeName);
+                Timeline tl = (Timeline)factory.Invoke(anim, null);
                 foreach (Xml k in tn.children) {
-                    if (k.nodeType != Xml.NodeType.Element)
-                        continue;
-                    Func<float, float> ease = k["Ease"] != null ? Ease.Get(k["Ease"]) : null;
-                    if (k["Target"] != null)
-                        tl.TargetKey(Number(k["Time"], anim, ctx), k["Target"], Number(k["X"], anim, ctx), Number(k["Y"], anim, ctx), ease);
-                    else
-                        tl.Key2(Number(k["Time"], anim, ctx), Number(k["X"], anim, ctx), Number(k["Y"], anim, ctx), ease);
-                    if (k["CX"] != null || k["CY"] != null) {
-                        AnimationFrame f = tl.Frames[tl.Frames.Count - 1];
-                        f.CX = Number(k["CX"], anim, ctx);
-                        f.CY = Number(k["CY"], anim, ctx);
-                        f.IsBezier = true;
-                    }
+                    if (k.nodeType == Xml.NodeType.Element)
+                        tl.Key2(k["Time"].ToFloat(), k["X"].ToFloat(), k["Y"].ToFloat(), Ease.Get(k["Ease"]));
                 }
             }
             if (anim.OnShow)
                 host.ShowAnimation = anim;
             if (anim.Name != null && host is UISprite)
                 ((UISprite)host).AddAnimation(anim);
-        }
-
-        private static float Number(string value, object self, object ctx) {
-            if (value == null)
-                return 0;
-            if (value.TrimStart().StartsWith("{"))
-                return Run(Script.compile(value), ctx, self, null, null).ToFloat();
-            return Parser.isColor(value) ? Parser.parseColor(value) : value.ToFloat();
         }
 
         private static void SetAttributes(Xml node, object target, object ctx, Sprite2D host) {
@@ -160,8 +135,8 @@ namespace velleza {
 
         // plain values are converted to the member's type; {...} values are scripts, re-applied when a Binding they read changes
         private static void SetAttribute(object target, string name, string value, object ctx, Sprite2D host) {
-            Type type = MemberType(target.GetType(), name);
-            if (type == typeof(Action<Sprite2D>) || type == typeof(Action) || type == typeof(Action<int>) || type == typeof(Func<bool>)) {
+            Type type = Reflect.TypeOf(target, name);
+            if (type == typeof(Action<Sprite2D>) || type == typeof(Action)) {
                 Reflect.Set(target, name, Handler(type, Script.compile(value), target, ctx, host));
                 return;
             }
@@ -170,14 +145,14 @@ namespace velleza {
                 return;
             }
             Script script = Script.compile(value);
-            Assign(target, name, Run(script, ctx, target, null, null));
+            Assign(target, name, Run(script, ctx, target, null));
             WeakReference wt = new WeakReference(target);
             WeakReference wc = new WeakReference(ctx);
             Func<bool> apply = delegate {
                 object t = wt.Target;
                 if (t == null || (t is Sprite2D && ((Sprite2D)t).IsDisposed) || (t is Behaviour && ((Behaviour)t).parent == null))
                     return false;
-                Assign(t, name, Run(script, wc.Target, t, null, null));
+                Assign(t, name, Run(script, wc.Target, t, null));
                 return true;
             };
             foreach (string b in script.bindings) {
@@ -197,38 +172,25 @@ namespace velleza {
 
         private static object Handler(Type type, Script script, object self, object ctx, Sprite2D host) {
             if (type == typeof(Action))
-                return (Action)(() => Run(script, ctx, self, null, host));
-            if (type == typeof(Action<int>))
-                return (Action<int>)(i => Run(script, ctx, self, i.ToString(), host));
-            if (type == typeof(Func<bool>))
-                return (Func<bool>)(() => Run(script, ctx, self, null, host).ToBool());
-            return (Action<Sprite2D>)(s => Run(script, ctx, self, null, s));
+                return (Action)(() => Run(script, ctx, self, host));
+            return (Action<Sprite2D>)(s => Run(script, ctx, self, s));
         }
 
-        private static object Run(Script script, object ctx, object self, string key, Sprite2D sender) {
+        private static object Run(Script script, object ctx, object self, Sprite2D sender) {
             object last = Binding.Self;
             Binding.Self = self;
             try {
-                return script?.eval(ctx, key, sender);
+                return script?.eval(ctx, null, sender);
             } finally {
                 Binding.Self = last;
             }
-        }
-
-        // the most derived public field or property of that name (Animation.OnShow hides Sprite2D.OnShow)
-        private static Type MemberType(Type type, string name) {
-            for (Type t = type; t != null; t = t.BaseType) {
-                foreach (MemberInfo m in t.GetMember(name, MemberTypes.Field | MemberTypes.Property, BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static | BindingFlags.DeclaredOnly))
-                    return m is FieldInfo ? ((FieldInfo)m).FieldType : ((PropertyInfo)m).PropertyType;
-            }
-            return null;
         }
 
         // a small html subset (text, b/strong, i/em, font color/face/size, br, img src) as Labels and Images in a flow layout
         public static void parseHtml(Xml xml, Sprite2D parent, Font font, uint color, bool bold, bool italic, float size, float kerning, int hAlign, int vAlign) {
             float sz = size > 0 ? size : font != null ? font.size : 0;
             foreach (Xml n in xml.children) {
-                if (n.nodeType == Xml.NodeType.PCData || n.nodeType == Xml.NodeType.CData) {
+                if (n.nodeType == Xml.NodeType.PCData) {
                     Font f = (bold ? Font.getBest("bold", sz) : null) ?? font;
                     foreach (string word in n.nodeValue.Split(new char[] { ' ', '\n', '\t', '\r' }, StringSplitOptions.RemoveEmptyEntries)) {
                         parent.AddChild(new Label {

@@ -19,10 +19,7 @@ namespace velleza.binding {
 
         private object value;
 
-        public Binding() {
-        }
-
-        public Binding(object value) {
+        public Binding(object value = null) {
             this.value = value;
         }
 
@@ -33,9 +30,6 @@ namespace velleza.binding {
             this.value = value;
             if(tags != null) {
                 foreach(string tag in tags) {
-                    if(tag == null) {
-                        continue;
-                    }
                     if(TAGS[tag] == null) {
                         TAGS[tag] = new List<WeakReference<Binding>>();
                     }

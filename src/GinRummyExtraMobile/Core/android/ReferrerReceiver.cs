@@ -7,11 +7,9 @@ namespace Velleza.Core.platform
 {
 	public class ReferrerReceiver : BroadcastReceiver
 	{
-		private static readonly string ACTION = "com.android.vending.INSTALL_REFERRER";
-
 		public static void Init()
 		{
-			Application.Context.RegisterReceiver(new ReferrerReceiver(), new IntentFilter(ACTION));
+			Application.Context.RegisterReceiver(new ReferrerReceiver(), new IntentFilter("com.android.vending.INSTALL_REFERRER"));
 		}
 
 		public override void OnReceive(Context context, Intent intent)

@@ -1,4 +1,3 @@
-using System;
 using System.Threading.Tasks;
 using Android.Content;
 using Velleza.Core.platform.ShareAbstracts;
@@ -9,7 +8,6 @@ namespace Velleza.Core.platform
 	{
 		public static Task<bool> ShareText(ShareMessage message)
 		{
-			bool success;
 			try
 			{
 				var intent = new Intent("android.intent.action.SEND");
@@ -17,13 +15,12 @@ namespace Velleza.Core.platform
 				intent.PutExtra("android.intent.extra.SUBJECT", message.Title);
 				intent.PutExtra("android.intent.extra.TEXT", message.Text + " " + message.Url);
 				Velleza.GameActivity.I.StartActivity(intent);
-				success = true;
+				return Task.FromResult(true);
 			}
 			catch (ActivityNotFoundException)
 			{
-				success = false;
+				return Task.FromResult(false);
 			}
-			return Task.FromResult(success);
 		}
 	}
 }

@@ -1,19 +1,11 @@
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 
 namespace velleza.tween
 {
     public static class Ease
     {
-        private static Dictionary<string, Func<float, float>> _registry = new Dictionary<string, Func<float, float>>
-        {
-            { "quadIn", quadIn },
-            { "quadOut", quadOut },
-            { "quadInOut", quadInOut },
-            { "backOut", backOut },
-            { "sineOut", sineOut },
-        };
+        private static Map<string, Func<float, float>> _registry = new Map<string, Func<float, float>>();
 
         public static float quadIn(float t)
         {
@@ -49,19 +41,12 @@ namespace velleza.tween
 
         public static Func<float, float> Get(string name)
         {
-            if (name == null) return null;
-            if (name.StartsWith("Cubic:"))
+            if (name == null || !name.StartsWith("Cubic:"))
             {
-                var p = name.Substring(6).Split(',');
-                var v = new float[4];
-                for (int i = 0; i < 4; i++)
-                {
-                    v[i] = float.Parse(p[i].Trim().TrimEnd('f', 'F'), CultureInfo.InvariantCulture);
-                }
-                return new CubicBezier(v[0], v[1], v[2], v[3]).ease;
+                return _registry[name];
             }
-            Func<float, float> ease;
-            return _registry.TryGetValue(name, out ease) ? ease : null;
+            var v = Array.ConvertAll(name.Substring(6).Split(','), p => float.Parse(p.Trim().TrimEnd('f', 'F'), CultureInfo.InvariantCulture));
+            return new CubicBezier(v[0], v[1], v[2], v[3]).ease;
         }
     }
 }
