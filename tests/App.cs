@@ -54,6 +54,45 @@ namespace GinRummyExtra.Tests
 		{
 			lock (Server.Sync) return Server.Players[player].Online;
 		}
+
+		// on the server's state, under its lock
+		public static T OnServer<T>(Func<T> read)
+		{
+			lock (Server.Sync) return read();
+		}
+
+		public static void OnServer(Action work)
+		{
+			lock (Server.Sync) work();
+		}
+
+		// on the game thread (in Host.OnGame or Host.WaitFor): the named sprite, the text of the named label,
+		// and whether the named sprite and all above it are visible
+		public static Sprite2D Named(string name) => Stage2D.I.GetChildByNameRecursive(name);
+		public static string Label(string name) => (Named(name) as Label)?.Text;
+		public static bool Shown(string name)
+		{
+			for (var s = Named(name); s != null; s = s.Parent) if (!s.Visible) return false;
+			return Named(name) != null;
+		}
+
+		// from the test, not the game thread (Host.OnGame there waits on itself): the text of the named label
+		public static string Text(string name) => Host.OnGame(() => Label(name));
+
+		// from the test: a touch down and up at the middle of the sprite, found on the game thread
+		public static void Tap(Func<Sprite2D> find)
+		{
+			var (x, y) = Host.OnGame(() =>
+			{
+				var b = find();
+				Assert.True(b != null, "nothing to tap");
+				var p = b.LocalToGlobal(b.GetNaturalWidth() / 2, b.GetNaturalHeight() / 2);
+				return (p.x, p.y);
+			});
+			Host.Tap(x, y);
+		}
+
+		public static void Tap(string name) => Tap(() => Named(name));
 	}
 
 	[CollectionDefinition("app")]

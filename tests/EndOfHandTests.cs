@@ -9,6 +9,7 @@ using GinRummyExtra.Example;
 using StandIn;
 using velleza;
 using Xunit;
+using static GinRummyExtra.Tests.App;
 
 namespace GinRummyExtra.Tests
 {
@@ -25,17 +26,6 @@ namespace GinRummyExtra.Tests
 
 		static GinTableModel Model => (GinTableModel)GlobalModel.tableModel;
 		static TableScene Scene => Scene2D.currentScene as TableScene;
-		static Sprite2D Named(string name) => Stage2D.I.GetChildByNameRecursive(name);
-
-		// on the game thread: the sprite and all above it are visible
-		static bool Shown(string name)
-		{
-			for (var s = Named(name); s != null; s = s.Parent) if (!s.Visible) return false;
-			return Named(name) != null;
-		}
-
-		static string Label(string name) => (Named(name) as Label)?.Text;
-		static string Text(string name) => Host.OnGame(() => Label(name));
 
 		// the card numbers a melding row shows, laid-off cards negative
 		static List<int> Row(string name) => Host.OnGame(() =>
@@ -44,22 +34,6 @@ namespace GinRummyExtra.Tests
 			for (var k = Named(name).FirstChild; k != null; k = k.Next) if (k.FirstChild is Card c && c.No != -999) nos.Add(c.No);
 			return nos;
 		});
-
-		static void Tap(string name)
-		{
-			var (x, y) = Host.OnGame(() =>
-			{
-				var b = Named(name);
-				var p = b.LocalToGlobal(b.GetNaturalWidth() / 2, b.GetNaturalHeight() / 2);
-				return (p.x, p.y);
-			});
-			Host.Tap(x, y);
-		}
-
-		static T OnServer<T>(Func<T> read)
-		{
-			lock (App.Server.Sync) return read();
-		}
 
 		// my ten cards, the bot's ten, the upcard, then the stock with the given cards drawn first
 		static List<int> Deck(int[] mine, int[] bot, int upcard, params int[] drawn)

@@ -18,6 +18,7 @@ using Velleza.Net;
 using velleza;
 using velleza.binding;
 using Xunit;
+using static GinRummyExtra.Tests.App;
 
 namespace GinRummyExtra.Tests
 {
@@ -26,83 +27,6 @@ namespace GinRummyExtra.Tests
 	[Collection("app")]
 	public class LobbyModuleTests
 	{
-		// a second player: a guest login over HTTP, then its own game connection speaking the Codec frames
-		sealed class Peer : IDisposable
-		{
-			public readonly long Id;
-			public readonly string Name, Session;
-			readonly TcpClient tcp;
-			readonly Codec encoder = new Codec();
-			readonly List<Dynamic> received = new List<Dynamic>();
-
-			public Peer(string device)
-			{
-				using (var http = new HttpClient())
-				{
-					var login = (Dynamic)Json.parse(http.GetStringAsync("http://" + StandInServer.Host + ":" + App.Server.HttpPort + "/api/auth/mobile?logintype=Guest&mbname=Peer&devicekey=" + device).Result);
-					Id = login.ToLong("pid");
-					Session = login.ToString("psid");
-					Name = OnServer(() => App.Server.Players[Id].Name);
-					tcp = new TcpClient(StandInServer.Host, App.Server.GamePort);
-					Send(new Dynamic { { "c", GameNetwork.GET }, { "player", Id }, { "session", login.ToString("psid") }, { "mk", device }, { "list", -1 }, { "extra", null }, { "device", 1 } });
-				}
-				new Thread(Read) { IsBackground = true }.Start();
-				Send(new Dynamic { { "c", GameNetwork.UPDATE }, { "t", GameNetwork.TARGET_EVENT }, { "y", NetEvent.LoginSuccess } });
-				Assert.True(SpinWait.SpinUntil(() => App.Online(Id) && OnServer(() => App.Server.Players[Id].Lobby != null), 5000), "the peer did not log in");
-			}
-
-			public void Send(Dynamic packet)
-			{
-				lock (encoder)
-				{
-					ByteArray frame = encoder.encode(packet);
-					tcp.GetStream().Write(frame.Buffer, 0, frame.Length);
-				}
-			}
-
-			void Read()
-			{
-				var decoder = new Codec();
-				var head = new byte[2];
-				try
-				{
-					while (true)
-					{
-						tcp.GetStream().ReadExactly(head);
-						var body = new byte[head[0] << 8 | head[1]];
-						tcp.GetStream().ReadExactly(body);
-						if (decoder.decode(new ByteArray(body)) is Dynamic packet) lock (received) received.Add(packet);
-					}
-				}
-				catch (Exception e) when (e is System.IO.IOException || e is ObjectDisposedException || e is System.IO.EndOfStreamException) { }
-			}
-
-			// an HTTP action as this player's client calls it (under its serviceHost)
-			public string Http(string action, string query)
-			{
-				using (var http = new HttpClient())
-					return http.GetStringAsync("http://" + StandInServer.Host + ":" + App.Server.HttpPort + "/s/" + Session + "/api/" + action + "?" + query).Result;
-			}
-
-			public bool Got(Func<Dynamic, bool> match)
-			{
-				lock (received) return received.Any(match);
-			}
-
-			public void Friendship(long target, int op) => Send(new Dynamic { { "c", SocialNetwork.CMD_UPDATEFRIENDSHIP }, { "op", op }, { "target", target } });
-
-			public void Dispose()
-			{
-				tcp.Close();
-				Assert.True(SpinWait.SpinUntil(() => !App.Online(Id), 5000), "the peer stayed online");
-			}
-		}
-
-		static T OnServer<T>(Func<T> read)
-		{
-			lock (App.Server.Sync) return read();
-		}
-
 		static Player Server(long id) => OnServer(() => App.Server.Players[id]);
 
 		static int Relation(long a, long b) => OnServer(() => StandInServer.Relation(App.Server.Players[a], App.Server.Players[b]));
@@ -115,14 +39,8 @@ namespace GinRummyExtra.Tests
 					foreach (Player p in App.Server.Players.Values) { p.Relations.Remove(id); if (ids.Contains(p.Id)) p.Relations.Clear(); }
 		}
 
-		// on the game thread
-		static Sprite2D Named(string name) => Stage2D.I.GetChildByNameRecursive(name);
-		static string Text(string name) => (Named(name) as Label)?.Text;
-		static bool Shown(string name)
-		{
-			for (var s = Named(name); s != null; s = s.Parent) if (!s.Visible) return false;
-			return Named(name) != null;
-		}
+		// on the game thread, unlike App.Text: the text of the named label
+		static string Text(string name) => Label(name);
 
 		// the shown labels under a named sprite, in tree order
 		static List<Label> Labels(Sprite2D root)
@@ -139,20 +57,6 @@ namespace GinRummyExtra.Tests
 		}
 
 		static List<string> Texts(string root) => Host.OnGame(() => Labels(Named(root)).Select(l => l.Text).ToList());
-
-		static void Tap(Func<Sprite2D> find)
-		{
-			var (x, y) = Host.OnGame(() =>
-			{
-				var b = find();
-				Assert.True(b != null, "nothing to tap");
-				var p = b.LocalToGlobal(b.GetNaturalWidth() / 2, b.GetNaturalHeight() / 2);
-				return (p.x, p.y);
-			});
-			Host.Tap(x, y);
-		}
-
-		static void Tap(string name) => Tap(() => Named(name));
 
 		// a button of a list row: the row whose first label starts with the text
 		static void TapInRow(string root, string row, string button) =>

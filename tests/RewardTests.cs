@@ -12,6 +12,7 @@ using GinRummyExtra.Example;
 using StandIn;
 using velleza;
 using Xunit;
+using static GinRummyExtra.Tests.App;
 
 namespace GinRummyExtra.Tests
 {
@@ -19,16 +20,6 @@ namespace GinRummyExtra.Tests
 	[Collection("app")]
 	public class RewardTests
 	{
-		static T OnServer<T>(Func<T> read)
-		{
-			lock (App.Server.Sync) return read();
-		}
-
-		static void OnServer(Action work)
-		{
-			lock (App.Server.Sync) work();
-		}
-
 		static long Today => StandInServer.Now() / 86400;
 
 		// this device's player on the server, made now when it has not logged in yet
@@ -43,23 +34,12 @@ namespace GinRummyExtra.Tests
 			});
 		}
 
-		// on the game thread (in Host.WaitFor), and from the test
-		static string Text(string name) => (Stage2D.I.GetChildByNameRecursive(name) as Label)?.Text;
+		// on the game thread (in Host.WaitFor), and from the test; Shown here is the sprite's own Visible only, unlike App.Shown
+		static string Text(string name) => Label(name);
 		static bool Shown(string name) => Stage2D.I.GetChildByNameRecursive(name)?.Visible == true;
 		static string TextNow(string name) => Host.OnGame(() => Text(name));
 		static bool ShownNow(string name) => Host.OnGame(() => Shown(name));
 		static string Money(long money) => velleza.util.Format.moneyFormat(money);
-
-		static void Tap(string name)
-		{
-			var (x, y) = Host.OnGame(() =>
-			{
-				var b = Stage2D.I.GetChildByNameRecursive(name);
-				var p = b.LocalToGlobal(b.GetNaturalWidth() / 2, b.GetNaturalHeight() / 2);
-				return (p.x, p.y);
-			});
-			Host.Tap(x, y);
-		}
 
 		// the rows' texts of a list in a dialog
 		static List<string> Rows(string dialog, string container) => Host.OnGame(() =>

@@ -13,6 +13,7 @@ using GinRummyExtra.Example;
 using StandIn;
 using velleza;
 using Xunit;
+using static GinRummyExtra.Tests.App;
 
 namespace GinRummyExtra.Tests
 {
@@ -20,21 +21,9 @@ namespace GinRummyExtra.Tests
 	[Collection("app")]
 	public class ShopTests
 	{
-		static T OnServer<T>(Func<T> read)
-		{
-			lock (App.Server.Sync) return read();
-		}
+		static void Tap(Sprite2D b) => App.Tap(() => b);
 
-		static void Tap(Sprite2D b)
-		{
-			var (x, y) = Host.OnGame(() =>
-			{
-				var p = b.LocalToGlobal(b.GetNaturalWidth() / 2, b.GetNaturalHeight() / 2);
-				return (p.x, p.y);
-			});
-			Host.Tap(x, y);
-		}
-
+		// from the test, unlike App.Named
 		static Sprite2D Named(string name) => Host.OnGame(() => Stage2D.I.GetChildByNameRecursive(name));
 
 		// on the game thread: the shop's product rows

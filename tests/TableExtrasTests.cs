@@ -15,6 +15,7 @@ using StandIn;
 using Velleza.Net;
 using velleza;
 using Xunit;
+using static GinRummyExtra.Tests.App;
 
 namespace GinRummyExtra.Tests
 {
@@ -23,99 +24,8 @@ namespace GinRummyExtra.Tests
 	[Collection("app")]
 	public class TableExtrasTests
 	{
-		// a second player: a guest login over HTTP, then its own game connection speaking the project's Codec frames
-		sealed class Peer : IDisposable
-		{
-			public readonly long Id;
-			public readonly string Name;
-			readonly TcpClient tcp;
-			readonly Codec encoder = new Codec();
-			readonly List<Dynamic> received = new List<Dynamic>();
-
-			public Peer(string device)
-			{
-				using (var http = new HttpClient())
-				{
-					var login = (Dynamic)Json.parse(http.GetStringAsync("http://" + StandInServer.Host + ":" + App.Server.HttpPort + "/api/auth/mobile?logintype=Guest&mbname=Peer&devicekey=" + device).Result);
-					Id = login.ToLong("pid");
-					Name = OnServer(() => App.Server.Players[Id].Name);
-					tcp = new TcpClient(StandInServer.Host, App.Server.GamePort);
-					Send(new Dynamic { { "c", GameNetwork.GET }, { "player", Id }, { "session", login.ToString("psid") }, { "mk", device } });
-				}
-				new Thread(Read) { IsBackground = true }.Start();
-				Send(new Dynamic { { "c", GameNetwork.UPDATE }, { "t", GameNetwork.TARGET_EVENT }, { "y", NetEvent.LoginSuccess } });
-				Assert.True(SpinWait.SpinUntil(() => OnServer(() => App.Server.Players[Id].Lobby != null && App.Server.Players[Id].Online), 5000), "the peer did not log in");
-			}
-
-			public void Send(Dynamic packet)
-			{
-				lock (encoder)
-				{
-					ByteArray frame = encoder.encode(packet);
-					tcp.GetStream().Write(frame.Buffer, 0, frame.Length);
-				}
-			}
-
-			void Read()
-			{
-				var decoder = new Codec();
-				var head = new byte[2];
-				try
-				{
-					while (true)
-					{
-						tcp.GetStream().ReadExactly(head);
-						var body = new byte[head[0] << 8 | head[1]];
-						tcp.GetStream().ReadExactly(body);
-						if (decoder.decode(new ByteArray(body)) is Dynamic packet) lock (received) received.Add(packet);
-					}
-				}
-				catch (Exception e) when (e is System.IO.IOException || e is ObjectDisposedException || e is System.IO.EndOfStreamException) { }
-			}
-
-			// the table packets (c=1 t=2) this player got that have the key
-			public List<Dynamic> Table(string key)
-			{
-				lock (received) return received.Where(p => p.ToInt("c") == GameNetwork.UPDATE && p.ToInt("t") == GameNetwork.TARGET_TABLE && p.ContainsKey(key)).ToList();
-			}
-
-			public Dynamic WaitFor(Func<Dynamic, bool> match)
-			{
-				Dynamic found = null;
-				Assert.True(SpinWait.SpinUntil(() => { lock (received) return (found = received.FirstOrDefault(match)) != null; }, 5000), "the peer got nothing of the kind");
-				return found;
-			}
-
-			public void Dispose()
-			{
-				tcp.Close();
-				Assert.True(SpinWait.SpinUntil(() => !App.Online(Id), 5000), "the peer stayed online");
-			}
-		}
-
 		static GinTableModel Model => (GinTableModel)GlobalModel.tableModel;
 		static TableScene Scene => Scene2D.currentScene as TableScene;
-		static Sprite2D Named(string name) => Stage2D.I.GetChildByNameRecursive(name);
-		static string Label(string name) => (Named(name) as Label)?.Text;
-		static string Text(string name) => Host.OnGame(() => Label(name));
-
-		static T OnServer<T>(Func<T> read)
-		{
-			lock (App.Server.Sync) return read();
-		}
-
-		static void Tap(Func<Sprite2D> sprite)
-		{
-			var (x, y) = Host.OnGame(() =>
-			{
-				var b = sprite();
-				var p = b.LocalToGlobal(b.GetNaturalWidth() / 2, b.GetNaturalHeight() / 2);
-				return (p.x, p.y);
-			});
-			Host.Tap(x, y);
-		}
-
-		static void Tap(string name) => Tap(() => Named(name));
 
 		static IEnumerable<Label> Labels(Sprite2D root)
 		{

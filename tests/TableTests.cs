@@ -10,6 +10,7 @@ using StandIn;
 using velleza;
 using Velleza;
 using Xunit;
+using static GinRummyExtra.Tests.App;
 
 namespace GinRummyExtra.Tests
 {
@@ -25,18 +26,8 @@ namespace GinRummyExtra.Tests
 		static GinTableModel Model => (GinTableModel)GlobalModel.tableModel;
 		static TableScene Scene => Scene2D.currentScene as TableScene;
 		static List<Card> Hand() => Scene.CardLayer.CollectCardsBySource(Card.HAND).OrderBy(c => c.Order).ToList();
+		// from the test, under the table scene only, unlike App.Shown
 		static bool Shown(string name) => Host.OnGame(() => Scene.GetChildByNameRecursive(name).Visible);
-
-		static void Tap(string name)
-		{
-			var (x, y) = Host.OnGame(() =>
-			{
-				var b = Stage2D.I.GetChildByNameRecursive(name);
-				var p = b.LocalToGlobal(b.GetNaturalWidth() / 2, b.GetNaturalHeight() / 2);
-				return (p.x, p.y);
-			});
-			Host.Tap(x, y);
-		}
 
 		// the deck of the next deal: my ten cards, the bot's, the upcard, then the stock with the given cards drawn first
 		static List<int> Deck(int[] mine, int upcard, params int[] drawn)
@@ -53,11 +44,6 @@ namespace GinRummyExtra.Tests
 		static Player Me(long id)
 		{
 			lock (App.Server.Sync) return App.Server.Players[id];
-		}
-
-		static T OnServer<T>(Func<T> read)
-		{
-			lock (App.Server.Sync) return read();
 		}
 
 		// login, Play Now in the lobby, Ready when the bot has sat, until the deal is over
