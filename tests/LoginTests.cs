@@ -62,5 +62,21 @@ namespace GinRummyExtra.Tests
 			Assert.IsType<gin.LobbyScene>(Host.OnGame(() => Scene2D.currentScene));
 			App.Logout();
 		}
+
+		[Fact]
+		public void AFacebookPlayerKilledByTheServerReconnectsWithoutANewToken()
+		{
+			Host.OnGame(() => ((Calrario.Module.AuthModule)Stage2D.I.GetChildByNameRecursive("AuthModule")).FacebookLogin());
+			Assert.True(Host.WaitFor(() => Scene2D.currentScene is gin.LobbyScene && GlobalModel.myNick != null, 20000), "the lobby did not show");
+			long id = Host.OnGame(() => GlobalModel.myId);
+			App.Server.Kill(id);
+			Assert.True(Host.WaitFor(() => Stage2D.I.GetChild<Connection>()?.Type.Value.ToInt() == (int)LoginError.NetworkKilled), "no dialog");
+			// a button takes no touch while it animates in
+			Assert.True(Host.WaitFor(() => App.Shown("ReconnectButton") && !Animation.IsAnimating(App.Named("ReconnectButton"))), "no reconnect button");
+			App.Tap("ReconnectButton");
+			Assert.True(Host.WaitFor(() => Stage2D.I.GetChild<Connection>() == null && App.Online(id), 15000), "no reconnect: " + Dialog());
+			Assert.Equal(id, Host.OnGame(() => GlobalModel.myId));
+			App.Logout();
+		}
 	}
 }

@@ -35,7 +35,7 @@ namespace StandIn
         }
 
         [Api("auth/mobile")]
-        object AuthMobile(Player unused, Dynamic args)
+        object AuthMobile(Player session, Dynamic args)
         {
             LoginType type;
             Enum.TryParse(args.ToString("logintype"), true, out type);
@@ -45,8 +45,9 @@ namespace StandIn
             Player player = null;
             if (type == LoginType.Facebook)
             {
-                if (string.IsNullOrEmpty(token)) return Refusal((int)LoginError.InvalidFbToken, "no facebook token");
-                FacebookTokens.TryGetValue(token, out player);
+                // a reconnect logs in again without a token, under the session's serviceHost
+                if (!string.IsNullOrEmpty(token)) FacebookTokens.TryGetValue(token, out player);
+                else if ((player = session) == null) return Refusal((int)LoginError.InvalidFbToken, "no facebook token");
             }
             else if (type == LoginType.AppleSignIn)
             {
