@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 namespace velleza {
     public static class Locale {
@@ -7,7 +8,7 @@ namespace velleza {
 
         public static void Init(string lang, string fallback, Action done) {
             Current = lang;
-            foreach (var l in new[] { fallback, lang })
+            foreach (var l in new[] { fallback, lang }.Distinct())
                 _strings.AddAll(Json.parse<Dynamic>(Asset.Load<string>("locale/" + l + ".json")));
             done?.Invoke();
         }
