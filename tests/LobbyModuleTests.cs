@@ -39,9 +39,6 @@ namespace GinRummyExtra.Tests
 					foreach (Player p in App.Server.Players.Values) { p.Relations.Remove(id); if (ids.Contains(p.Id)) p.Relations.Clear(); }
 		}
 
-		// on the game thread, unlike App.Text: the text of the named label
-		static string Text(string name) => Label(name);
-
 		// the shown labels under a named sprite, in tree order
 		static List<Label> Labels(Sprite2D root)
 		{
@@ -113,15 +110,15 @@ namespace GinRummyExtra.Tests
 				{
 					OnServer(() => App.Server.Players[peer.Id].Won = 3);
 					Tap("ProfileButton");
-					Assert.True(Host.WaitFor(() => Text("ProfileNick") == GlobalModel.myNick), "no own profile");
-					Assert.Equal(Money(Server(me).Money) + "  Level 1  Rank " + OnServer(() => 1 + App.Server.Players.Values.Count(p => p.Money > App.Server.Players[me].Money)) + "  Avatar " + Server(me).Avatar, Host.OnGame(() => Text("ProfileMoney")));
+					Assert.True(Host.WaitFor(() => Label("ProfileNick") == GlobalModel.myNick), "no own profile");
+					Assert.Equal(Money(Server(me).Money) + "  Level 1  Rank " + OnServer(() => 1 + App.Server.Players.Values.Count(p => p.Money > App.Server.Players[me].Money)) + "  Avatar " + Server(me).Avatar, Host.OnGame(() => Label("ProfileMoney")));
 					Assert.True(Host.OnGame(() => Shown("ProfileNickButton") && !Shown("ProfileAddButton") && !Shown("ProfileReportButton")));
 					Tap("ProfileCloseButton");
 					Assert.True(Host.WaitFor(() => Named("Profile") == null));
 
 					Load("layout/profile.xml", peer.Id);
-					Assert.True(Host.WaitFor(() => Text("ProfileNick") == peer.Name), "no profile of the peer");
-					Assert.StartsWith("Played 0  Won 3", Host.OnGame(() => Text("ProfileStats")));
+					Assert.True(Host.WaitFor(() => Label("ProfileNick") == peer.Name), "no profile of the peer");
+					Assert.StartsWith("Played 0  Won 3", Host.OnGame(() => Label("ProfileStats")));
 					Assert.True(Host.OnGame(() => !Shown("ProfileNickButton") && Shown("ProfileAddButton") && Shown("ProfileBlockButton")));
 					int complaints = OnServer(() => App.Server.Complaints.Count);
 					Tap("ProfileReportButton");
@@ -142,7 +139,7 @@ namespace GinRummyExtra.Tests
 			try
 			{
 				Tap("ProfileButton");
-				Assert.True(Host.WaitFor(() => Text("ProfileNick") == GlobalModel.myNick), "no own profile");
+				Assert.True(Host.WaitFor(() => Label("ProfileNick") == GlobalModel.myNick), "no own profile");
 				Tap("ProfileNickButton");
 				Type("Al");
 				Prompted(PromptMessage.NickChangeLengthLimit);
@@ -150,14 +147,14 @@ namespace GinRummyExtra.Tests
 
 				Tap("ProfileNickButton");
 				Type("Alice" + me);
-				Assert.True(Host.WaitFor(() => Text("Nick") == "Alice" + me && Text("ProfileNick") == "Alice" + me), "the nick did not change");
+				Assert.True(Host.WaitFor(() => Label("Nick") == "Alice" + me && Label("ProfileNick") == "Alice" + me), "the nick did not change");
 				Assert.Equal("Alice" + me, Server(me).Name);
 
 				Tap("ProfileEditButton");
 				Assert.True(Host.WaitFor(() => Shown("EditProfileNickButton")));
 				Tap("EditProfileNickButton");
 				Type("Oyuncu" + me);
-				Assert.True(Host.WaitFor(() => Text("Nick") == "Oyuncu" + me && Text("ProfileNick") == "Oyuncu" + me), "the nick did not change back");
+				Assert.True(Host.WaitFor(() => Label("Nick") == "Oyuncu" + me && Label("ProfileNick") == "Oyuncu" + me), "the nick did not change back");
 				Assert.Equal("Oyuncu" + me, Server(me).Name);
 			}
 			finally { Leave(); }
@@ -176,7 +173,7 @@ namespace GinRummyExtra.Tests
 				long paid = OnServer(() => Enumerable.Range(1, App.Server.AvatarCount - 1).First(a => App.Server.AvatarPrice(a) > 0 && App.Server.AvatarPrice(a) <= money && a != Server(me).Avatar));
 				long price = OnServer(() => App.Server.AvatarPrice(paid));
 				Tap("ProfileButton");
-				Assert.True(Host.WaitFor(() => Text("ProfileNick") == GlobalModel.myNick), "no own profile");
+				Assert.True(Host.WaitFor(() => Label("ProfileNick") == GlobalModel.myNick), "no own profile");
 				Tap("ProfileAvatarButton");
 				Assert.True(Host.WaitFor(() => AvatarRows("Avatars") == App.Server.AvatarCount - 1), "no avatar list");
 				Assert.Contains("Avatar " + paid + "  " + Money(price), Texts("Avatars"));
@@ -186,14 +183,14 @@ namespace GinRummyExtra.Tests
 				Assert.NotEqual(dear, Server(me).Avatar);
 
 				TapText("Avatars", "Avatar " + paid + " ");
-				Assert.True(Host.WaitFor(() => Named("Avatars") == null && Text("Money") == Money(money - price)), "the avatar was not paid");
+				Assert.True(Host.WaitFor(() => Named("Avatars") == null && Label("Money") == Money(money - price)), "the avatar was not paid");
 				Assert.Equal((paid, money - price), (Server(me).Avatar, Server(me).Money));
-				Assert.True(Host.WaitFor(() => Text("ProfileMoney").EndsWith("Avatar " + paid)), "the profile did not follow");
+				Assert.True(Host.WaitFor(() => Label("ProfileMoney").EndsWith("Avatar " + paid)), "the profile did not follow");
 
 				Tap("ProfileEditButton");
 				Assert.True(Host.WaitFor(() => AvatarRows("EditProfileAvatars") == App.Server.AvatarCount - 1), "no avatars to edit");
 				TapText("EditProfileAvatars", "Avatar " + dear + " ");
-				Assert.True(Host.WaitFor(() => Text("EditProfileSelected") == "Avatar " + dear + "  " + Money(App.Server.AvatarPrice(dear))));
+				Assert.True(Host.WaitFor(() => Label("EditProfileSelected") == "Avatar " + dear + "  " + Money(App.Server.AvatarPrice(dear))));
 				Tap("EditProfileSaveButton");
 				TapText("EditProfileAvatars", "Avatar 1 ");
 				Tap("EditProfileSaveButton");
@@ -264,26 +261,26 @@ namespace GinRummyExtra.Tests
 					int rows = OnServer(() => Math.Min(App.Server.Players.Count, App.Server.LeaderboardSize)) - 3;
 					string Podium(Peer p) => "  " + Money(Server(p.Id).Money) + "  Level " + Server(p.Id).Level + "  XP " + Server(p.Id).Xp;
 					Tap("LeaderBoardButton");
-					Assert.True(Host.WaitFor(() => Text("LeaderBoardFirst")?.StartsWith("1. " + p1.Name) == true), "no leaderboard");
-					Assert.Equal(new[] { "1. " + p1.Name + Podium(p1), "2. " + p2.Name + Podium(p2), "3. " + p3.Name + Podium(p3) }, Host.OnGame(() => new[] { Text("LeaderBoardFirst"), Text("LeaderBoardSecond"), Text("LeaderBoardThird") }));
+					Assert.True(Host.WaitFor(() => Label("LeaderBoardFirst")?.StartsWith("1. " + p1.Name) == true), "no leaderboard");
+					Assert.Equal(new[] { "1. " + p1.Name + Podium(p1), "2. " + p2.Name + Podium(p2), "3. " + p3.Name + Podium(p3) }, Host.OnGame(() => new[] { Label("LeaderBoardFirst"), Label("LeaderBoardSecond"), Label("LeaderBoardThird") }));
 					Assert.Equal(rows, Host.OnGame(() => Labels(Named("LeaderBoard").GetChildByNameRecursive("Container")).Count));
 					Assert.StartsWith("4. ", Host.OnGame(() => Labels(Named("LeaderBoard").GetChildByNameRecursive("Container")).First().Text));
 
 					Tap("LeaderBoardDailyTab");
-					Assert.True(Host.WaitFor(() => Text("LeaderBoardDailyTab") == "[Today]" && Text("LeaderBoardGeneralTab") == "General"), "no daily tab");
-					Assert.Equal("1. " + p1.Name + Podium(p1), Host.OnGame(() => Text("LeaderBoardFirst")));
+					Assert.True(Host.WaitFor(() => Label("LeaderBoardDailyTab") == "[Today]" && Label("LeaderBoardGeneralTab") == "General"), "no daily tab");
+					Assert.Equal("1. " + p1.Name + Podium(p1), Host.OnGame(() => Label("LeaderBoardFirst")));
 					Tap("LeaderBoardXpTab");
-					Assert.True(Host.WaitFor(() => Text("LeaderBoardXpTab") == "[Experience]"), "no experience tab");
-					Assert.Equal(new[] { "1. " + p3.Name + Podium(p3), "2. " + p2.Name + Podium(p2), "3. " + p1.Name + Podium(p1) }, Host.OnGame(() => new[] { Text("LeaderBoardFirst"), Text("LeaderBoardSecond"), Text("LeaderBoardThird") }));
+					Assert.True(Host.WaitFor(() => Label("LeaderBoardXpTab") == "[Experience]"), "no experience tab");
+					Assert.Equal(new[] { "1. " + p3.Name + Podium(p3), "2. " + p2.Name + Podium(p2), "3. " + p1.Name + Podium(p1) }, Host.OnGame(() => new[] { Label("LeaderBoardFirst"), Label("LeaderBoardSecond"), Label("LeaderBoardThird") }));
 
 					Tap("LeaderBoardFirst");
-					Assert.True(Host.WaitFor(() => Text("ProfileNick") == p3.Name), "no profile from the podium");
+					Assert.True(Host.WaitFor(() => Label("ProfileNick") == p3.Name), "no profile from the podium");
 				}
 			}
 			finally { Leave(); }
 		}
 
-		static string FriendCount() => Host.OnGame(() => Text("SocialFriendCount"));
+		static string FriendCount() => Host.OnGame(() => Label("SocialFriendCount"));
 
 		static List<string> RowsOf(string list) => Labels(Named(list)).Where(l => l.Parent.FirstChild == l && l.Parent.Parent.Name == "Container").Select(l => l.Text).ToList();
 
@@ -309,12 +306,12 @@ namespace GinRummyExtra.Tests
 							TapInRow("Friends", p.Name + "  ", "Accept");
 							Assert.True(Host.WaitFor(() => GlobalModel.socialModel.findFriendById(p.Id).IsFriend), "not accepted");
 						}
-						Assert.True(Host.WaitFor(() => Text("SocialFriendCount") == "2 friends, 2 online, 0 waiting"), "not two friends online but " + FriendCount());
+						Assert.True(Host.WaitFor(() => Label("SocialFriendCount") == "2 friends, 2 online, 0 waiting"), "not two friends online but " + FriendCount());
 						Assert.Equal(new[] { p1.Name + "  online", p2.Name + "  online" }, Rows("Friends").OrderBy(r => r));
 						Assert.Equal((SocialModel.REL_FRIEND, SocialModel.REL_FRIEND, SocialModel.REL_FRIEND), (Relation(me, p1.Id), Relation(p1.Id, me), Relation(p2.Id, me)));
 
 						p2.Dispose();
-						Assert.True(Host.WaitFor(() => Text("SocialFriendCount") == "2 friends, 1 online, 0 waiting"), "the friend did not go offline: " + FriendCount());
+						Assert.True(Host.WaitFor(() => Label("SocialFriendCount") == "2 friends, 1 online, 0 waiting"), "the friend did not go offline: " + FriendCount());
 						Assert.Contains(p2.Name + "  offline", Rows("Friends"));
 					}
 					finally
@@ -340,14 +337,14 @@ namespace GinRummyExtra.Tests
 					{
 						Close("Profile");
 						Load("layout/profile.xml", peer.Id);
-						Assert.True(Host.WaitFor(() => Text("ProfileNick") == peer.Name && Shown(button)), "no " + button);
+						Assert.True(Host.WaitFor(() => Label("ProfileNick") == peer.Name && Shown(button)), "no " + button);
 						Tap(button);
 					}
 					try
 					{
 						Profile("ProfileAddButton");
 						Both(SocialModel.REL_REQUESTED, SocialModel.REL_PENDING);
-						Assert.True(Host.WaitFor(() => Text("ProfileRelation") == "Friend request sent"));
+						Assert.True(Host.WaitFor(() => Label("ProfileRelation") == "Friend request sent"));
 						Assert.True(SpinWait.SpinUntil(() => peer.Got(p => p.ToInt("c") == SocialNetwork.CMD_CHANNEL_PROPERTY && p.ToDynamic("p")?.ToInt("rel") == SocialModel.REL_PENDING), 5000), "the peer was not asked");
 						Profile("ProfileCancelButton");
 						Both(SocialModel.REL_NOTHING, SocialModel.REL_NOTHING);
@@ -430,7 +427,7 @@ namespace GinRummyExtra.Tests
 							new Dynamic { { "id", me }, { "name", GlobalModel.myNick }, { "avatar", 1 } },
 							new Dynamic { { "id", peer.Id }, { "name", peer.Name }, { "avatar", 2 } } }, 0, 1));
 						Tap("FriendsButton");
-						Assert.True(Host.WaitFor(() => Text("SocialLastPlayedCount") == "Last played 1"), "no last played");
+						Assert.True(Host.WaitFor(() => Label("SocialLastPlayedCount") == "Last played 1"), "no last played");
 						Assert.Equal(new[] { peer.Name + "  won 1  lost 0" }, Rows("LastPlayed"));
 						TapInRow("LastPlayed", peer.Name + "  ", "Add friend");
 						Assert.True(SpinWait.SpinUntil(() => Relation(me, peer.Id) == SocialModel.REL_REQUESTED, 5000), "no friend request");
@@ -466,7 +463,7 @@ namespace GinRummyExtra.Tests
 						peer.Http("msg", "p=" + peer.Id + "&a=nm&t=" + me + "&m=Hello");
 						peer.Send(new Dynamic { { "c", SocialNetwork.CMD_TARGET_PROPERTY }, { "s", "f/" + me }, { "p", new Dynamic { { "unreadcount", 1 } } } });
 						Assert.True(Host.WaitFor(() => RowsOf("Friends").SequenceEqual(new[] { peer.Name + "  online  1 new" })), "no unread count");
-						Assert.True(Host.WaitFor(() => Text("NotificationText") == peer.Name + " sent you a message"), "no message notice");
+						Assert.True(Host.WaitFor(() => Label("NotificationText") == peer.Name + " sent you a message"), "no message notice");
 
 						TapInRow("Friends", peer.Name + "  ", "Message");
 						Assert.True(Host.WaitFor(() => Labels(Named("Chat")).Any(l => l.Text.EndsWith("  Hello"))), "no thread");
@@ -514,9 +511,9 @@ namespace GinRummyExtra.Tests
 					{
 						Tap("FriendsButton");
 						Tap("SocialReferralTab");
-						Assert.True(Host.WaitFor(() => Text("ReferralCode") == "Your code " + App.Server.Players[me].ReferralCode && Shown("ReferralCode")), "no own code");
+						Assert.True(Host.WaitFor(() => Label("ReferralCode") == "Your code " + App.Server.Players[me].ReferralCode && Shown("ReferralCode")), "no own code");
 						string mine = Server(me).ReferralCode;
-						Assert.Equal("You and your friend get " + Money(bonus), Host.OnGame(() => Text("ReferralBonus")));
+						Assert.Equal("You and your friend get " + Money(bonus), Host.OnGame(() => Label("ReferralBonus")));
 						Tap("ReferralCopyButton");
 						Prompted(PromptMessage.ReferralCopied);
 						Assert.Equal(mine, Host.OnGame(() => Device.Clipboard));
@@ -534,7 +531,7 @@ namespace GinRummyExtra.Tests
 						Tap("RedeemButton");
 						Type(code.ToLower());
 						Prompted(PromptMessage.ReferralSuccess);
-						Assert.True(Host.WaitFor(() => Text("Money") == Money(money + bonus)), "no bonus");
+						Assert.True(Host.WaitFor(() => Label("Money") == Money(money + bonus)), "no bonus");
 						Assert.Equal((SocialModel.REL_FRIEND, SocialModel.REL_FRIEND), (Relation(me, peer.Id), Relation(peer.Id, me)));
 						Assert.True(Host.OnGame(() => GlobalModel.socialModel.isMyFriend(peer.Id)));
 						Tap("RedeemButton");
@@ -580,7 +577,7 @@ namespace GinRummyExtra.Tests
 						Assert.True(SpinWait.SpinUntil(() => OnServer(() => App.Server.Players[peer.Id].Table) != null, 5000), "the peer did not sit");
 						long bet = OnServer(() => App.Server.Players[peer.Id].Table.Bet);
 						peer.Send(new Dynamic { { "c", GameNetwork.UPDATE }, { "t", GameNetwork.TARGET_INVITE }, { "player", me } });
-						Assert.True(Host.WaitFor(() => Text("NotificationText") == peer.Name + " invites you to a table of " + Money(bet) && Shown("NotificationJoinButton")), "no invite shown");
+						Assert.True(Host.WaitFor(() => Label("NotificationText") == peer.Name + " invites you to a table of " + Money(bet) && Shown("NotificationJoinButton")), "no invite shown");
 						Host.OnGame(() => Stage2D.I.GetChild<NotificationModule>()?.RemoveSelf());
 
 						Host.OnGame(() => UserPreferences.GameInvite = false);
@@ -617,13 +614,13 @@ namespace GinRummyExtra.Tests
 				Tap("SettingsButton");
 				Assert.True(Host.WaitFor(() => Shown("SettingsSound")), "no settings");
 				bool sound = Host.OnGame(() => UserPreferences.SoundEffect), invites = Host.OnGame(() => UserPreferences.GameInvite);
-				Assert.Equal("Sound " + (sound ? "on" : "off"), Host.OnGame(() => Text("SettingsSound")));
+				Assert.Equal("Sound " + (sound ? "on" : "off"), Host.OnGame(() => Label("SettingsSound")));
 				Tap("SettingsSound");
 				Tap("SettingsGameInvite");
-				Assert.True(Host.WaitFor(() => Text("SettingsSound") == "Sound " + (sound ? "off" : "on") && Text("SettingsGameInvite") == "Game invites " + (invites ? "off" : "on")), "the flags did not change");
+				Assert.True(Host.WaitFor(() => Label("SettingsSound") == "Sound " + (sound ? "off" : "on") && Label("SettingsGameInvite") == "Game invites " + (invites ? "off" : "on")), "the flags did not change");
 				int flags = Host.OnGame(() => (UserPreferences.SoundEffect ? UserPreferences.FLAG_SOUND : 0) | (UserPreferences.GameInvite ? UserPreferences.FLAG_GAME_INVITE : 0));
 				Assert.Equal(flags, int.Parse(StoredFlags()) & (UserPreferences.FLAG_SOUND | UserPreferences.FLAG_GAME_INVITE));
-				Assert.Equal(GameInfo.Name + " " + GameInfo.Version + " (" + GameInfo.Build + ") " + GameInfo.Package, Host.OnGame(() => Text("SettingsGameInfo")));
+				Assert.Equal(GameInfo.Name + " " + GameInfo.Version + " (" + GameInfo.Build + ") " + GameInfo.Package, Host.OnGame(() => Label("SettingsGameInfo")));
 				Tap("SettingsSound");
 				Tap("SettingsGameInvite");
 				Assert.True(Host.WaitFor(() => UserPreferences.SoundEffect == sound && UserPreferences.GameInvite == invites), "the flags did not change back");
@@ -645,7 +642,7 @@ namespace GinRummyExtra.Tests
 				Type("alice.example.com");
 				Tap("ContactMessage");
 				Type("The cards are too small");
-				Assert.True(Host.WaitFor(() => Text("ContactMail") == "E-mail alice.example.com" && Text("ContactMessage") == "Message The cards are too small"));
+				Assert.True(Host.WaitFor(() => Label("ContactMail") == "E-mail alice.example.com" && Label("ContactMessage") == "Message The cards are too small"));
 				Tap("ContactSendButton");
 				Assert.True(Host.WaitFor(() => Shown("ContactInvalid")), "the e-mail was not refused");
 				Thread.Sleep(300);

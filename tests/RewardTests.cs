@@ -34,10 +34,8 @@ namespace GinRummyExtra.Tests
 			});
 		}
 
-		// on the game thread (in Host.WaitFor), and from the test; Shown here is the sprite's own Visible only, unlike App.Shown
-		static string Text(string name) => Label(name);
+		// on the game thread (in Host.WaitFor), and from the test: the sprite's own Visible only, unlike App.Shown
 		static bool Shown(string name) => Stage2D.I.GetChildByNameRecursive(name)?.Visible == true;
-		static string TextNow(string name) => Host.OnGame(() => Text(name));
 		static bool ShownNow(string name) => Host.OnGame(() => Shown(name));
 		static string Money(long money) => velleza.util.Format.moneyFormat(money);
 
@@ -52,13 +50,13 @@ namespace GinRummyExtra.Tests
 
 		static void Notified(string text)
 		{
-			Assert.True(Host.WaitFor(() => Text("NotificationText") == text), "no notification " + text + " but " + TextNow("NotificationText"));
+			Assert.True(Host.WaitFor(() => Label("NotificationText") == text), "no notification " + text + " but " + Text("NotificationText"));
 		}
 
 		static void CoinsShow(long coins)
 		{
 			string amount = "+" + Money(coins);
-			Assert.True(Host.WaitFor(() => Text("CoinsAmount") == amount), "no coins update");
+			Assert.True(Host.WaitFor(() => Label("CoinsAmount") == amount), "no coins update");
 			Assert.True(Host.WaitFor(() => Stage2D.I.GetChild<gin.ui.Coins>() == null), "the coins update stayed");
 		}
 
@@ -83,19 +81,19 @@ namespace GinRummyExtra.Tests
 			App.LoginAsGuest();
 			long money = OnServer(() => me.Money);
 			var steps = OnServer(() => App.Server.TimedBonuses[0].Steps);
-			Assert.StartsWith("Next bonus in 00:00:0", TextNow("BonusLabel"));
+			Assert.StartsWith("Next bonus in 00:00:0", Text("BonusLabel"));
 
 			Tap("BonusClaimButton");
 			Assert.True(Host.WaitFor(() => Shown("BonusError")), "no refusal shown");
 			Assert.Equal(money, OnServer(() => me.Money));
 
-			Assert.True(Host.WaitFor(() => Text("BonusLabel") == "Bonus ready: " + Money(steps[0].Money), 8000), "not ready: " + TextNow("BonusLabel"));
+			Assert.True(Host.WaitFor(() => Label("BonusLabel") == "Bonus ready: " + Money(steps[0].Money), 8000), "not ready: " + Text("BonusLabel"));
 			Tap("BonusClaimButton");
 			Notified("You won " + velleza.util.Format.numberFormatRound(steps[0].Money));
 			Assert.Equal(money + steps[0].Money, OnServer(() => me.Money));
-			Assert.True(Host.WaitFor(() => Text("Money") == Money(money + steps[0].Money)));
+			Assert.True(Host.WaitFor(() => Label("Money") == Money(money + steps[0].Money)));
 			Assert.Equal(1, OnServer(() => me.Bonuses["hourly"].Step));
-			Assert.Matches("Next bonus in 00:0(4:5\\d|5:00)", TextNow("BonusLabel"));
+			Assert.Matches("Next bonus in 00:0(4:5\\d|5:00)", Text("BonusLabel"));
 			Assert.False(ShownNow("BonusError"), Host.Screen());
 			LogoutWith(me, money);
 		}
@@ -165,7 +163,7 @@ namespace GinRummyExtra.Tests
 			Tap("DailyBonusButton");
 			Assert.True(Host.WaitFor(() => Shown("DailyBonusClaimButton")), "no daily bonus");
 			Assert.Equal(week.Select((m, i) => "Day " + (i + 1) + ": " + Money(m)), Rows("DailyBonus", "Container"));
-			Assert.Equal("Collect " + Money(week[2]), TextNow("DailyBonusClaimButton"));
+			Assert.Equal("Collect " + Money(week[2]), Text("DailyBonusClaimButton"));
 			Tap("DailyBonusClaimButton");
 			Notified("You won " + velleza.util.Format.numberFormatRound(week[2]));
 			Assert.Equal((money + week[2], Today, 3), OnServer(() => (me.Money, me.DailyClaimedDay, me.DailyStreak)));
@@ -188,7 +186,7 @@ namespace GinRummyExtra.Tests
 			App.LoginAsGuest();
 			long money = OnServer(() => me.Money);
 			var missions = OnServer(() => App.Server.Missions.ToList());
-			Assert.True(Host.WaitFor(() => Text("MissionsButton") == "Missions (1)"), "no missions");
+			Assert.True(Host.WaitFor(() => Label("MissionsButton") == "Missions (1)"), "no missions");
 
 			Tap("MissionsButton");
 			Assert.True(Host.WaitFor(() => Stage2D.I.GetChildByNameRecursive("Events") != null));
@@ -198,7 +196,7 @@ namespace GinRummyExtra.Tests
 			Assert.StartsWith("Player: Play 3 games  0/3  " + Money(missions[1].Money), rows[1]);
 			Tap("EventClaimButton");
 			Notified("You won " + velleza.util.Format.numberFormatRound(missions[0].Money));
-			Assert.True(Host.WaitFor(() => Text("MissionsButton") == "Missions (0)"), "the count did not follow");
+			Assert.True(Host.WaitFor(() => Label("MissionsButton") == "Missions (0)"), "the count did not follow");
 			Assert.Equal(money + missions[0].Money, OnServer(() => me.Money));
 
 			// the row is as it was opened: claiming it again is refused
@@ -215,8 +213,8 @@ namespace GinRummyExtra.Tests
 		static string OpenLeague()
 		{
 			Tap("LeagueButton");
-			Assert.True(Host.WaitFor(() => !string.IsNullOrEmpty(Text("LeagueState"))), "no league state");
-			return TextNow("LeagueState");
+			Assert.True(Host.WaitFor(() => !string.IsNullOrEmpty(Label("LeagueState"))), "no league state");
+			return Text("LeagueState");
 		}
 
 		[Fact]
@@ -239,7 +237,7 @@ namespace GinRummyExtra.Tests
 				Assert.Equal(group, rows.Count);
 				Assert.Equal("1. " + rival.Name + "  300", rows[0]);
 				Assert.Equal("2. " + me.Name + "  100", rows[1]);
-				Assert.Matches("\\d\\d:\\d\\d:\\d\\d$", TextNow("LeagueRemaining"));
+				Assert.Matches("\\d\\d:\\d\\d:\\d\\d$", Text("LeagueRemaining"));
 
 				Tap("LeagueInfoButton");
 				Assert.True(Host.WaitFor(() => Stage2D.I.GetChildByNameRecursive("DivisionContainer")?.FirstChild != null), "no leagues");
@@ -269,7 +267,7 @@ namespace GinRummyExtra.Tests
 
 				OnServer(() => { App.Server.LeagueMinGames = 0; App.Server.LeagueEnd = StandInServer.Now() - 10; me.League = 1; });
 				Assert.Equal("The season has ended", OpenLeague());
-				Assert.Matches("^00:5\\d:\\d\\d$", TextNow("LeagueRemaining"));
+				Assert.Matches("^00:5\\d:\\d\\d$", Text("LeagueRemaining"));
 				Close("LeagueCloseButton", "League");
 
 				// past the restart: the next season, me promoted from the top of my group
@@ -431,7 +429,7 @@ namespace GinRummyExtra.Tests
 		{
 			long id = App.LoginAsGuest();
 			int online = OnServer(() => App.Server.Players.Values.Count(p => p.Online && p.Lobby != null));
-			Assert.Equal(online + " players online", TextNow("OnlineCount"));
+			Assert.Equal(online + " players online", Text("OnlineCount"));
 			App.Logout();
 		}
 
@@ -457,7 +455,7 @@ namespace GinRummyExtra.Tests
 			App.LoginAsGuest();
 			long money = OnServer(() => me.Money);
 			long step = OnServer(() => App.Server.TimedBonuses[0].Steps[0].Money);
-			Assert.True(Host.WaitFor(() => Text("BonusLabel") == "Bonus ready: " + Money(step)), "not ready");
+			Assert.True(Host.WaitFor(() => Label("BonusLabel") == "Bonus ready: " + Money(step)), "not ready");
 			Tap("BonusAdButton");
 			Assert.False(Host.WaitFor(() => OnServer(() => me.Money) != money, 1000), "paid without a video");
 
