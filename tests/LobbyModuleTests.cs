@@ -246,38 +246,41 @@ namespace GinRummyExtra.Tests
 		[Fact]
 		public void TheLeaderboardShowsItsThreeTabsWithPodiumAndRowsAndOpensAProfile()
 		{
-			App.LoginAsGuest();
+			long me = App.LoginAsGuest(), money = Server(me).Money;
 			try
 			{
-				using (var p1 = new Peer("p5-leader-1")) using (var p2 = new Peer("p5-leader-2")) using (var p3 = new Peer("p5-leader-3"))
+				// the server's bots, players from its start, are the richest; I am the richest of today's players
+				Player[] bots = OnServer(() => App.Server.Players.Values.Where(p => p.IsBot).Take(3).ToArray());
+				Player p1 = bots[0], p2 = bots[1], p3 = bots[2];
+				lock (App.Server.Sync)
 				{
-					var peers = new[] { p1, p2, p3 };
-					lock (App.Server.Sync)
-						for (int i = 0; i < 3; i++)
-						{
-							App.Server.Players[peers[i].Id].Money = 3000000 - i * 1000000;
-							App.Server.Players[peers[i].Id].Xp = 100000 + i * 100000;
-						}
-					int rows = OnServer(() => Math.Min(App.Server.Players.Count, App.Server.LeaderboardSize)) - 3;
-					string Podium(Peer p) => "  " + Money(Server(p.Id).Money) + "  Level " + Server(p.Id).Level + "  XP " + Server(p.Id).Xp;
-					Tap("LeaderBoardButton");
-					Assert.True(Host.WaitFor(() => Label("LeaderBoardFirst")?.StartsWith("1. " + p1.Name) == true), "no leaderboard");
-					Assert.Equal(new[] { "1. " + p1.Name + Podium(p1), "2. " + p2.Name + Podium(p2), "3. " + p3.Name + Podium(p3) }, Host.OnGame(() => new[] { Label("LeaderBoardFirst"), Label("LeaderBoardSecond"), Label("LeaderBoardThird") }));
-					Assert.Equal(rows, Host.OnGame(() => Labels(Named("LeaderBoard").GetChildByNameRecursive("Container")).Count));
-					Assert.StartsWith("4. ", Host.OnGame(() => Labels(Named("LeaderBoard").GetChildByNameRecursive("Container")).First().Text));
-
-					Tap("LeaderBoardDailyTab");
-					Assert.True(Host.WaitFor(() => Label("LeaderBoardDailyTab") == "[Today]" && Label("LeaderBoardGeneralTab") == "General"), "no daily tab");
-					Assert.Equal("1. " + p1.Name + Podium(p1), Host.OnGame(() => Label("LeaderBoardFirst")));
-					Tap("LeaderBoardXpTab");
-					Assert.True(Host.WaitFor(() => Label("LeaderBoardXpTab") == "[Experience]"), "no experience tab");
-					Assert.Equal(new[] { "1. " + p3.Name + Podium(p3), "2. " + p2.Name + Podium(p2), "3. " + p1.Name + Podium(p1) }, Host.OnGame(() => new[] { Label("LeaderBoardFirst"), Label("LeaderBoardSecond"), Label("LeaderBoardThird") }));
-
-					Tap("LeaderBoardFirst");
-					Assert.True(Host.WaitFor(() => Label("ProfileNick") == p3.Name), "no profile from the podium");
+					for (int i = 0; i < 3; i++)
+					{
+						bots[i].Money = 30000000 - i * 10000000;
+						bots[i].Xp = 100000 + i * 100000;
+					}
+					App.Server.Players[me].Money = 5000000;
 				}
+				int rows = OnServer(() => Math.Min(App.Server.Players.Count, App.Server.LeaderboardSize)) - 3;
+				string Podium(Player p) => p.Name + "  " + Money(Server(p.Id).Money) + "  Level " + Server(p.Id).Level + "  XP " + Server(p.Id).Xp;
+				Tap("LeaderBoardButton");
+				Assert.True(Host.WaitFor(() => Label("LeaderBoardFirst")?.StartsWith("1. " + p1.Name) == true), "no leaderboard");
+				Assert.Equal(new[] { "1. " + Podium(p1), "2. " + Podium(p2), "3. " + Podium(p3) }, Host.OnGame(() => new[] { Label("LeaderBoardFirst"), Label("LeaderBoardSecond"), Label("LeaderBoardThird") }));
+				Assert.Equal(rows, Host.OnGame(() => Labels(Named("LeaderBoard").GetChildByNameRecursive("Container")).Count));
+				Assert.StartsWith("4. ", Host.OnGame(() => Labels(Named("LeaderBoard").GetChildByNameRecursive("Container")).First().Text));
+
+				// today's players first
+				Tap("LeaderBoardDailyTab");
+				Assert.True(Host.WaitFor(() => Label("LeaderBoardDailyTab") == "[Today]" && Label("LeaderBoardGeneralTab") == "General"), "no daily tab");
+				Assert.Equal("1. " + Podium(Server(me)), Host.OnGame(() => Label("LeaderBoardFirst")));
+				Tap("LeaderBoardXpTab");
+				Assert.True(Host.WaitFor(() => Label("LeaderBoardXpTab") == "[Experience]"), "no experience tab");
+				Assert.Equal(new[] { "1. " + Podium(p3), "2. " + Podium(p2), "3. " + Podium(p1) }, Host.OnGame(() => new[] { Label("LeaderBoardFirst"), Label("LeaderBoardSecond"), Label("LeaderBoardThird") }));
+
+				Tap("LeaderBoardFirst");
+				Assert.True(Host.WaitFor(() => Label("ProfileNick") == p3.Name), "no profile from the podium");
 			}
-			finally { Leave(); }
+			finally { OnServer(() => Server(me).Money = money); Leave(); }
 		}
 
 		static string FriendCount() => Host.OnGame(() => Label("SocialFriendCount"));

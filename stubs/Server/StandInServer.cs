@@ -73,6 +73,7 @@ namespace StandIn
 
         public void Start(int httpPort = 0, int gamePort = 0)
         {
+            for (int i = 0; i < Bots; i++) NewBot();
             game = new TcpListener(IPAddress.Loopback, gamePort);
             game.Start();
             GamePort = ((IPEndPoint)game.LocalEndpoint).Port;

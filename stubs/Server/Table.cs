@@ -43,6 +43,7 @@ namespace StandIn
 
     public partial class StandInServer
     {
+        public int Bots = 3;            // the bots that are players from the start
         public int BotDelay = 1000;     // ms before a bot takes the empty seat
         public int StartTime = 10000;   // ms before the game starts when not everyone is ready
         public int DealTime = 9000;     // ms the client's deal animation takes, added to the first turn
@@ -173,10 +174,17 @@ namespace StandIn
             if (player.IsBot) Ready(player);
         }
 
-        void AddBot(Table table)
+        Player NewBot()
         {
             Player bot = NewPlayer("Bot");
             bot.IsBot = true;
+            return bot;
+        }
+
+        // a bot of the server's that sits nowhere, else a new one
+        void AddBot(Table table)
+        {
+            Player bot = Players.Values.FirstOrDefault(p => p.IsBot && p.Table == null) ?? NewBot();
             bot.Lobby = table.Lobby;
             Sit(bot, table, table.Seat(0) == null ? 0 : 1);
         }

@@ -96,7 +96,7 @@ namespace Calrario.Module
         {
             OnLoading?.Invoke(this);
             LeaderBoardModel = await model.LeaderBoardModel.Refresh();
-            if (LeaderBoardModel == null || LeaderBoardModel.Daily == null || LeaderBoardModel.General == null || LeaderBoardModel.Xp == null || LeaderBoardModel.General.Count < 3)
+            if (LeaderBoardModel == null || LeaderBoardModel.Daily == null || LeaderBoardModel.General == null || LeaderBoardModel.Xp == null || LeaderBoardModel.General.Count == 0)
             {
                 OnError?.Invoke(this);
                 return;
