@@ -64,7 +64,7 @@ namespace Calrario.Module
                     Analytics.Singleton.TrackLogin("test_Login_Facebook", status);
                 else if (type == LoginType.AppleSignIn)
                     Analytics.Singleton.TrackLogin("test_Login_Apple", status);
-            }, FBPermissions?.Split(",", StringSplitOptions.None));
+            }, FBPermissions.Split(",", StringSplitOptions.None));
         }
         
         public void GuestLogin() {
