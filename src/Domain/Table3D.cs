@@ -65,7 +65,7 @@ namespace gin
 		{
 			set
 			{
-				if (TableMesh != null && TableMesh.parts != null && TableMesh.parts.Length>0)
+				if (TableMesh != null && TableMesh.parts != null && TableMesh.parts.Count>0)
 				{
 					var material = TableMesh.parts[0].material;
 					if (material.texture != null)

@@ -9,9 +9,15 @@ namespace velleza
 		public int count;
 	}
 
+	// a list of parts: Table3D reads its Count, Container3D its Length
+	public class MeshParts : List<MeshPart>
+	{
+		public int Length => Count;
+	}
+
 	public class Mesh3D
 	{
-		public MeshPart[] parts;
+		public MeshParts parts;
 		public VertexBuffer3D vertexBuffer;
 		public GPUIndexBuffer indexBuffer;
 
@@ -29,11 +35,11 @@ namespace velleza
 
 			var p = data.ToList<Dynamic>("parts");
 			var indices = new List<object>();
-			parts = new MeshPart[p.Count];
-			for (int i = 0; i < parts.Length; i++)
+			parts = new MeshParts();
+			for (int i = 0; i < p.Count; i++)
 			{
 				var list = p[i].ToList<object>("indices");
-				parts[i] = new MeshPart { material = new Material(), offset = indices.Count, count = list.Count };
+				parts.Add(new MeshPart { material = new Material(), offset = indices.Count, count = list.Count });
 				indices.AddRange(list);
 			}
 			indexBuffer = new GPUIndexBuffer(indices.Count, false);
