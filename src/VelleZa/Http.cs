@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Net.Http;
@@ -17,15 +16,10 @@ namespace velleza.net
 				object result = null;
 				try {
 					if (url.StartsWith("//")) url = "http:" + url;
-					var fields = @params == null ? new KeyValuePair<string, string>[0] : @params.Where(p => p.Value != null)
-						.Select(p => new KeyValuePair<string, string>(p.Key, Convert.ToString(p.Value, CultureInfo.InvariantCulture))).ToArray();
-					HttpResponseMessage response;
-					if (post) {
-						response = await _client.PostAsync(url, new FormUrlEncodedContent(fields));
-					} else {
-						if (fields.Length > 0) url += (url.Contains("?") ? "&" : "?") + string.Join("&", fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value)));
-						response = await _client.GetAsync(url);
-					}
+					string query = @params == null ? "" : string.Join("&", @params.Where(p => p.Value != null)
+						.Select(p => Uri.EscapeDataString(p.Key) + "=" + Uri.EscapeDataString(Convert.ToString(p.Value, CultureInfo.InvariantCulture))));
+					if (query != "") url += (url.Contains("?") ? "&" : "?") + query;
+					var response = await _client.GetAsync(url);
 					response.EnsureSuccessStatusCode();
 					if (typeof(T) == typeof(byte[])) result = await response.Content.ReadAsByteArrayAsync();
 					else result = await response.Content.ReadAsStringAsync();

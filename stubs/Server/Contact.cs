@@ -1,6 +1,5 @@
-// The stand-in game server (part): the contact form (HTTP contact), kept with the sender's address when it is one.
+// The stand-in game server (part): the contact form (HTTP contact), kept with the sender's address.
 using System.Collections.Generic;
-using System.Text.RegularExpressions;
 using velleza;
 
 namespace StandIn
@@ -12,9 +11,8 @@ namespace StandIn
         [Api("contact")]
         object Contact(Player player, Dynamic args)
         {
-            string email = args.ToString("email") ?? "";
-            if (player == null || !Regex.IsMatch(email, "^[^@\\s]+@[^@\\s]+$")) return Success(false);
-            ContactMessages.Add(new Dynamic { { "player", player.Id }, { "email", email }, { "msg", args.ToString("msg") }, { "subject", args.ToString("s") }, { "p", args.ToInt("p") } });
+            if (player == null) return Success(false);
+            ContactMessages.Add(new Dynamic { { "player", player.Id }, { "email", args.ToString("email") }, { "msg", args.ToString("msg") }, { "subject", args.ToString("s") }, { "p", args.ToInt("p") } });
             return Success(true);
         }
     }
