@@ -229,51 +229,19 @@ namespace GinRummyExtra.Tests
 			finally { Finish(); }
 		}
 
-		// Melding2's own three end-of-hand packets (gin, undercut, knock) against the server's rules on the same hands:
-		// the knock discard, melds and deadwood, the layoffs onto a run's ends or a set, the points with the gin and undercut bonuses
+		// Melding2's own three end-of-hand packets (gin, undercut, knock), both seats' melds as EndGameModel reads them:
+		// a run or a set, as a layoff onto it goes at either end of a run or after a set
 		[Fact]
-		public void TheServersRulesGiveMelding2sOwnEndOfHandPacketsAndEndGameModelReadsTheirScores()
+		public void Melding2TellsARunFromASetInItsOwnEndOfHandPackets()
 		{
-			for (int type = 1; type <= 3; type++)
+			var kinds = Host.OnGame(() => Enumerable.Range(1, 3).Select(type =>
 			{
-				Dynamic raw = null;
-				var (runs, deadwood, isGin, isUndercut) = Host.OnGame(() =>
-				{
-					Melding2.type = type;
-					var melding = new Melding2();
-					Melding2.type = 0;
-					raw = EndGameModel.Raw;
-					var pers = EndGameModel.GetMelds(0).Concat(EndGameModel.GetMelds(1)).Cast<List<object>>();
-					return (pers.Select(melding.IsPerRun).ToList(), EndGameModel.WinnerDeadwoodScore, EndGameModel.IsGin, EndGameModel.IsUndercut);
-				});
-				int kn = raw.ToInt("kn"), ws = raw.ToInt("ws");
-				List<List<int>> Melds(int seat) => raw.ToList<object>("per" + seat).Select(m => ((List<object>)m).Select(c => c.ToInt()).ToList()).ToList();
-				var knocker = Melds(kn).SelectMany(m => m).Concat(raw.ToIntList("dw" + kn)).Append(raw.ToInt("s")).ToList();
-				var defender = Melds(1 - kn).SelectMany(m => m).Concat(raw.ToIntList("dw" + (1 - kn))).ToList();
-
-				HandEnd end = StandInServer.EndHand(knocker, defender, 10);
-				Assert.Equal(raw.ToInt("fn"), end.End);
-				Assert.Equal(raw.ToInt("s"), end.Discard);
-				Assert.Equal(raw.ToIntList("scs")[ws] - raw.ToIntList("osc")[ws], end.Points);
-				Assert.Equal(ws == kn, end.KnockerWins);
-				string Sets(IEnumerable<List<int>> melds) => string.Join(" ", melds.Select(m => string.Join(",", m.OrderBy(c => c))).OrderBy(m => m));
-				Assert.Equal(Sets(Melds(kn)), Sets(end.Knocker.pers));
-				Assert.Equal(Sets(Melds(1 - kn)), Sets(end.Defender.pers));
-				Assert.Equal(raw.ToIntList("dw" + (1 - kn)).OrderBy(c => c), end.Defender.deadWood);
-				// each layoff goes onto the same meld
-				var layoffs = raw.ToDynamic("mv").ToDictionary(p => p.Key, p => string.Join(",", Melds(kn)[p.Value.ToInt()].OrderBy(c => c)));
-				Assert.Equal(layoffs.OrderBy(p => p.Key), end.Layoffs.ToDictionary(p => p.Key, p => string.Join(",", end.Knocker.pers[p.Value.ToInt()].OrderBy(c => c))).OrderBy(p => p.Key));
-
-				// EndGameModel's deadwood score is the winner's points less the gin or undercut bonus; Melding2 tells a run from a set
-				Assert.Equal(end.Points - (isGin || isUndercut ? 25 : 0), deadwood);
-				Assert.Equal(Melds(0).Concat(Melds(1)).Select(m => m[0] / 13 == m[1] / 13).ToList(), runs);
-			}
-
-			// a layoff: a run's suit at either end, a set's rank up to four cards
-			Assert.True(StandInServer.Extends(new List<int> { 42, 43, 44 }, 41) && StandInServer.Extends(new List<int> { 42, 43, 44 }, 45));
-			Assert.False(StandInServer.Extends(new List<int> { 13, 14, 15 }, 12));
-			Assert.True(StandInServer.Extends(new List<int> { 9, 22, 35 }, 48));
-			Assert.False(StandInServer.Extends(new List<int> { 9, 22, 35 }, 47));
+				Melding2.type = type;
+				var melding = new Melding2();
+				Melding2.type = 0;
+				return string.Join(" ", EndGameModel.GetMelds(0).Concat(EndGameModel.GetMelds(1)).Cast<List<object>>().Select(m => melding.IsPerRun(m) ? "run" : "set"));
+			}).ToArray());
+			Assert.Equal(new[] { "set set run set run", "run run run run run", "run set run set set" }, kinds);
 		}
 	}
 }

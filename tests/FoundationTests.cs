@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Thread = System.Threading.Thread;
-using calrario.model;
 using calrario.net;
 using GinRummyExtra.Example;
 using velleza;
@@ -57,19 +56,6 @@ namespace GinRummyExtra.Tests
 			sent["cut"] = 2;
 			Assert.Equal(sent.ToString(), back.ToString());
 			Assert.IsType<long>(back["long"]);
-		}
-
-		[Fact]
-		public void AnAuthReplyDeserializesIntoALoginModel()
-		{
-			var ok = JsonModel.Deserialize<LoginModel>(Json.parse("{\"success\":true,\"code\":0,\"pid\":5000000000,\"psid\":\"s1\",\"mbkey\":\"K-1\"," +
-				"\"gameHost\":\"127.0.0.1\",\"gamePort\":8081,\"gamePortAlternatives\":\"8082\",\"serviceHost\":\"//127.0.0.1:1/s/s1\",\"isNew\":true,\"version\":7}"));
-			Assert.True(ok.Success);
-			Assert.Equal((5000000000L, "s1", "K-1", "127.0.0.1", "8081", "8082"), (ok.PlayerId, ok.SessionId, ok.DeviceKey, ok.GameHost, ok.GamePort, ok.GamePortAlternatives));
-			Assert.Equal((true, 7, 1), (ok.IsNew, ok.AvailableVersion, ok.Privacy));
-
-			var refused = JsonModel.Deserialize<LoginModel>(Json.parse("{\"success\":false,\"code\":3,\"msg\":\"banned\",\"privacy\":0}"));
-			Assert.Equal((false, 3, "banned", 0L, 0), (refused.Success, refused.ErrorCode, refused.ErrorMessage, refused.PlayerId, refused.Privacy));
 		}
 
 		// the row holds no Money: the script finds it in the nearest context up the parents

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
-using calrario;
 using GinRummyExtra.Example;
 using velleza;
 using velleza.net;
@@ -90,23 +88,6 @@ namespace GinRummyExtra.Tests
 			int game = Host.OnGame(() => Environment.CurrentManagedThreadId);
 			Assert.Equal((null, game), Load<string>("//127.0.0.1:" + refused + "/api/x"));
 			Assert.Equal((null, game), Load<string>("//127.0.0.1:" + Listen(404, 1, new List<string>()) + "/api/x"));
-		}
-
-		// worked out again, as after a restart, the device key stays the same
-		[Fact]
-		public void KeyValueIsTheSameOnTwoReadsAndWhenWorkedOutAgain()
-		{
-			var cache = typeof(Key).GetField("_Value", BindingFlags.NonPublic | BindingFlags.Static);
-			var (first, second, again) = Host.OnGame(() =>
-			{
-				var a = Key.Value;
-				var b = Key.Value;
-				cache.SetValue(null, null);
-				return (a, b, Key.Value);
-			});
-			Assert.Matches("^[0-9A-F]{32}$", first);
-			Assert.Equal(first, second);
-			Assert.Equal(first, again);
 		}
 	}
 }

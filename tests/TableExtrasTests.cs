@@ -96,7 +96,7 @@ namespace GinRummyExtra.Tests
 		}
 
 		[Fact]
-		public void AcceptingAnInviteSeatsMeAtTheInvitersTable()
+		public void NoInviteIsShownWithInvitesOffAndAcceptingOneSeatsMeAtTheInvitersTable()
 		{
 			try
 			{
@@ -105,7 +105,14 @@ namespace GinRummyExtra.Tests
 					long me = App.LoginAsGuest();
 					peer.Send(new Dynamic { { "c", GameNetwork.GET }, { "target", "*" } });
 					Assert.True(SpinWait.SpinUntil(() => OnServer(() => App.Server.Players[peer.Id].Table?.Players.Count == 2), 5000), "the peer's bot did not sit");
-					peer.Send(new Dynamic { { "c", GameNetwork.UPDATE }, { "t", GameNetwork.TARGET_INVITE }, { "player", me } });
+					var invite = new Dynamic { { "c", GameNetwork.UPDATE }, { "t", GameNetwork.TARGET_INVITE }, { "player", me } };
+					// with invites off in the settings none is shown
+					Host.OnGame(() => UserPreferences.GameInvite = false);
+					peer.Send(invite);
+					Thread.Sleep(500);
+					Assert.Null(Host.OnGame(() => Stage2D.I.GetChild<NotificationModule>()));
+					Host.OnGame(() => UserPreferences.GameInvite = true);
+					peer.Send(invite);
 					Assert.True(Host.WaitFor(() => Label("NotificationText")?.StartsWith(peer.Name + " invites you") == true), "no invite shown");
 					Tap("NotificationJoinButton");
 					Assert.True(Host.WaitFor(() => Scene != null && Opponent() == peer.Name), "not at the peer's table");
@@ -113,7 +120,7 @@ namespace GinRummyExtra.Tests
 					Assert.Equal(2, OnServer(() => App.Server.Players[me].Table.Players.Count(p => !p.IsBot)));
 				}
 			}
-			finally { Finish(); }
+			finally { Host.OnGame(() => UserPreferences.GameInvite = true); Finish(); }
 		}
 
 		[Fact]
