@@ -1,4 +1,5 @@
-// Stands in for Xamarin.Facebook (Facebook Android SDK): login hands back an access token for the permissions asked, the Graph answers no friends, events and dialogs are taken and kept nowhere.
+// Stands in for Xamarin.Facebook (Facebook Android SDK): login hands back an access token for the permissions asked, a new token each time, naming
+// the device's one Facebook user (kept in the app's data): "<user id>.<random>"; the Graph answers no friends, events and dialogs are taken and kept nowhere.
 using System;
 using System.Collections.Generic;
 using Android.App;
@@ -37,8 +38,8 @@ namespace Xamarin.Facebook
 	{
 		internal AccessToken()
 		{
-			Token = "EAA" + Guid.NewGuid().ToString("N");
-			UserId = (100000000000000L + Random.Shared.NextInt64(900000000000000L)).ToString();
+			UserId = Android.Content.Context.Kept("facebook_user", () => (100000000000000L + Random.Shared.NextInt64(900000000000000L)).ToString());
+			Token = UserId + "." + Guid.NewGuid().ToString("N");
 		}
 
 		public static AccessToken CurrentAccessToken { get; internal set; }

@@ -63,12 +63,18 @@ namespace GinRummyExtra.Tests
 			App.Logout();
 		}
 
-		[Fact]
-		public void AFacebookPlayerKilledByTheServerReconnectsWithoutANewToken()
+		// from the login scene, the Facebook login as its button does, until the lobby shows; the player's id
+		static long FacebookLogin()
 		{
 			Host.OnGame(() => ((Calrario.Module.AuthModule)Stage2D.I.GetChildByNameRecursive("AuthModule")).FacebookLogin());
 			Assert.True(Host.WaitFor(() => Scene2D.currentScene is gin.LobbyScene && GlobalModel.myNick != null, 20000), "the lobby did not show");
-			long id = Host.OnGame(() => GlobalModel.myId);
+			return Host.OnGame(() => GlobalModel.myId);
+		}
+
+		[Fact]
+		public void AFacebookPlayerKilledByTheServerReconnectsWithoutANewToken()
+		{
+			long id = FacebookLogin();
 			App.Server.Kill(id);
 			Assert.True(Host.WaitFor(() => Stage2D.I.GetChild<Connection>()?.Type.Value.ToInt() == (int)LoginError.NetworkKilled), "no dialog");
 			// a button takes no touch while it animates in
@@ -76,6 +82,18 @@ namespace GinRummyExtra.Tests
 			App.Tap("ReconnectButton");
 			Assert.True(Host.WaitFor(() => Stage2D.I.GetChild<Connection>() == null && App.Online(id), 15000), "no reconnect: " + Dialog());
 			Assert.Equal(id, Host.OnGame(() => GlobalModel.myId));
+			App.Logout();
+		}
+
+		// each login has a new token, naming the device's one Facebook user
+		[Fact]
+		public void ASecondFacebookLoginAfterALogoutIsTheSamePlayer()
+		{
+			long id = FacebookLogin();
+			var shown = Host.OnGame(() => (GlobalModel.myNick, GlobalModel.myMoney));
+			App.Logout();
+			Assert.Equal(id, FacebookLogin());
+			Assert.Equal(shown, Host.OnGame(() => (GlobalModel.myNick, GlobalModel.myMoney)));
 			App.Logout();
 		}
 	}

@@ -79,6 +79,23 @@ namespace Android.Content
 		}
 
 		public ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => new SharedPreferences(Path.Combine(DataDir, "shared_prefs", name + ".xml"));
+
+		static readonly object kept = new object();
+
+		// a value the app's data folder keeps under the name, made the first time it is asked for
+		internal static string Kept(string name, Func<string> make)
+		{
+			lock (kept)
+			{
+				var path = Path.Combine(DataDir, name);
+				if (!File.Exists(path))
+				{
+					Directory.CreateDirectory(DataDir);
+					File.WriteAllText(path, make());
+				}
+				return File.ReadAllText(path);
+			}
+		}
 	}
 
 	public enum Bind { AutoCreate = 1 }

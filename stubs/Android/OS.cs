@@ -1,7 +1,6 @@
 // Stands in for Mono.Android's Android.OS, Android.Runtime, Android.Util, Android.Provider and Android.Net: the device's identity and small services.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Runtime.InteropServices;
 
 namespace Android.OS
@@ -97,22 +96,9 @@ namespace Android.Provider
 		public static class Secure
 		{
 			public const string AndroidId = "android_id";
-			static readonly object sync = new object();
 
-			public static string GetString(Android.Content.ContentResolver resolver, string name)
-			{
-				if (name != AndroidId) return null;
-				lock (sync)
-				{
-					var path = Path.Combine(Android.Content.Context.DataDir, AndroidId);
-					if (!File.Exists(path))
-					{
-						Directory.CreateDirectory(Android.Content.Context.DataDir);
-						File.WriteAllText(path, Convert.ToHexString(Guid.NewGuid().ToByteArray(), 0, 8).ToLowerInvariant());
-					}
-					return File.ReadAllText(path);
-				}
-			}
+			public static string GetString(Android.Content.ContentResolver resolver, string name) =>
+				name == AndroidId ? Android.Content.Context.Kept(AndroidId, () => Convert.ToHexString(Guid.NewGuid().ToByteArray(), 0, 8).ToLowerInvariant()) : null;
 		}
 	}
 }

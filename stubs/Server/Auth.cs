@@ -11,7 +11,7 @@ namespace StandIn
     public partial class StandInServer
     {
         public readonly Dictionary<string, Player> DeviceKeys = new Dictionary<string, Player>();
-        public readonly Dictionary<string, Player> FacebookTokens = new Dictionary<string, Player>();
+        public readonly Dictionary<string, Player> FacebookUsers = new Dictionary<string, Player>();
         public readonly Dictionary<string, Player> Sessions = new Dictionary<string, Player>();
         public readonly HashSet<string> BannedDevices = new HashSet<string>();
         public long StartMoney = 10000;
@@ -42,11 +42,12 @@ namespace StandIn
             string device = args.ToString("devicekey");
             string storedDevice = args.ToString("sdevicekey");
             string token = args.ToString("fbtoken");
+            string fbUser = token?.Split('.')[0];   // the Facebook user the token names
             Player player = null;
             if (type == LoginType.Facebook)
             {
                 // a reconnect logs in again without a token, under the session's serviceHost
-                if (!string.IsNullOrEmpty(token)) FacebookTokens.TryGetValue(token, out player);
+                if (!string.IsNullOrEmpty(token)) FacebookUsers.TryGetValue(fbUser, out player);
                 else if ((player = session) == null) return Refusal((int)LoginError.InvalidFbToken, "no facebook token");
             }
             else if (type == LoginType.AppleSignIn)
@@ -65,7 +66,7 @@ namespace StandIn
             if (isNew)
             {
                 player = NewPlayer(args.ToString("mbname"));
-                if (type == LoginType.Facebook) FacebookTokens[token] = player;
+                if (type == LoginType.Facebook) FacebookUsers[fbUser] = player;
             }
             if (type != LoginType.Facebook)
             {

@@ -39,7 +39,7 @@ namespace StandIn
             client.Send(new Dynamic { { "c", SocialNetwork.CMD_FRIENDLIST }, { "f", rows } });
         }
 
-        // the Graph friends ({id, name} rows); none of their Facebook ids is known here, as the stand-in has no Graph to ask whose a token is
+        // the Graph friends ({id, name} rows); the Graph stand-in answers none
         [Api("social/mergefbfriends")]
         object MergeFbFriends(Player player, Dynamic args)
         {
