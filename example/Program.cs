@@ -37,8 +37,8 @@ namespace GinRummyExtra.Example
 				var n = word.Skip(1).Select(w => float.Parse(w, CultureInfo.InvariantCulture)).ToArray();
 				switch (word[0])
 				{
-					case "tap": Host.Tap(n[0], n[1]); break;
-					case "drag": Host.Drag(n[0], n[1], n[2], n[3]); break;
+					case "tap" when n.Length >= 2: Host.Tap(n[0], n[1]); break;
+					case "drag" when n.Length >= 4: Host.Drag(n[0], n[1], n[2], n[3]); break;
 					case "back": Host.Back(); break;
 					case "pause": Host.Pause(); break;
 					case "resume": Host.Resume(); break;
