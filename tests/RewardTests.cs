@@ -448,7 +448,7 @@ namespace GinRummyExtra.Tests
 		}
 
 		[Fact]
-		public void TheStandInAdNetworkPlaysNothingSoOnlyACompletedVideoWouldClaimTwice()
+		public void TheVideoButtonPaysTheReadyBonusTwiceAndASecondTapBeforeTheNextIsRefused()
 		{
 			Player me = Device();
 			OnServer(() => me.Bonuses["hourly"] = new TimedBonus { Day = Today, ReadyAt = StandInServer.Now() - 1 });
@@ -457,11 +457,11 @@ namespace GinRummyExtra.Tests
 			long step = OnServer(() => App.Server.TimedBonuses[0].Steps[0].Money);
 			Assert.True(Host.WaitFor(() => Label("BonusLabel") == "Bonus ready: " + Money(step)), "not ready");
 			Tap("BonusAdButton");
-			Assert.False(Host.WaitFor(() => OnServer(() => me.Money) != money, 1000), "paid without a video");
-
-			// as an ad network would on a video watched to its end
-			Host.OnGame(() => { var ad = (AdModule)Stage2D.I.GetChildByNameRecursive("BonusAd"); ad.OnComplete(ad); });
 			Notified("You won " + velleza.util.Format.numberFormatRound(2 * step));
+			Assert.Equal(money + 2 * step, OnServer(() => me.Money));
+
+			Tap("BonusAdButton");
+			Assert.True(Host.WaitFor(() => Shown("BonusError")), "no refusal shown");
 			Assert.Equal(money + 2 * step, OnServer(() => me.Money));
 			LogoutWith(me, money);
 		}

@@ -6,6 +6,7 @@ using calrario;
 using calrario.model;
 using Calrario.model;
 using Microsoft.AppCenter.Crashes;
+using Ads;
 using event_property_t = System.Collections.Generic.Dictionary<string, string>;
 namespace Calrario.Module
 {
@@ -49,9 +50,16 @@ namespace Calrario.Module
         }
         public void ShowRewardedVideo(string adUnitId) {
             Analytics.Singleton.TrackAdClicked(_analyticsNamePrefix);
+            AdNetwork.ShowRewardedVideo(adUnitId, Answer);
         }
         public void LoadInterstitialVideo(string interstitialAdId) {
             Analytics.Singleton.TrackAdClicked(_analyticsNamePrefix);
+            AdNetwork.ShowInterstitial(interstitialAdId, Answer);
+        }
+        // the ad network's answers about the video shown
+        private void Answer(AdEvent e) {
+            Action<Sprite2D> callback = e == AdEvent.Ready ? OnReady : e == AdEvent.Completed ? OnComplete : e == AdEvent.Incomplete ? OnIncomplete : e == AdEvent.Dismissed ? OnDismiss : OnError;
+            callback?.Invoke(this);
         }
         private bool HasTrackAuthorization() {
             return true;
