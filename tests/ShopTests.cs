@@ -162,6 +162,38 @@ namespace GinRummyExtra.Tests
 		}
 
 		[Fact]
+		public void AStaleTransactionStoredAtStartIsClosedOnceAndThenForgotten()
+		{
+			long id = App.LoginAsGuest();
+			string sku = OnServer(() => App.Server.Products[0].Sku);
+			long money = OnServer(() => App.Server.Players[id].Money);
+			// a purchase left unfinished: the server started it, the app kept its id
+			long stale = OnServer(() => ((Dynamic)App.Server.Actions["payment/androidstartpay"](App.Server.Players[id], new Dynamic { { "product", sku } })).ToLong("transactionid"));
+			Host.OnGame(() => BuyModule.SaveTransactionId(sku, stale));
+			App.Logout();
+			int sent = 0;
+			App.Server.Log = line => { if (line.Contains("/api/payment/androidendpay")) System.Threading.Interlocked.Increment(ref sent); };
+			try
+			{
+				// two new starts of the app: BuyModule has not yet looked for pending purchases
+				var initialized = typeof(BuyModule).GetField("_initalized", BindingFlags.NonPublic | BindingFlags.Static);
+				initialized.SetValue(null, false);
+				App.LoginAsGuest();
+				Assert.True(Host.WaitFor(() => BuyModule.LoadTransactionId(sku) == 0), "the stale id stayed");
+				Assert.Equal((1, "cancelled", money), OnServer(() => (sent, App.Server.Transactions[stale].State, App.Server.Players[id].Money)));
+				App.Logout();
+				initialized.SetValue(null, false);
+				App.LoginAsGuest();
+				Assert.False(Host.WaitFor(() => sent > 1, 2000), "sent again");
+			}
+			finally
+			{
+				App.Server.Log = null;
+			}
+			App.Logout();
+		}
+
+		[Fact]
 		public void OffersAutoShowAtTheirIntervalAndOpenWithTheirPrice()
 		{
 			var later = new Offer { Id = 2, Interval = 4000, Product = new Product { Id = 102, Sku = "offer_later", Chips = 50000, Price = 1.99 } };

@@ -71,7 +71,8 @@ namespace StandIn
             return new Dynamic { { "success", true }, { "transactionid", transaction.Id } };
         }
 
-        // completed only for a receipt signed as the billing stand-in signs; its coins once per purchase token
+        // completed for a receipt signed as the billing stand-in signs, its coins once per purchase token; and for an error code
+        // (1 cancelled, 2 stale) on this player's own unfinished transaction, which it closes with nothing credited
         [Api("payment/androidendpay")]
         object EndPay(Player player, Dynamic args)
         {
@@ -83,7 +84,7 @@ namespace StandIn
                 || data.ToInt("purchaseState") != 0 || player == null)
             {
                 if (transaction != null) transaction.State = "cancelled";
-                return new Dynamic { { "chip", 0 }, { "verified", false }, { "completed", false } };
+                return new Dynamic { { "chip", 0 }, { "verified", false }, { "completed", transaction != null && args.ToInt("errorcode") != 0 } };
             }
             Product product = ProductBySku(data.ToString("productId"));
             if (product == null) return new Dynamic { { "chip", 0 }, { "verified", true }, { "completed", false } };
