@@ -306,12 +306,12 @@ namespace GinRummyExtra.Tests
 							TapInRow("Friends", p.Name + "  ", "Accept");
 							Assert.True(Host.WaitFor(() => GlobalModel.socialModel.findFriendById(p.Id).IsFriend), "not accepted");
 						}
-						Assert.True(Host.WaitFor(() => Label("SocialFriendCount") == "2 friends, 2 online, 0 waiting"), "not two friends online but " + FriendCount());
+						Assert.True(Host.WaitFor(() => Label("SocialFriendCount") == "2 friends, 2 online, 0 requests sent"), "not two friends online but " + FriendCount());
 						Assert.Equal(new[] { p1.Name + "  online", p2.Name + "  online" }, Rows("Friends").OrderBy(r => r));
 						Assert.Equal((SocialModel.REL_FRIEND, SocialModel.REL_FRIEND, SocialModel.REL_FRIEND), (Relation(me, p1.Id), Relation(p1.Id, me), Relation(p2.Id, me)));
 
 						p2.Dispose();
-						Assert.True(Host.WaitFor(() => Label("SocialFriendCount") == "2 friends, 1 online, 0 waiting"), "the friend did not go offline: " + FriendCount());
+						Assert.True(Host.WaitFor(() => Label("SocialFriendCount") == "2 friends, 1 online, 0 requests sent"), "the friend did not go offline: " + FriendCount());
 						Assert.Contains(p2.Name + "  offline", Rows("Friends"));
 					}
 					finally
@@ -345,6 +345,7 @@ namespace GinRummyExtra.Tests
 						Profile("ProfileAddButton");
 						Both(SocialModel.REL_REQUESTED, SocialModel.REL_PENDING);
 						Assert.True(Host.WaitFor(() => Label("ProfileRelation") == "Friend request sent"));
+						Assert.True(Host.WaitFor(() => Label("NotificationText") == "Friend request sent to " + peer.Name), "no notice to the asker");
 						Assert.True(SpinWait.SpinUntil(() => peer.Got(p => p.ToInt("c") == SocialNetwork.CMD_CHANNEL_PROPERTY && p.ToDynamic("p")?.ToInt("rel") == SocialModel.REL_PENDING), 5000), "the peer was not asked");
 						Profile("ProfileCancelButton");
 						Both(SocialModel.REL_NOTHING, SocialModel.REL_NOTHING);

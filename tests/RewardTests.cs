@@ -410,7 +410,7 @@ namespace GinRummyExtra.Tests
 			Assert.False(ShownNow("NotificationJoinButton"));
 
 			App.Server.Send(id, new Dynamic { { "c", SocialNetwork.CMD_CHANNEL_PROPERTY }, { "s", "f/9999" }, { "p", new Dynamic { { "id", 9999 }, { "name", "Bob" }, { "rel", SocialModel.REL_REQUESTED }, { "online", true } } } });
-			Notified("Bob wants to be your friend");
+			Notified("Friend request sent to Bob");
 			App.Server.Send(id, new Dynamic { { "c", SocialNetwork.CMD_CHANNEL_PROPERTY }, { "s", "f/9999" }, { "p", new Dynamic { { "online", false } } } });
 			Notified("Bob is offline");
 			App.Server.Send(id, new Dynamic { { "c", SocialNetwork.CMD_CHANNEL_PROPERTY }, { "s", "f/9999" }, { "p", null } });
