@@ -434,20 +434,6 @@ namespace GinRummyExtra.Tests
 		}
 
 		[Fact]
-		public void ATablePacketUnansweredPastTheThresholdShowsTheConnectionSlowUntilTheAnswer()
-		{
-			long id = App.LoginAsGuest();
-			Assert.False(ShownNow("NetworkSlow"));
-			// a move as the table model sends it, which the server (no table here) leaves unanswered
-			Host.OnGame(() => GameNetwork.sendByInstance(GameNetwork.UPDATE, new Dynamic { { "t", GameNetwork.TARGET_TABLE }, { "a", 1 } }, true));
-			Assert.False(Host.WaitFor(() => Shown("NetworkSlow"), 2000), "slow before the threshold");
-			Assert.True(Host.WaitFor(() => Shown("NetworkSlow"), 3000), "not shown slow");
-			App.Server.Send(id, new Dynamic { { "c", GameNetwork.UPDATE }, { "t", GameNetwork.TARGET_TABLE }, { "chat", new Dynamic { { "sender", new Dynamic { { "id", 0 }, { "name", "" } } }, { "text", "" } } } });
-			Assert.True(Host.WaitFor(() => !Shown("NetworkSlow")), "still slow");
-			App.Logout();
-		}
-
-		[Fact]
 		public void TheVideoButtonPaysTheReadyBonusTwiceAndASecondTapBeforeTheNextIsRefused()
 		{
 			Player me = Device();

@@ -252,6 +252,28 @@ namespace GinRummyExtra.Tests
 		}
 
 		[Fact]
+		public void AMoveTheServerAnswersPastTheThresholdShowsTheConnectionSlowUntilTheAnswer()
+		{
+			try
+			{
+				Play();
+				WaitMyTurn(true);
+				Assert.False(Shown("NetworkSlow"));
+				App.Server.Lag = 5000;
+				Tap("PassButton");
+				Assert.False(Host.WaitFor(() => Scene.GetChildByNameRecursive("NetworkSlow").Visible, 2000), "slow before the threshold");
+				Assert.True(Host.WaitFor(() => Scene.GetChildByNameRecursive("NetworkSlow").Visible, 2500), "not shown slow");
+				App.Server.Lag = 0;
+				Assert.True(Host.WaitFor(() => !Scene.GetChildByNameRecursive("NetworkSlow").Visible && (Model.PassFlags & 1) == 1), "still slow");
+			}
+			finally
+			{
+				App.Server.Lag = 0;
+				Finish();
+			}
+		}
+
+		[Fact]
 		public void TheTurnTimerRunsAndATimedOutTurnIsDiscardedByTheServer()
 		{
 			lock (App.Server.Sync) App.Server.TurnTime = 4000;

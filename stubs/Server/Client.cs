@@ -68,6 +68,7 @@ namespace StandIn
                     stream.ReadExactly(head);
                     var body = new byte[head[0] << 8 | head[1]];
                     stream.ReadExactly(body);
+                    if (server.Lag > 0) Thread.Sleep(server.Lag);
                     if (decoder.decode(new ByteArray(body)) is Dynamic packet) server.Receive(this, packet);
                 }
             }

@@ -1,4 +1,4 @@
-// The stand-in game server (part): the command line `--http <port> --game <port> [--ban <devicekey>] [--agreement] [--version <build>]`; stdin `drop|kill|logout <player>`, `deck <52 cards>`.
+// The stand-in game server (part): the command line `--http <port> --game <port> [--ban <devicekey>] [--agreement] [--version <build>]`; stdin `drop|kill|logout <player>`, `deck <52 cards>`, `lag <ms>`.
 using System;
 using System.Linq;
 using System.Threading;
@@ -42,6 +42,7 @@ namespace StandIn
                     case "drop": server.Drop(player); break;
                     case "kill": server.Kill(player); break;
                     case "logout": server.Logout(player); break;
+                    case "lag": server.Lag = (int)player; break;
                 }
             }
             Thread.Sleep(Timeout.Infinite);

@@ -44,6 +44,7 @@ namespace StandIn
         public readonly List<KeyValuePair<Regex, Action<Client, Dynamic>>> GetPatterns = new List<KeyValuePair<Regex, Action<Client, Dynamic>>>();
         public readonly Dictionary<long, Player> Players = new Dictionary<long, Player>();
         public Action<string> Log;
+        public int Lag;     // ms each game packet read waits before it is handled: a slow connection
 
         public int HttpPort { get; private set; }
         public int GamePort { get; private set; }
