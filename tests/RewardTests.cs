@@ -406,6 +406,7 @@ namespace GinRummyExtra.Tests
 			Assert.True(ShownNow("NotificationJoinButton"));
 			// the table has gone meanwhile: the server answers that there is none
 			Tap("NotificationJoinButton");
+			Assert.Equal((int)PlayType.TableInvitePrompt, Host.OnGame(() => gin.table.TableScene.PlayType));
 			Notified("There is no table for you now");
 			Assert.False(ShownNow("NotificationJoinButton"));
 
