@@ -98,6 +98,9 @@ namespace GinRummyExtra.Example
 		public static void Link(string url) =>
 			Application.Context.StartActivity(new Intent(Application.Context, GameActivity.I.GetType()).SetData(Android.Net.Uri.Parse(url)));
 
+		// the user turns the app's notifications on or off in Android's settings
+		public static void Notifications(bool on) => Android.Support.V4.App.NotificationManagerCompat.Enabled = on;
+
 		public static string Screen() => OnGame(() =>
 		{
 			var text = new StringBuilder();

@@ -1,5 +1,6 @@
 // The start: the Android host's part. Options: --size WxH (1440x960), --api <url> (the stored __api_url__ setting).
-// Standard input: tap x y | drag x1 y1 x2 y2 | back | pause | resume | type text | push key value | link url | screen | quit
+// Standard input: tap x y | drag x1 y1 x2 y2 | back | pause | resume | type text | push key value | link url |
+// notifications on|off | screen | quit
 using System;
 using System.Globalization;
 using System.Linq;
@@ -33,6 +34,7 @@ namespace GinRummyExtra.Example
 					case "type": Host.Type(line.Trim().Length > 4 ? line.Trim().Substring(5) : ""); continue;
 					case "push": Host.Push(word[1], word[2]); continue;
 					case "link": Host.Link(word[1]); continue;
+					case "notifications": Host.Notifications(word[1] == "on"); continue;
 				}
 				var n = word.Skip(1).Select(w => float.Parse(w, CultureInfo.InvariantCulture)).ToArray();
 				switch (word[0])
@@ -44,7 +46,7 @@ namespace GinRummyExtra.Example
 					case "resume": Host.Resume(); break;
 					case "screen": Console.Write(Host.Screen()); break;
 					case "quit": return;
-					default: Console.WriteLine("tap x y | drag x1 y1 x2 y2 | back | pause | resume | type text | push key value | link url | screen | quit"); break;
+					default: Console.WriteLine("tap x y | drag x1 y1 x2 y2 | back | pause | resume | type text | push key value | link url | notifications on|off | screen | quit"); break;
 				}
 			}
 		}

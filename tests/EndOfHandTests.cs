@@ -75,6 +75,25 @@ namespace GinRummyExtra.Tests
 			Assert.True(Host.WaitFor(() => Model.myCards.Count == 11), "the upcard was not taken");
 		}
 
+		// I take the upcard and gin, which ends the game, then close the summary with Play again
+		static void GinAndPlayAgain()
+		{
+			Assert.True(Host.WaitFor(() =>
+			{
+				Card c = Scene.CardLayer.CollectCardsBySource(Card.THROW).OrderBy(k => k.Depth).Last();
+				var at = new velleza.geom.Point2D(0, 0);
+				c.GetCheckPoint(at);
+				return Math.Abs(c.X - at.x) < 1;
+			}), "the upcard did not come to rest");
+			TakeTheUpcard();
+			Assert.True(Host.WaitFor(() => Shown("GinButton")), "no gin");
+			Tap("GinButton");
+			Summary("MeldingPlayAgain");
+			Assert.True(Host.WaitFor(() => SummaryModel.Ready), "no XP update");
+			Tap("MeldingPlayAgain");
+			Assert.True(Host.WaitFor(() => Dialog.find<Melding2>() == null), "the summary stayed");
+		}
+
 		// Melding2 has played out to its last state, which shows the given button
 		static void Summary(string button) => Assert.True(Host.WaitFor(() => Dialog.find<Melding2>() != null && Shown(button), 20000), "the summary did not end with " + button);
 
@@ -180,6 +199,69 @@ namespace GinRummyExtra.Tests
 				Assert.Null(OnServer(() => me.Table));
 			}
 			finally { Finish(); }
+		}
+
+		[Fact]
+		public void AWonGameWithTheRateThresholdsMetAsksForARatingAsTheSummaryClosesAndRatingPays()
+		{
+			string device = Host.OnGame(() => calrario.Key.Value);
+			Setting(s =>
+			{
+				s.NextRoundTime = 60000;
+				s.ScoreLimit = 50;
+				s.RateFirstDayScore = s.RateScore = 1;
+				foreach (Player p in s.Players.Values) if (p.DeviceKey == device) p.Rated = false;
+			});
+			long id = 0;
+			try
+			{
+				// at level 5's start: the game's XP leaves no level-up gift to claim
+				Player me = Play(Deck(Melded, Queens, QueenOfDiamonds), p => p.Xp = 1000);
+				id = me.Id;
+				GinAndPlayAgain();
+				Assert.True(Host.WaitFor(() => Shown("RateNowButton")), "no rate dialog");
+				var (money, reward) = OnServer(() => (me.Money, App.Server.RateReward));
+				Tap("RateNowButton");
+				Host.Pause();
+				Host.Resume();
+				Assert.True(Host.WaitFor(() => Label("CoinsAmount") == "+" + velleza.util.Format.moneyFormat(reward)), "no coins");
+				Assert.Equal((true, money + reward), OnServer(() => (me.Rated, me.Money)));
+			}
+			finally
+			{
+				Setting(s => { s.RateFirstDayScore = 3; s.RateScore = 5; if (player != null) player.Rated = false; });
+				Host.OnGame(() => Storage.Delete("__rateV2Status__" + id));
+				Finish();
+			}
+		}
+
+		[Fact]
+		public void AWonGameWithNotificationsOffAsksOnceAWeekToTurnThemOn()
+		{
+			Setting(s => { s.NextRoundTime = 60000; s.ScoreLimit = 50; s.RateFirstDayScore = s.RateScore = 100; });
+			Host.Notifications(false);
+			try
+			{
+				Play(Deck(Melded, Queens, QueenOfDiamonds), p => p.Xp = 1000);
+				Setting(s => s.NextDeck = Deck(Melded, Queens, QueenOfDiamonds));
+				int hands = Host.OnGame(() => Model.HandSetVersion);
+				GinAndPlayAgain();
+				Assert.True(Host.WaitFor(() => Shown("NotifNoButton")), "no notification prompt");
+				Tap("NotifNoButton");
+				Assert.True(Host.WaitFor(() => Named("NotifPrompt") == null), "the prompt stayed");
+
+				// the next game, won the same week: not asked again
+				Assert.True(Host.WaitFor(() => Model.HandSetVersion > hands && !Scene.CardLayer.DealingCards && Model.isMyTurn && Model.IsPassState(), 25000), "no next game");
+				GinAndPlayAgain();
+				Assert.False(Host.WaitFor(() => Named("NotifPrompt") != null, 1000), "asked again");
+			}
+			finally
+			{
+				Host.Notifications(true);
+				Host.OnGame(() => Storage.Delete("__askpushnotif__"));
+				Setting(s => { s.RateFirstDayScore = 3; s.RateScore = 5; });
+				Finish();
+			}
 		}
 
 		[Fact]

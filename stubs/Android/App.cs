@@ -222,8 +222,11 @@ namespace Android.Support.V4.App
 
 	public class NotificationManagerCompat : Java.Lang.Object
 	{
+		// the system's switch for the app's notifications, which the user (the host) turns off and on in Android's settings
+		public static bool Enabled = true;
+
 		public static NotificationManagerCompat From(Context context) => new NotificationManagerCompat();
-		public bool AreNotificationsEnabled() => true;
+		public bool AreNotificationsEnabled() => Enabled;
 		public void Notify(int id, Notification notification) { }
 	}
 }
