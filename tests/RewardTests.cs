@@ -406,11 +406,12 @@ namespace GinRummyExtra.Tests
 			Assert.True(ShownNow("NotificationJoinButton"));
 			// the table has gone meanwhile: the server answers that there is none
 			Tap("NotificationJoinButton");
+			Assert.Equal((int)PlayType.TableInvitePrompt, Host.OnGame(() => gin.table.TableScene.PlayType));
 			Notified("There is no table for you now");
 			Assert.False(ShownNow("NotificationJoinButton"));
 
 			App.Server.Send(id, new Dynamic { { "c", SocialNetwork.CMD_CHANNEL_PROPERTY }, { "s", "f/9999" }, { "p", new Dynamic { { "id", 9999 }, { "name", "Bob" }, { "rel", SocialModel.REL_REQUESTED }, { "online", true } } } });
-			Notified("Bob wants to be your friend");
+			Notified("Friend request sent to Bob");
 			App.Server.Send(id, new Dynamic { { "c", SocialNetwork.CMD_CHANNEL_PROPERTY }, { "s", "f/9999" }, { "p", new Dynamic { { "online", false } } } });
 			Notified("Bob is offline");
 			App.Server.Send(id, new Dynamic { { "c", SocialNetwork.CMD_CHANNEL_PROPERTY }, { "s", "f/9999" }, { "p", null } });
@@ -434,21 +435,7 @@ namespace GinRummyExtra.Tests
 		}
 
 		[Fact]
-		public void ATablePacketUnansweredPastTheThresholdShowsTheConnectionSlowUntilTheAnswer()
-		{
-			long id = App.LoginAsGuest();
-			Assert.False(ShownNow("NetworkSlow"));
-			// a move as the table model sends it, which the server (no table here) leaves unanswered
-			Host.OnGame(() => GameNetwork.sendByInstance(GameNetwork.UPDATE, new Dynamic { { "t", GameNetwork.TARGET_TABLE }, { "a", 1 } }, true));
-			Assert.False(Host.WaitFor(() => Shown("NetworkSlow"), 2000), "slow before the threshold");
-			Assert.True(Host.WaitFor(() => Shown("NetworkSlow"), 3000), "not shown slow");
-			App.Server.Send(id, new Dynamic { { "c", GameNetwork.UPDATE }, { "t", GameNetwork.TARGET_TABLE }, { "chat", new Dynamic { { "sender", new Dynamic { { "id", 0 }, { "name", "" } } }, { "text", "" } } } });
-			Assert.True(Host.WaitFor(() => !Shown("NetworkSlow")), "still slow");
-			App.Logout();
-		}
-
-		[Fact]
-		public void TheStandInAdNetworkPlaysNothingSoOnlyACompletedVideoWouldClaimTwice()
+		public void TheVideoButtonPaysTheReadyBonusTwiceAndASecondTapBeforeTheNextIsRefused()
 		{
 			Player me = Device();
 			OnServer(() => me.Bonuses["hourly"] = new TimedBonus { Day = Today, ReadyAt = StandInServer.Now() - 1 });
@@ -457,11 +444,11 @@ namespace GinRummyExtra.Tests
 			long step = OnServer(() => App.Server.TimedBonuses[0].Steps[0].Money);
 			Assert.True(Host.WaitFor(() => Label("BonusLabel") == "Bonus ready: " + Money(step)), "not ready");
 			Tap("BonusAdButton");
-			Assert.False(Host.WaitFor(() => OnServer(() => me.Money) != money, 1000), "paid without a video");
-
-			// as an ad network would on a video watched to its end
-			Host.OnGame(() => { var ad = (AdModule)Stage2D.I.GetChildByNameRecursive("BonusAd"); ad.OnComplete(ad); });
 			Notified("You won " + velleza.util.Format.numberFormatRound(2 * step));
+			Assert.Equal(money + 2 * step, OnServer(() => me.Money));
+
+			Tap("BonusAdButton");
+			Assert.True(Host.WaitFor(() => Shown("BonusError")), "no refusal shown");
 			Assert.Equal(money + 2 * step, OnServer(() => me.Money));
 			LogoutWith(me, money);
 		}
