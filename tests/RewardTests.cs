@@ -430,6 +430,9 @@ namespace GinRummyExtra.Tests
 			long id = App.LoginAsGuest();
 			int online = OnServer(() => App.Server.Players.Values.Count(p => p.Online && p.Lobby != null));
 			Assert.Equal(online + " players online", Text("OnlineCount"));
+			using (new Peer("online-count"))
+				Assert.True(Host.WaitFor(() => Label("OnlineCount") == online + 1 + " players online"), "the count missed a login");
+			Assert.True(Host.WaitFor(() => Label("OnlineCount") == online + " players online"), "the count missed a logout");
 			App.Logout();
 		}
 

@@ -1,4 +1,4 @@
-// The stand-in game server (part): the fixed lobby list (t=0) and joining a lobby (t=1).
+// The stand-in game server (part): the fixed lobby list (t=0), sent again when its totals change, and joining a lobby (t=1).
 using System.Collections.Generic;
 using System.Linq;
 using calrario.net;
@@ -24,15 +24,31 @@ namespace StandIn
             return new Dynamic {
                 { "id", lobby.Id },
                 { "name", lobby.Name },
-                { "total", Players.Values.Count(p => p.Online && p.Lobby == lobby) },
+                { "total", Total(lobby) },
                 { "xp", lobby.MinXp },
                 { "params", lobby.Params() },
             };
         }
 
+        int Total(Lobby lobby)
+        {
+            return Players.Values.Count(p => p.Online && p.Lobby == lobby);
+        }
+
         void SendLobbyList(Client client)
         {
             client.Send(new Dynamic { { "c", GameNetwork.UPDATE }, { "t", GameNetwork.TARGET_LOBBIES }, { "list", Lobbies.ConvertAll(LobbyRow) }, { "status", true } });
+        }
+
+        string totals = "";
+
+        // the lobby list again to everyone online when the players online in a lobby have changed in number
+        void SendLobbyTotals()
+        {
+            string now = string.Join(",", Lobbies.Select(Total));
+            if (now == totals) return;
+            totals = now;
+            foreach (Player p in Players.Values) if (p.Online) SendLobbyList(p.Client);
         }
 
         Lobby DefaultLobby(Player player)
@@ -52,6 +68,7 @@ namespace StandIn
                 { "params", lobby.Params() },
                 { "l", lobby.Tables.ConvertAll(t => t.Row()) },
             });
+            SendLobbyTotals();
         }
 
         [Packet(GameNetwork.GET, "lobby-list")]

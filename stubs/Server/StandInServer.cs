@@ -262,6 +262,7 @@ namespace StandIn
                 {
                     player.Client = null;
                     Offline(player);
+                    SendLobbyTotals();
                 }
             }
         }
