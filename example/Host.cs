@@ -1,5 +1,6 @@
 // The Android host's part, for the start and the tests: it launches the MainLauncher activity as Android does,
-// gives the GL surface its size, passes touches, the back button, pause and resume, and shows what the screen holds.
+// gives the GL surface its size, passes touches, the back button, pause and resume, and shows what the screen holds
+// (the rows of a scrolled list where the scroll put them, without those it scrolled out of view).
 using System;
 using System.Linq;
 using System.Reflection;
@@ -107,7 +108,7 @@ namespace GinRummyExtra.Example
 
 		static void Show(Sprite2D sprite, int depth, StringBuilder text)
 		{
-			if (!sprite.Visible) return;
+			if (!sprite.Visible || sprite.Parent is ScrollView list && !list.isChildVisible(sprite)) return;
 			var a = sprite.LocalToGlobal(0, 0);
 			float x = a.x, y = a.y;
 			var b = sprite.LocalToGlobal(sprite.GetNaturalWidth(), sprite.GetNaturalHeight());

@@ -58,7 +58,8 @@ namespace GinRummyExtra.Tests
 			return id;
 		}
 
-		static void Finish()
+		// back from the table to the lobby, then to the login scene
+		internal static void Finish()
 		{
 			if (Host.OnGame(() => Scene != null))
 			{

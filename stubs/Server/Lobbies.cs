@@ -1,4 +1,5 @@
-// The stand-in game server (part): the fixed lobby list (t=0), sent again when its totals change, and joining a lobby (t=1).
+// The stand-in game server (part): the fixed lobby list (t=0), sent again when its totals change, joining a lobby (t=1)
+// and its table list sent again when its tables change (t=1 pl).
 using System.Collections.Generic;
 using System.Linq;
 using calrario.net;
@@ -49,6 +50,13 @@ namespace StandIn
             if (now == totals) return;
             totals = now;
             foreach (Player p in Players.Values) if (p.Online) SendLobbyList(p.Client);
+        }
+
+        // the lobby's table list (t=1 pl) to its players away from the tables, when its tables have changed
+        void SendTableLists(Lobby lobby)
+        {
+            var packet = new Dynamic { { "c", GameNetwork.UPDATE }, { "t", GameNetwork.TARGET_LOBBY }, { "pl", lobby.Tables.ConvertAll(t => t.Row()) } };
+            foreach (Player p in Players.Values) if (p.Online && p.Lobby == lobby && p.Table == null) p.Client.Send(packet);
         }
 
         Lobby DefaultLobby(Player player)

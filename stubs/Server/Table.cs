@@ -170,6 +170,7 @@ namespace StandIn
             packet["state"] = table.State;
             packet["rem"] = table.Rem;
             SendOthers(table, player, packet);
+            SendTableLists(table.Lobby);
             if (player.IsBot) Ready(player);
         }
 
@@ -192,6 +193,7 @@ namespace StandIn
                 Disarm(table);
                 table.Players.ForEach(p => p.Table = null);
                 table.Lobby.Tables.Remove(table);
+                SendTableLists(table.Lobby);
                 return;
             }
             table.State = 0;
@@ -201,6 +203,7 @@ namespace StandIn
             packet["seat"] = player.Pos;
             packet["state"] = table.State;
             SendOthers(table, player, packet);
+            SendTableLists(table.Lobby);
         }
 
         [Packet(GameNetwork.GET, "*")]

@@ -344,8 +344,15 @@ namespace velleza {
 			}
 		}
 
+		private float viewX, viewY;
+
 		public override void UpdateBehaviours(float time, bool isParentVisible) {
 			update();
+			if (camera.x != viewX || camera.y != viewY) {
+				viewX = camera.x;
+				viewY = camera.y;
+				setFlags(VIEW_MATRIX_DIRTY);
+			}
 			var b = FirstBehaviour;
 			Behaviour prevBehaviour = null;
 			while (b != null) {
@@ -380,8 +387,8 @@ namespace velleza {
 		public bool isChildVisible(Sprite2D child) {
 			return (child.Left + child.GetNaturalWidth() >= camera.x &&
 				child.Top + child.GetNaturalHeight() >= camera.y &&
-				child.X < camera.x + Width &&
-				child.Y < camera.y + Height
+				child.Left < camera.x + Width &&
+				child.Top < camera.y + Height
 			);
 		}
 
