@@ -109,9 +109,11 @@ namespace GinRummyExtra.Example
 		static void Show(Sprite2D sprite, int depth, StringBuilder text)
 		{
 			if (!sprite.Visible || sprite.Parent is ScrollView list && !list.isChildVisible(sprite)) return;
-			var a = sprite.LocalToGlobal(0, 0);
+			// a scrolled list's view matrix holds its scroll for its rows; its own box is where it sits
+			float ox = sprite.GetChildOffsetX(), oy = sprite.GetChildOffsetY();
+			var a = sprite.LocalToGlobal(ox, oy);
 			float x = a.x, y = a.y;
-			var b = sprite.LocalToGlobal(sprite.GetNaturalWidth(), sprite.GetNaturalHeight());
+			var b = sprite.LocalToGlobal(ox + sprite.GetNaturalWidth(), oy + sprite.GetNaturalHeight());
 			text.Append(' ', depth * 2).Append(sprite.GetType().Name);
 			if (sprite.Name != null) text.Append(" \"").Append(sprite.Name).Append('"');
 			text.AppendFormat(" [{0:0},{1:0} {2:0}x{3:0}]", Math.Min(x, b.x), Math.Min(y, b.y), Math.Abs(b.x - x), Math.Abs(b.y - y));

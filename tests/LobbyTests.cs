@@ -135,8 +135,10 @@ namespace GinRummyExtra.Tests
 				});
 				Host.Drag(x, bottom - 20, x, top + 20);
 				Assert.True(SpinWait.SpinUntil(() => Host.Screen().Contains(last), 10000), "the last table did not scroll into view");
+				string box = screen.Split('\n').First(l => l.Contains("ScrollView \"Container\""));
 				screen = Host.Screen();
 				Assert.DoesNotContain(first, screen);
+				Assert.Contains(box, screen);   // the list itself stays where it is
 				// the last row is shown where the drag put it, inside the list
 				var line = screen.Split('\n').First(l => l.Contains(last));
 				float y = float.Parse(line.Substring(line.IndexOf('[')).Split(',', ' ')[1]);
