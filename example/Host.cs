@@ -1,5 +1,6 @@
 // The Android host's part, for the start and the tests: it launches the MainLauncher activity as Android does,
-// gives the GL surface its size, passes touches, the back button, pause and resume, and shows what the screen holds.
+// gives the GL surface its size, passes touches, the back button, pause and resume, and shows what the screen holds
+// (the rows of a scrolled list where the scroll put them, without those it scrolled out of view).
 using System;
 using System.Linq;
 using System.Reflection;
@@ -110,10 +111,12 @@ namespace GinRummyExtra.Example
 
 		static void Show(Sprite2D sprite, int depth, StringBuilder text)
 		{
-			if (!sprite.Visible) return;
-			var a = sprite.LocalToGlobal(0, 0);
+			if (!sprite.Visible || sprite.Parent is ScrollView list && !list.isChildVisible(sprite)) return;
+			// a scrolled list's view matrix holds its scroll for its rows; its own box is where it sits
+			float ox = sprite.GetChildOffsetX(), oy = sprite.GetChildOffsetY();
+			var a = sprite.LocalToGlobal(ox, oy);
 			float x = a.x, y = a.y;
-			var b = sprite.LocalToGlobal(sprite.GetNaturalWidth(), sprite.GetNaturalHeight());
+			var b = sprite.LocalToGlobal(ox + sprite.GetNaturalWidth(), oy + sprite.GetNaturalHeight());
 			text.Append(' ', depth * 2).Append(sprite.GetType().Name);
 			if (sprite.Name != null) text.Append(" \"").Append(sprite.Name).Append('"');
 			text.AppendFormat(" [{0:0},{1:0} {2:0}x{3:0}]", Math.Min(x, b.x), Math.Min(y, b.y), Math.Abs(b.x - x), Math.Abs(b.y - y));

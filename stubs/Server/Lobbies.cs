@@ -1,4 +1,5 @@
-// The stand-in game server (part): the fixed lobby list (t=0) and joining a lobby (t=1).
+// The stand-in game server (part): the fixed lobby list (t=0), sent again when its totals change, joining a lobby (t=1)
+// and its table list sent again when its tables change (t=1 pl).
 using System.Collections.Generic;
 using System.Linq;
 using calrario.net;
@@ -24,15 +25,38 @@ namespace StandIn
             return new Dynamic {
                 { "id", lobby.Id },
                 { "name", lobby.Name },
-                { "total", Players.Values.Count(p => p.Online && p.Lobby == lobby) },
+                { "total", Total(lobby) },
                 { "xp", lobby.MinXp },
                 { "params", lobby.Params() },
             };
         }
 
+        int Total(Lobby lobby)
+        {
+            return Players.Values.Count(p => p.Online && p.Lobby == lobby);
+        }
+
         void SendLobbyList(Client client)
         {
             client.Send(new Dynamic { { "c", GameNetwork.UPDATE }, { "t", GameNetwork.TARGET_LOBBIES }, { "list", Lobbies.ConvertAll(LobbyRow) }, { "status", true } });
+        }
+
+        string totals = "";
+
+        // the lobby list again to everyone online when the players online in a lobby have changed in number
+        void SendLobbyTotals()
+        {
+            string now = string.Join(",", Lobbies.Select(Total));
+            if (now == totals) return;
+            totals = now;
+            foreach (Player p in Players.Values) if (p.Online) SendLobbyList(p.Client);
+        }
+
+        // the lobby's table list (t=1 pl) to its players away from the tables, when its tables have changed
+        void SendTableLists(Lobby lobby)
+        {
+            var packet = new Dynamic { { "c", GameNetwork.UPDATE }, { "t", GameNetwork.TARGET_LOBBY }, { "pl", lobby.Tables.ConvertAll(t => t.Row()) } };
+            foreach (Player p in Players.Values) if (p.Online && p.Lobby == lobby && p.Table == null) p.Client.Send(packet);
         }
 
         Lobby DefaultLobby(Player player)
@@ -52,6 +76,7 @@ namespace StandIn
                 { "params", lobby.Params() },
                 { "l", lobby.Tables.ConvertAll(t => t.Row()) },
             });
+            SendLobbyTotals();
         }
 
         [Packet(GameNetwork.GET, "lobby-list")]

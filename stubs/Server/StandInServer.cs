@@ -264,6 +264,7 @@ namespace StandIn
                 {
                     player.Client = null;
                     Offline(player);
+                    SendLobbyTotals();
                 }
             }
         }
