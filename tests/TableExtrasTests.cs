@@ -60,7 +60,7 @@ namespace GinRummyExtra.Tests
 		{
 			Host.OnGame(() =>
 			{
-				foreach (string root in new[] { "TableInvite", "TableGift" }) Named(root)?.RemoveSelf();
+				foreach (string root in new[] { "TableInvite", "TableGift", "Profile" }) Named(root)?.RemoveSelf();
 				Stage2D.I.GetChild<NotificationModule>()?.RemoveSelf();
 				Stage2D.I.GetChild<Prompt>()?.RemoveSelf();
 			});
@@ -149,6 +149,28 @@ namespace GinRummyExtra.Tests
 				}
 			}
 			finally { Finish(); }
+		}
+
+		[Fact]
+		public void TappingTheBotsSeatOpensItsProfileWhoseAddFriendSendsTheRequest()
+		{
+			Player me = null, bot = null;
+			try
+			{
+				me = Sit();
+				bot = OnServer(() => me.Table.Players.Find(p => p.IsBot));
+				Assert.True(Host.WaitFor(() => Label("SeatOppName") == bot.Name), "the seat shows no bot");
+				Tap("SeatOppName");
+				Assert.True(Host.WaitFor(() => Label("ProfileNick") == bot.Name && Shown("ProfileAddButton")), "no profile of the bot");
+				Tap("ProfileAddButton");
+				Assert.True(SpinWait.SpinUntil(() => OnServer(() => StandInServer.Relation(me, bot)) == SocialModel.REL_REQUESTED, 5000), "no friend request");
+				Assert.True(Host.WaitFor(() => Label("ProfileRelation") == "Friend request sent"), "the profile did not change");
+			}
+			finally
+			{
+				if (bot != null) OnServer(() => App.Server.Friendship(me, bot.Id, SocialNetwork.OP_REMOVE_FRIEND));
+				Finish();
+			}
 		}
 
 		[Fact]
