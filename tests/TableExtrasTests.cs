@@ -152,6 +152,26 @@ namespace GinRummyExtra.Tests
 		}
 
 		[Fact]
+		public void TypedChatShowsInTheChatListAndAnEmojiInItsSlotEachOnlyThere()
+		{
+			try
+			{
+				Player me = Sit();
+				Tap("ChatWrite");
+				Assert.True(Host.WaitFor(() => Keyboard.Visible), "no keyboard");
+				Host.Type("gg");
+				Assert.True(Host.WaitFor(() => HasLabel("TableChat", me.Name + ": gg")), "gg is not in the chat");
+				Thread.Sleep(300);
+				Assert.False(Host.OnGame(() => Named("MyEmoji").Visible || ((Image)Named("MyEmoji")).Src == "gg"), "gg shows as an emoji");
+
+				Tap(() => Named("ChatEmojiContainer").FirstChild);
+				Assert.True(Host.WaitFor(() => Named("MyEmoji").Visible && ((Image)Named("MyEmoji")).Src == "emoji-1"), "the emoji did not show");
+				Assert.False(Host.OnGame(() => HasLabel("TableChat", me.Name + ": emoji-1")), "the emoji shows as text in the chat");
+			}
+			finally { Finish(); }
+		}
+
+		[Fact]
 		public void TappingTheBotsSeatOpensItsProfileWhoseAddFriendSendsTheRequest()
 		{
 			Player me = null, bot = null;

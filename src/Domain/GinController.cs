@@ -212,7 +212,11 @@ namespace gin
 
 		public override void refreshChat(Dynamic chat = null)
 		{
-			Binding.DispatchByTag(TableChatModule.TableChatTag, chat);
+			if (!chat.ToString("text").StartsWith("emoji-"))
+			{
+				Binding.DispatchByTag(TableChatModule.TableChatTag, chat);
+				return;
+			}
 			(Scene2D.currentScene as TableScene)?.RefreshChat(chat);
 		}
 
