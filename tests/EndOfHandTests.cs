@@ -211,6 +211,48 @@ namespace GinRummyExtra.Tests
 			finally { Finish(); }
 		}
 
+		// the server's next deal closes a summary nobody continued; the next one still shows its own hand's XP
+		[Fact]
+		public void EachSummaryShowsItsOwnHandsXpAfterTheNextDealClosedTheLastOne()
+		{
+			Setting(s => s.NextRoundTime = 60000);
+			try
+			{
+				Player me = Play(Deck(Melded, Queens, TwoOfHearts));
+				TakeTheUpcard();
+				Assert.True(Host.WaitFor(() => Shown("KnockButton")), "no knock");
+				Tap("KnockButton");
+				Summary("MeldingContinue");
+				// 10 for the hand and the 26 points
+				int level = OnServer(() => me.Level);
+				Assert.True(Host.WaitFor(() => Label("MeldingXp") == "+36 XP  Level " + level), "no XP: " + Text("MeldingXp"));
+
+				// the next deal, as when NextRoundTime is over; I take the king of diamonds and knock with 10, the king of spades
+				lock (App.Server.Sync)
+				{
+					App.Server.NextDeck = Deck(Melded, Queens, KingOfDiamonds);
+					me.Table.Timer.Change(0, System.Threading.Timeout.Infinite);
+				}
+				Assert.True(Host.WaitFor(() => Dialog.find<Melding2>() == null && Model.isPlaying() && !Scene.CardLayer.DealingCards && Model.isMyTurn && Model.IsPassState(), 25000), "no next deal");
+				// my turn comes first this time, while the upcard may still be on its way to the pile
+				var pile = new velleza.geom.Point2D();
+				Assert.True(Host.WaitFor(() =>
+				{
+					Card c = Scene.CardLayer.CollectCardsBySource(Card.THROW).OrderBy(k => k.Depth).Last();
+					c.GetCheckPoint(pile);
+					return Math.Abs(c.X - pile.x) < 1 && Math.Abs(c.Y - pile.y) < 1;
+				}), "the upcard did not reach the pile");
+				TakeTheUpcard();
+				Assert.True(Host.WaitFor(() => Shown("KnockButton")), "no knock");
+				Tap("KnockButton");
+				Summary("MeldingContinue");
+				// 10 for the hand and the 18 points
+				level = OnServer(() => me.Level);
+				Assert.True(Host.WaitFor(() => Label("MeldingXp") == "+28 XP  Level " + level), "no XP of its own: " + Text("MeldingXp"));
+			}
+			finally { Finish(); }
+		}
+
 		[Fact]
 		public void AHandWhoseStockRunsDownToTwoCardsIsDealtAgainWithoutScore()
 		{
