@@ -118,6 +118,11 @@ public class G
         }
     }
 
+    public static void ClaimLevelUpBonus()
+    {
+        (CalrarioController.instance as gin.GinController).ClaimLevelUpBonus();
+    }
+
     public static void UpdateNotifTime()
     {
         long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();

@@ -253,6 +253,30 @@ namespace GinRummyExtra.Tests
 			finally { Finish(); }
 		}
 
+		// a level up without game over: Claim on the summary pays the gift and shows the coins while the summary stays
+		[Fact]
+		public void ALevelUpsClaimPaysTheGiftWithTheCoinsWhileTheSummaryShows()
+		{
+			Setting(s => s.NextRoundTime = 60000);
+			try
+			{
+				Player me = Play(Deck(Melded, Queens, TwoOfHearts), p => p.Xp = 90);
+				TakeTheUpcard();
+				Assert.True(Host.WaitFor(() => Shown("KnockButton")), "no knock");
+				Tap("KnockButton");
+				Summary("MeldingContinue");
+				Assert.True(Host.WaitFor(() => Shown("MeldingClaim")), "no level up");
+				long money = Host.OnGame(() => GlobalModel.myMoney), gift = StandInServer.LevelGift;
+				Assert.Equal(money + gift, OnServer(() => me.Money));
+
+				Tap("MeldingClaim");
+				Assert.True(Host.WaitFor(() => Shown("CoinsAmount") && Label("CoinsAmount") == "+" + velleza.util.Format.moneyFormat(gift), 1000), "no coins");
+				Assert.Equal(money + gift, Host.OnGame(() => GlobalModel.myMoney));
+				Assert.True(Host.OnGame(() => Shown("MeldingContinue")), "the summary closed");
+			}
+			finally { Finish(); }
+		}
+
 		[Fact]
 		public void AHandWhoseStockRunsDownToTwoCardsIsDealtAgainWithoutScore()
 		{

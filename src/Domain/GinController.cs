@@ -321,7 +321,7 @@ namespace gin
 			Binding.DispatchByTag("ME", GlobalModel.ME);
 		}
 		
-		public static void ClaimLevelUpBonus()
+		public void ClaimLevelUpBonus()
 		{
 			if (_levelUpMoney <= 0) return;
 
