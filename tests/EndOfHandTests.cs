@@ -277,6 +277,27 @@ namespace GinRummyExtra.Tests
 			finally { Finish(); }
 		}
 
+		// my ace of hearts for the king: after I take the king of clubs, discarding it would leave the least deadwood, but it stays
+		[Fact]
+		public void AKnockNeverDiscardsTheCardJustTakenFromTheDiscardPile()
+		{
+			Setting(s => s.NextRoundTime = 60000);
+			try
+			{
+				const int AceOfHearts = 13, KingOfClubs = 38;
+				Player me = Play(Deck(Melded.Take(9).Append(AceOfHearts).ToArray(), Queens, KingOfClubs));
+				TakeTheUpcard();
+				Assert.True(Host.WaitFor(() => Shown("KnockButton")), "no knock");
+				Tap("KnockButton");
+				Summary("MeldingContinue");
+
+				Assert.Equal(AceOfHearts, Host.OnGame(() => EndGameModel.ThrowCard));
+				Assert.Equal(new[] { KingOfClubs }, Row("DED1"));
+				Assert.Contains(KingOfClubs, OnServer(() => me.Hand));
+			}
+			finally { Finish(); }
+		}
+
 		[Fact]
 		public void AHandWhoseStockRunsDownToTwoCardsIsDealtAgainWithoutScore()
 		{

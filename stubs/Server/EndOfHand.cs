@@ -46,10 +46,11 @@ namespace StandIn
             return card / 13 == meld[0] / 13 && (card == meld.Min() - 1 || card == meld.Max() + 1);
         }
 
-        // the knocker's eleven cards and the defender's ten; null when no discard leaves the knocker's deadwood within the limit
-        public static HandEnd EndHand(List<int> knocker, List<int> defender, int limit)
+        // the knocker's eleven cards and the defender's ten; null when no discard leaves the knocker's deadwood within the limit.
+        // The card the knocker just took from the discard pile is not discarded
+        public static HandEnd EndHand(List<int> knocker, List<int> defender, int limit, int taken = -1)
         {
-            var best = knocker.Select(c => new { Discard = c, Hand = HandEvaluator.SeperatePers(knocker.Where(k => k != c).ToList()) })
+            var best = knocker.Where(c => c != taken).Select(c => new { Discard = c, Hand = HandEvaluator.SeperatePers(knocker.Where(k => k != c).ToList()) })
                 .OrderBy(x => Deadwood(x.Hand.deadWood)).ThenByDescending(x => HandEvaluator.GetCardScore(x.Discard)).First();
             int knock = Deadwood(best.Hand.deadWood);
             if (knock > limit) return null;
@@ -92,7 +93,7 @@ namespace StandIn
         bool Knock(Table table, Player player)
         {
             Player other = table.Seat(1 - player.Pos);
-            HandEnd end = EndHand(player.Hand, other.Hand, (table.Flags & 1) != 0 ? 0 : 10);
+            HandEnd end = EndHand(player.Hand, other.Hand, (table.Flags & 1) != 0 ? 0 : 10, player.Taken);
             if (end == null) return false;
             player.Hand.Remove(end.Discard);
             Player winner = end.KnockerWins ? player : other, loser = end.KnockerWins ? other : player;
