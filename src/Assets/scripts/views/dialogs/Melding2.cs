@@ -378,8 +378,6 @@ namespace gin.dialogs
 			List<object> melds = Melds[EndGameModel.Knocker];
 			LayoffInfo l;
 			int position = FindLayoff(out l);
-			if (l == null)
-				return 0f;
 			List<object> per = melds[l.PerIndex] as List<object>;
 
 			Moves.Remove(l);
