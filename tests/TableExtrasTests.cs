@@ -60,7 +60,7 @@ namespace GinRummyExtra.Tests
 		{
 			Host.OnGame(() =>
 			{
-				foreach (string root in new[] { "TableInvite", "TableGift" }) Named(root)?.RemoveSelf();
+				foreach (string root in new[] { "TableInvite", "TableGift", "Profile" }) Named(root)?.RemoveSelf();
 				Stage2D.I.GetChild<NotificationModule>()?.RemoveSelf();
 				Stage2D.I.GetChild<Prompt>()?.RemoveSelf();
 			});
@@ -156,6 +156,48 @@ namespace GinRummyExtra.Tests
 				}
 			}
 			finally { Finish(); }
+		}
+
+		[Fact]
+		public void TypedChatShowsInTheChatListAndAnEmojiInItsSlotEachOnlyThere()
+		{
+			try
+			{
+				Player me = Sit();
+				Tap("ChatWrite");
+				Assert.True(Host.WaitFor(() => Keyboard.Visible), "no keyboard");
+				Host.Type("gg");
+				Assert.True(Host.WaitFor(() => HasLabel("TableChat", me.Name + ": gg")), "gg is not in the chat");
+				Thread.Sleep(300);
+				Assert.False(Host.OnGame(() => Named("MyEmoji").Visible || ((Image)Named("MyEmoji")).Src == "gg"), "gg shows as an emoji");
+
+				Tap(() => Named("ChatEmojiContainer").FirstChild);
+				Assert.True(Host.WaitFor(() => Named("MyEmoji").Visible && ((Image)Named("MyEmoji")).Src == "emoji-1"), "the emoji did not show");
+				Assert.False(Host.OnGame(() => HasLabel("TableChat", me.Name + ": emoji-1")), "the emoji shows as text in the chat");
+			}
+			finally { Finish(); }
+		}
+
+		[Fact]
+		public void TappingTheBotsSeatOpensItsProfileWhoseAddFriendSendsTheRequest()
+		{
+			Player me = null, bot = null;
+			try
+			{
+				me = Sit();
+				bot = OnServer(() => me.Table.Players.Find(p => p.IsBot));
+				Assert.True(Host.WaitFor(() => Label("SeatOppName") == bot.Name), "the seat shows no bot");
+				Tap("SeatOppName");
+				Assert.True(Host.WaitFor(() => Label("ProfileNick") == bot.Name && Shown("ProfileAddButton")), "no profile of the bot");
+				Tap("ProfileAddButton");
+				Assert.True(SpinWait.SpinUntil(() => OnServer(() => StandInServer.Relation(me, bot)) == SocialModel.REL_REQUESTED, 5000), "no friend request");
+				Assert.True(Host.WaitFor(() => Label("ProfileRelation") == "Friend request sent"), "the profile did not change");
+			}
+			finally
+			{
+				if (bot != null) OnServer(() => App.Server.Friendship(me, bot.Id, SocialNetwork.OP_REMOVE_FRIEND));
+				Finish();
+			}
 		}
 
 		[Fact]
