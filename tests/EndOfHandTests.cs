@@ -337,7 +337,7 @@ namespace GinRummyExtra.Tests
 
 		// a level up without game over: Claim on the summary pays the gift and shows the coins while the summary stays
 		[Fact]
-		public void ALevelUpsClaimPaysTheGiftWithTheCoinsWhileTheSummaryShows()
+		public void ALevelUpsClaimPaysTheGiftsHeldWithTheCoinsWhileTheSummaryShows()
 		{
 			Setting(s => s.NextRoundTime = 60000);
 			try
@@ -351,9 +351,14 @@ namespace GinRummyExtra.Tests
 				long money = Host.OnGame(() => GlobalModel.myMoney), gift = StandInServer.LevelGift;
 				Assert.Equal(money + gift, OnServer(() => me.Money));
 
+				// a second level-up while the first gift is held: both are held back, and the claim pays both
+				OnServer(() => { me.Money += gift; me.Xp++; Server.SendPlayer(me, "LevelUp"); });
+				Assert.True(Host.WaitFor(() => GlobalModel.ME.ToInt("xp") == OnServer(() => me.Xp)), "no second level-up");
+				Assert.Equal(money, Host.OnGame(() => GlobalModel.myMoney));
+
 				Tap("MeldingClaim");
-				Assert.True(Host.WaitFor(() => Shown("CoinsAmount") && Label("CoinsAmount") == "+" + velleza.util.Format.moneyFormat(gift), 1000), "no coins");
-				Assert.Equal(money + gift, Host.OnGame(() => GlobalModel.myMoney));
+				Assert.True(Host.WaitFor(() => Shown("CoinsAmount") && Label("CoinsAmount") == "+" + velleza.util.Format.moneyFormat(2 * gift), 1000), "no coins");
+				Assert.Equal(money + 2 * gift, Host.OnGame(() => GlobalModel.myMoney));
 				Assert.True(Host.OnGame(() => Shown("MeldingContinue")), "the summary closed");
 			}
 			finally { Finish(); }

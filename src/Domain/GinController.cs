@@ -301,7 +301,7 @@ namespace gin
 					SummaryModel.Setup(oldPlayer, player);
 					break;
 				case "LevelUp":
-					_levelUpMoney += player.ToLong("money") - oldPlayer.ToLong("money");
+					_levelUpMoney = player.ToLong("money") - oldPlayer.ToLong("money");
 					break;
 				case "pagepost":
 				case "referral":
