@@ -48,7 +48,7 @@ namespace StandIn
 
         // the knocker's eleven cards and the defender's ten; null when no discard leaves the knocker's deadwood within the limit.
         // The card the knocker just took from the discard pile is not discarded
-        public static HandEnd EndHand(List<int> knocker, List<int> defender, int limit, int taken = -1)
+        public static HandEnd EndHand(List<int> knocker, List<int> defender, int limit, int taken)
         {
             var best = knocker.Where(c => c != taken).Select(c => new { Discard = c, Hand = HandEvaluator.SeperatePers(knocker.Where(k => k != c).ToList()) })
                 .OrderBy(x => Deadwood(x.Hand.deadWood)).ThenByDescending(x => HandEvaluator.GetCardScore(x.Discard)).First();
