@@ -56,6 +56,11 @@ namespace GinRummyExtra.Tests
 			{
 				using (var peer = new Peer("lobby-sit"))
 				{
+					OnServer(() => { Server(id).Money = 20000; App.Server.SendPlayer(Server(id), "test"); });
+					Assert.True(Host.WaitFor(() => GlobalModel.myMoney == 20000), "the money did not change");
+					TapLobby("Pro");   // its entry is $25,000
+					Assert.True(Host.WaitFor(() => Shown("TableNoMoney")), "no notice of too little money");
+					Assert.Equal("1", OnServer(() => Server(id).Lobby.Id));
 					OnServer(() => { Server(id).Money = Server(peer.Id).Money = 30000; App.Server.SendPlayer(Server(id), "test"); });
 					Assert.True(Host.WaitFor(() => GlobalModel.myMoney == 30000), "the money did not change");
 					TapLobby("Pro");
