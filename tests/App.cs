@@ -76,6 +76,10 @@ namespace GinRummyExtra.Tests
 			return Named(name) != null;
 		}
 
+		// the table scene when it is the current one, and the table's model
+		public static gin.table.TableScene Scene => Scene2D.currentScene as gin.table.TableScene;
+		public static gin.model.GinTableModel Model => (gin.model.GinTableModel)GlobalModel.tableModel;
+
 		// from the test, not the game thread (Host.OnGame there waits on itself): the text of the named label
 		public static string Text(string name) => Host.OnGame(() => Label(name));
 

@@ -19,8 +19,6 @@ namespace GinRummyExtra.Tests
 	{
 		static Player Server(long id) => OnServer(() => App.Server.Players[id]);
 
-		static TableScene Scene => Scene2D.currentScene as TableScene;
-
 		// on the game thread: the bets of the table list's rows
 		static List<string> Bets()
 		{

@@ -24,8 +24,6 @@ namespace GinRummyExtra.Tests
 	[Collection("app")]
 	public class TableExtrasTests
 	{
-		static GinTableModel Model => (GinTableModel)GlobalModel.tableModel;
-		static TableScene Scene => Scene2D.currentScene as TableScene;
 
 		static IEnumerable<Label> Labels(Sprite2D root)
 		{

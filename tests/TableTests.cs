@@ -23,8 +23,6 @@ namespace GinRummyExtra.Tests
 		static readonly int[] Melded = { 0, 1, 2, 4, 17, 30, 47, 48, 49, 12 };
 		const int QueenOfDiamonds = 50, KingOfSpades = 12, ThreeOfHearts = 15, NineOfDiamonds = 47;
 
-		static GinTableModel Model => (GinTableModel)GlobalModel.tableModel;
-		static TableScene Scene => Scene2D.currentScene as TableScene;
 		static List<Card> Hand() => Scene.CardLayer.CollectCardsBySource(Card.HAND).OrderBy(c => c.Order).ToList();
 		// from the test, under the table scene only, unlike App.Shown
 		static bool Shown(string name) => Host.OnGame(() => Scene.GetChildByNameRecursive(name).Visible);
