@@ -111,7 +111,7 @@ namespace GinRummyExtra.Example
 
 		static void Show(Sprite2D sprite, int depth, StringBuilder text)
 		{
-			if (!sprite.Visible || sprite.Parent is ScrollView list && !list.isChildVisible(sprite)) return;
+			if (!sprite.Visible || sprite.Parent is ScrollView list && !InView(list, sprite)) return;
 			// a scrolled list's view matrix holds its scroll for its rows; its own box is where it sits
 			float ox = sprite.GetChildOffsetX(), oy = sprite.GetChildOffsetY();
 			var a = sprite.LocalToGlobal(ox, oy);
@@ -123,6 +123,14 @@ namespace GinRummyExtra.Example
 			if (sprite is Label label && !string.IsNullOrEmpty(label.Text)) text.Append(" \"").Append(label.Text).Append('"');
 			text.AppendLine();
 			for (var child = sprite.FirstChild; child != null; child = child.Next) Show(child, depth + 1, text);
+		}
+
+		// a list's row shows when it meets the list's box as the list draws it (ScrollView.DrawChildren)
+		static bool InView(ScrollView list, Sprite2D row)
+		{
+			float x = list.GetChildOffsetX(), y = list.GetChildOffsetY();
+			return row.Left + row.GetNaturalWidth() >= x && row.Top + row.GetNaturalHeight() >= y &&
+				row.Left < x + list.GetNaturalWidth() && row.Top < y + list.GetNaturalHeight();
 		}
 	}
 }

@@ -32,11 +32,13 @@ namespace GinRummyExtra.Example
 				switch (word[0])
 				{
 					case "type": Host.Type(line.Trim().Length > 4 ? line.Trim().Substring(5) : ""); continue;
-					case "push": Host.Push(word[1], word[2]); continue;
-					case "link": Host.Link(word[1]); continue;
-					case "notifications": Host.Notifications(word[1] == "on"); continue;
+					case "push" when word.Length >= 3: Host.Push(word[1], word[2]); continue;
+					case "link" when word.Length >= 2: Host.Link(word[1]); continue;
+					case "notifications" when word.Length >= 2: Host.Notifications(word[1] == "on"); continue;
 				}
-				var n = word.Skip(1).Select(w => float.Parse(w, CultureInfo.InvariantCulture)).ToArray();
+				// a word where a number goes leaves no numbers, so the command prints the usage line
+				var n = word.Skip(1).Select(w => float.TryParse(w, NumberStyles.Float, CultureInfo.InvariantCulture, out var f) ? f : float.NaN).ToArray();
+				if (n.Any(float.IsNaN)) n = new float[0];
 				switch (word[0])
 				{
 					case "tap" when n.Length >= 2: Host.Tap(n[0], n[1]); break;

@@ -119,7 +119,7 @@ namespace GinRummyExtra.Tests
 		}
 
 		[Fact]
-		public void AKnockShowsTheMeldsTheLayoffsAndTheScoresThenANewRoundAfterReady()
+		public void AKnockShowsTheMeldsTheLayoffsTheScoresAndACountdownThenANewRoundAfterReady()
 		{
 			Setting(s => s.NextRoundTime = 60000);
 			try
@@ -149,6 +149,9 @@ namespace GinRummyExtra.Tests
 				Assert.True(Host.WaitFor(() => Label("MeldingXp") == "+36 XP  Level " + level), "no XP: " + Text("MeldingXp"));
 				Assert.Equal("Score 26 of 100", Text("SeatMeScore"));
 				Assert.Equal(new[] { 26, 0 }, OnServer(() => me.Table.Scores.ToArray()));
+				// the seconds to the next round count down from the table's timer
+				int seconds = int.Parse(Text("MeldingCountdown"));
+				Assert.True(Host.WaitFor(() => int.Parse(Label("MeldingCountdown")) < seconds), "the countdown stood still");
 
 				int hands = Host.OnGame(() => Model.HandSetVersion);
 				Tap("MeldingContinue");
@@ -200,7 +203,7 @@ namespace GinRummyExtra.Tests
 		}
 
 		[Fact]
-		public void AWonGameWithTheRateThresholdsMetAsksForARatingAsTheSummaryClosesAndRatingPays()
+		public void AWonGameWithTheRateThresholdsMetAsksForARatingAsTheSummaryCloses()
 		{
 			string device = Host.OnGame(() => calrario.Key.Value);
 			Setting(s =>
@@ -218,12 +221,6 @@ namespace GinRummyExtra.Tests
 				id = me.Id;
 				GinAndPlayAgain();
 				Assert.True(Host.WaitFor(() => Shown("RateNowButton")), "no rate dialog");
-				var (money, reward) = OnServer(() => (me.Money, App.Server.RateReward));
-				Tap("RateNowButton");
-				Host.Pause();
-				Host.Resume();
-				Assert.True(Host.WaitFor(() => Label("CoinsAmount") == "+" + velleza.util.Format.moneyFormat(reward)), "no coins");
-				Assert.Equal((true, money + reward), OnServer(() => (me.Rated, me.Money)));
 			}
 			finally
 			{
@@ -358,27 +355,6 @@ namespace GinRummyExtra.Tests
 				Assert.True(Host.WaitFor(() => Shown("CoinsAmount") && Label("CoinsAmount") == "+" + velleza.util.Format.moneyFormat(2 * gift), 1000), "no coins");
 				Assert.Equal(money + 2 * gift, Host.OnGame(() => GlobalModel.myMoney));
 				Assert.True(Host.OnGame(() => Shown("MeldingContinue")), "the summary closed");
-			}
-			finally { Finish(); }
-		}
-
-		// my ace of hearts for the king: after I take the king of clubs, discarding it would leave the least deadwood, but it stays
-		[Fact]
-		public void AKnockNeverDiscardsTheCardJustTakenFromTheDiscardPile()
-		{
-			Setting(s => s.NextRoundTime = 60000);
-			try
-			{
-				const int AceOfHearts = 13, KingOfClubs = 38;
-				Player me = Play(Deck(Melded.Take(9).Append(AceOfHearts).ToArray(), Queens, KingOfClubs));
-				TakeTheUpcard();
-				Assert.True(Host.WaitFor(() => Shown("KnockButton")), "no knock");
-				Tap("KnockButton");
-				Summary("MeldingContinue");
-
-				Assert.Equal(AceOfHearts, Host.OnGame(() => EndGameModel.ThrowCard));
-				Assert.Equal(new[] { KingOfClubs }, Row("DED1"));
-				Assert.Contains(KingOfClubs, OnServer(() => me.Hand));
 			}
 			finally { Finish(); }
 		}

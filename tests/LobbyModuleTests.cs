@@ -247,10 +247,11 @@ namespace GinRummyExtra.Tests
 		public void TheLeaderboardShowsItsThreeTabsWithPodiumAndRowsAndOpensAProfile()
 		{
 			long me = App.LoginAsGuest(), money = Server(me).Money;
+			// the server's bots, players from its start, are the richest; I am the richest of today's players
+			Player[] bots = OnServer(() => App.Server.Players.Values.Where(p => p.IsBot).Take(3).ToArray());
+			var saved = OnServer(() => bots.Select(b => (b.Money, b.Xp)).ToArray());
 			try
 			{
-				// the server's bots, players from its start, are the richest; I am the richest of today's players
-				Player[] bots = OnServer(() => App.Server.Players.Values.Where(p => p.IsBot).Take(3).ToArray());
 				Player p1 = bots[0], p2 = bots[1], p3 = bots[2];
 				lock (App.Server.Sync)
 				{
@@ -280,7 +281,15 @@ namespace GinRummyExtra.Tests
 				Tap("LeaderBoardFirst");
 				Assert.True(Host.WaitFor(() => Label("ProfileNick") == p3.Name), "no profile from the podium");
 			}
-			finally { OnServer(() => Server(me).Money = money); Leave(); }
+			finally
+			{
+				OnServer(() =>
+				{
+					Server(me).Money = money;
+					for (int i = 0; i < 3; i++) (bots[i].Money, bots[i].Xp) = saved[i];
+				});
+				Leave();
+			}
 		}
 
 		static string FriendCount() => Host.OnGame(() => Label("SocialFriendCount"));
@@ -447,7 +456,7 @@ namespace GinRummyExtra.Tests
 		}
 
 		[Fact]
-		public void PrivateMessagesShowTheUnreadCountTheThreadSendAnEmptyMessageIsNotSentAndDeleteAll()
+		public void PrivateMessagesShowTheUnreadCountTheThreadWithItsNewestInViewSendAnEmptyMessageIsNotSentAndDeleteAll()
 		{
 			long me = App.LoginAsGuest();
 			try
@@ -464,7 +473,9 @@ namespace GinRummyExtra.Tests
 						}
 						Tap("FriendsButton");
 						Assert.True(Host.WaitFor(() => RowsOf("Friends").SequenceEqual(new[] { peer.Name + "  online" })), "no friend");
-						peer.Http("msg", "p=" + peer.Id + "&a=nm&t=" + me + "&m=Hello");
+						// more than the thread's box holds
+						const int hellos = 20;
+						for (int i = 0; i < hellos; i++) peer.Http("msg", "p=" + peer.Id + "&a=nm&t=" + me + "&m=Hello");
 						peer.Send(new Dynamic { { "c", SocialNetwork.CMD_TARGET_PROPERTY }, { "s", "f/" + me }, { "p", new Dynamic { { "unreadcount", 1 } } } });
 						Assert.True(Host.WaitFor(() => RowsOf("Friends").SequenceEqual(new[] { peer.Name + "  online  1 new" })), "no unread count");
 						Assert.True(Host.WaitFor(() => Label("NotificationText") == peer.Name + " sent you a message"), "no message notice");
@@ -477,14 +488,15 @@ namespace GinRummyExtra.Tests
 
 						Tap("ChatWriteButton");
 						Type("Hi there");
-						Assert.True(Host.WaitFor(() => Labels(Named("Chat")).Any(l => l.Text.EndsWith("  Hi there"))), "the message is not shown");
-						Assert.True(SpinWait.SpinUntil(() => Stored() == 2, 5000), "the message was not sent");
+						Assert.True(Host.WaitFor(() => Labels(Named("Chat")).Any(l => l.Text.EndsWith("  Hi there") && l.Top > 0)), "the message is not shown");
+						Assert.Contains("  Hi there\"", Host.Screen());
+						Assert.True(SpinWait.SpinUntil(() => Stored() == hellos + 1, 5000), "the message was not sent");
 						Assert.True(SpinWait.SpinUntil(() => peer.Got(p => p.ToInt("c") == SocialNetwork.CMD_CHANNEL_PROPERTY && p.ToString("s") == "f/" + me && p.ToDynamic("p")?.ToInt("unreadcount") == 1), 5000), "the friend was not told");
 
 						Tap("ChatWriteButton");
 						Type("   ");
 						Thread.Sleep(300);
-						Assert.Equal(2, Stored());
+						Assert.Equal(hellos + 1, Stored());
 
 						Tap("ChatDeleteButton");
 						Assert.True(SpinWait.SpinUntil(() => Stored() == 0, 5000), "the thread was not deleted");

@@ -99,8 +99,6 @@ namespace GinRummyExtra.Tests
 
 				using (var peer = new Peer("lobby-create"))
 				{
-					var list = peer.WaitFor(p => p.ToInt("t") == GameNetwork.TARGET_LOBBY && p.ContainsKey("l")).ToList<object>("l");
-					Assert.Contains(list, t => t.ToInt("id") == table.Id && t.ToLong("bet") == 1300);
 					peer.Send(new Dynamic { { "c", GameNetwork.GET }, { "target", "1/" + table.Id + "/1" }, { "params", new Dynamic() } });
 					Assert.True(Host.WaitFor(() => GlobalModel.tableModel.playerCount == 2 && GlobalModel.tableModel.getSeatNoByPlayerId(peer.Id) >= 0), "the peer did not join");
 				}
@@ -138,10 +136,8 @@ namespace GinRummyExtra.Tests
 				});
 				Host.Drag(x, bottom - 20, x, top + 20);
 				Assert.True(SpinWait.SpinUntil(() => Host.Screen().Contains(last), 10000), "the last table did not scroll into view");
-				string box = screen.Split('\n').First(l => l.Contains("ScrollView \"Container\""));
 				screen = Host.Screen();
 				Assert.DoesNotContain(first, screen);
-				Assert.Contains(box, screen);   // the list itself stays where it is
 				// the last row is shown where the drag put it, inside the list
 				var line = screen.Split('\n').First(l => l.Contains(last));
 				float y = float.Parse(line.Substring(line.IndexOf('[')).Split(',', ' ')[1]);

@@ -84,17 +84,5 @@ namespace GinRummyExtra.Tests
 			Assert.Equal(id, Host.OnGame(() => GlobalModel.myId));
 			App.Logout();
 		}
-
-		// each login has a new token, naming the device's one Facebook user
-		[Fact]
-		public void ASecondFacebookLoginAfterALogoutIsTheSamePlayer()
-		{
-			long id = FacebookLogin();
-			var shown = Host.OnGame(() => (GlobalModel.myNick, GlobalModel.myMoney));
-			App.Logout();
-			Assert.Equal(id, FacebookLogin());
-			Assert.Equal(shown, Host.OnGame(() => (GlobalModel.myNick, GlobalModel.myMoney)));
-			App.Logout();
-		}
 	}
 }

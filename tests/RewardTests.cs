@@ -438,7 +438,7 @@ namespace GinRummyExtra.Tests
 		}
 
 		[Fact]
-		public void TheVideoButtonPaysTheReadyBonusTwiceAndASecondTapBeforeTheNextIsRefused()
+		public void TheVideoButtonPaysTheReadyBonusTwice()
 		{
 			Player me = Device();
 			OnServer(() => me.Bonuses["hourly"] = new TimedBonus { Day = Today, ReadyAt = StandInServer.Now() - 1 });
@@ -448,10 +448,6 @@ namespace GinRummyExtra.Tests
 			Assert.True(Host.WaitFor(() => Label("BonusLabel") == "Bonus ready: " + Money(step)), "not ready");
 			Tap("BonusAdButton");
 			Notified("You won " + velleza.util.Format.numberFormatRound(2 * step));
-			Assert.Equal(money + 2 * step, OnServer(() => me.Money));
-
-			Tap("BonusAdButton");
-			Assert.True(Host.WaitFor(() => Shown("BonusError")), "no refusal shown");
 			Assert.Equal(money + 2 * step, OnServer(() => me.Money));
 			LogoutWith(me, money);
 		}

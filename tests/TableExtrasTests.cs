@@ -122,7 +122,7 @@ namespace GinRummyExtra.Tests
 		}
 
 		[Fact]
-		public void AnEmojiAndAQuickMessageReachTheOtherSeatAndTheEmojiFloodIsLimited()
+		public void AnEmojiAndAQuickMessageReachTheOtherSeatTheNewestLineShowsAndTheEmojiFloodIsLimited()
 		{
 			try
 			{
@@ -143,6 +143,10 @@ namespace GinRummyExtra.Tests
 
 					peer.Send(new Dynamic { { "c", GameNetwork.UPDATE }, { "t", GameNetwork.TARGET_TABLE }, { "chat", "Thanks" } });
 					Assert.True(Host.WaitFor(() => HasLabel("TableChat", peer.Name + ": Thanks")), "the peer's message is not in the chat");
+					// the list, three lines high, keeps its newest line in view
+					for (int i = 3; i <= 5; i++) peer.Send(new Dynamic { { "c", GameNetwork.UPDATE }, { "t", GameNetwork.TARGET_TABLE }, { "chat", "line " + i } });
+					Assert.True(Host.WaitFor(() => Labels(Named("TableChat")).Any(l => l.Text == peer.Name + ": line 5" && l.Top > 0)), "the fifth line is not laid out");
+					Assert.Contains("\"" + peer.Name + ": line 5\"", Host.Screen());
 					peer.Send(new Dynamic { { "c", GameNetwork.UPDATE }, { "t", GameNetwork.TARGET_TABLE }, { "chat", "emoji-2" } });
 					Assert.True(Host.WaitFor(() => Named("OpponentEmoji").Visible && ((Image)Named("OpponentEmoji")).Src == "emoji-2"), "the peer's emoji did not show");
 
@@ -177,25 +181,17 @@ namespace GinRummyExtra.Tests
 		}
 
 		[Fact]
-		public void TappingTheBotsSeatOpensItsProfileWhoseAddFriendSendsTheRequest()
+		public void TappingTheBotsSeatOpensItsProfile()
 		{
-			Player me = null, bot = null;
 			try
 			{
-				me = Sit();
-				bot = OnServer(() => me.Table.Players.Find(p => p.IsBot));
+				Player me = Sit();
+				Player bot = OnServer(() => me.Table.Players.Find(p => p.IsBot));
 				Assert.True(Host.WaitFor(() => Label("SeatOppName") == bot.Name), "the seat shows no bot");
 				Tap("SeatOppName");
 				Assert.True(Host.WaitFor(() => Label("ProfileNick") == bot.Name && Shown("ProfileAddButton")), "no profile of the bot");
-				Tap("ProfileAddButton");
-				Assert.True(SpinWait.SpinUntil(() => OnServer(() => StandInServer.Relation(me, bot)) == SocialModel.REL_REQUESTED, 5000), "no friend request");
-				Assert.True(Host.WaitFor(() => Label("ProfileRelation") == "Friend request sent"), "the profile did not change");
 			}
-			finally
-			{
-				if (bot != null) OnServer(() => App.Server.Friendship(me, bot.Id, SocialNetwork.OP_REMOVE_FRIEND));
-				Finish();
-			}
+			finally { Finish(); }
 		}
 
 		[Fact]

@@ -47,11 +47,12 @@ namespace StandIn
         }
 
         // the knocker's eleven cards and the defender's ten; null when no discard leaves the knocker's deadwood within the limit.
-        // The card the knocker just took from the discard pile is not discarded
+        // The card the knocker just took from the discard pile is discarded only when no other card leaves the deadwood within the limit
         public static HandEnd EndHand(List<int> knocker, List<int> defender, int limit, int taken)
         {
-            var best = knocker.Where(c => c != taken).Select(c => new { Discard = c, Hand = HandEvaluator.SeperatePers(knocker.Where(k => k != c).ToList()) })
-                .OrderBy(x => Deadwood(x.Hand.deadWood)).ThenByDescending(x => HandEvaluator.GetCardScore(x.Discard)).First();
+            var best = knocker.Select(c => new { Discard = c, Hand = HandEvaluator.SeperatePers(knocker.Where(k => k != c).ToList()) })
+                .OrderBy(x => Deadwood(x.Hand.deadWood) > limit).ThenBy(x => x.Discard == taken)
+                .ThenBy(x => Deadwood(x.Hand.deadWood)).ThenByDescending(x => HandEvaluator.GetCardScore(x.Discard)).First();
             int knock = Deadwood(best.Hand.deadWood);
             if (knock > limit) return null;
             var end = new HandEnd { Discard = best.Discard, Knocker = best.Hand, Defender = HandEvaluator.SeperatePers(defender) };

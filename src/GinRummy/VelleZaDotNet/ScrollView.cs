@@ -387,8 +387,8 @@ namespace velleza {
 		public bool isChildVisible(Sprite2D child) {
 			return (child.Left + child.GetNaturalWidth() >= camera.x &&
 				child.Top + child.GetNaturalHeight() >= camera.y &&
-				child.Left < camera.x + Width &&
-				child.Top < camera.y + Height
+				child.X < camera.x + Width &&
+				child.Y < camera.y + Height
 			);
 		}
 

@@ -58,7 +58,14 @@ namespace Calrario.Module
         }
         // the ad network's answers about the video shown
         private void Answer(AdEvent e) {
-            Action<Sprite2D> callback = e == AdEvent.Ready ? OnReady : e == AdEvent.Completed ? OnComplete : e == AdEvent.Incomplete ? OnIncomplete : e == AdEvent.Dismissed ? OnDismiss : OnError;
+            Action<Sprite2D> callback;
+            switch (e) {
+                case AdEvent.Ready: callback = OnReady; break;
+                case AdEvent.Completed: callback = OnComplete; break;
+                case AdEvent.Incomplete: callback = OnIncomplete; break;
+                case AdEvent.Dismissed: callback = OnDismiss; break;
+                default: callback = OnError; break;
+            }
             callback?.Invoke(this);
         }
         private bool HasTrackAuthorization() {
