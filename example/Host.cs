@@ -85,12 +85,14 @@ namespace GinRummyExtra.Example
 
 		public static void Resume() => Application.Context.StartActivity(new Intent(Application.Context, GameActivity.I.GetType()));
 
-		public static void Type(string text) => OnGame(() =>
+		public static bool Type(string text) => OnGame(() =>
 		{
 			var manager = (Android.Views.InputMethods.InputMethodManager)Application.Context.GetSystemService(Android.Content.Context.InputMethodService);
 			var edit = (Android.Widget.TextView)manager.ServedView;
+			if (edit == null) return false;
 			edit.Text = text;
 			edit.OnEditorAction(Android.Views.InputMethods.ImeAction.Done);
+			return true;
 		});
 
 		public static void Push(string key, string value) =>

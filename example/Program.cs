@@ -31,7 +31,9 @@ namespace GinRummyExtra.Example
 				if (word.Length == 0) continue;
 				switch (word[0])
 				{
-					case "type": Host.Type(line.Trim().Length > 4 ? line.Trim().Substring(5) : ""); continue;
+					case "type":
+						if (!Host.Type(line.Trim().Length > 4 ? line.Trim().Substring(5) : "")) Console.WriteLine("no text field is open");
+						continue;
 					case "push" when word.Length >= 3: Host.Push(word[1], word[2]); continue;
 					case "link" when word.Length >= 2: Host.Link(word[1]); continue;
 					case "notifications" when word.Length >= 2: Host.Notifications(word[1] == "on"); continue;
