@@ -24,7 +24,6 @@ namespace GinRummyExtra.Tests
 		static readonly int[] Queens = { 11, 24, 37, 3, 43, 46, 45, 8, 21, 23 };
 		const int TwoOfHearts = 14, QueenOfDiamonds = 50, KingOfDiamonds = 51, SixOfSpades = 5;
 
-
 		// the card numbers a melding row shows, laid-off cards negative
 		static List<int> Row(string name) => Host.OnGame(() =>
 		{

@@ -24,7 +24,6 @@ namespace GinRummyExtra.Tests
 	[Collection("app")]
 	public class TableExtrasTests
 	{
-
 		static IEnumerable<Label> Labels(Sprite2D root)
 		{
 			for (var c = root?.FirstChild; c != null; c = c.Next)
