@@ -89,5 +89,38 @@ namespace GinRummyExtra.Tests
 			Assert.Equal((null, game), Load<string>("//127.0.0.1:" + refused + "/api/x"));
 			Assert.Equal((null, game), Load<string>("//127.0.0.1:" + Listen(404, 1, new List<string>()) + "/api/x"));
 		}
+
+		// a second Show while the keyboard dialog is open: the typed text goes to the second caller;
+		// Back on a number field's hidden keyboard is the field's cancel, not its success
+		[Fact]
+		public void TheKeyboardAnswersTheLastShowAndBackOnANumberFieldCancels()
+		{
+			var seen = new List<string>();
+			Host.OnGame(() =>
+			{
+				Keyboard.Show(() => seen.Add("first"));
+				Keyboard.Show(() => seen.Add(Keyboard.Canceled ? "cancel" : Keyboard.Text));
+			});
+			Assert.True(Host.Type("abc"));
+			Assert.True(Host.WaitFor(() => seen.Count > 0 && !Keyboard.Visible), "no answer");
+			var field = Host.OnGame(() =>
+			{
+				var f = new TextField { Type = 1, Face = "regular", Size = 40, Text = "100" };
+				f.OnSuccess = _ => seen.Add("success");
+				f.OnCancel = _ => seen.Add("cancel");
+				Scene2D.currentScene.AddChild(f);
+				return f;
+			});
+			try
+			{
+				App.Tap(() => field);
+				Assert.True(Host.WaitFor(() => Keyboard.Visible), "no keyboard");
+				Host.OnGame(() => ((Android.Views.InputMethods.InputMethodManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.InputMethodService))
+					.ServedView.OnKeyPreIme(Android.Views.Keycode.Back, new Android.Views.KeyEvent()));
+				Assert.True(Host.WaitFor(() => seen.Count > 1 && !Keyboard.Visible), "no answer");
+			}
+			finally { Host.OnGame(() => field.RemoveSelf()); }
+			Assert.Equal(new[] { "abc", "cancel" }, Host.OnGame(() => seen.ToArray()));
+		}
 	}
 }

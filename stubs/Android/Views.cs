@@ -60,6 +60,7 @@ namespace Android.Views
 		public View(Context context) { Context = context; }
 
 		public Context Context { get; }
+		public int Id { get; set; }
 		public bool Clickable { get; set; }
 		public bool Focusable { get; set; }
 		public bool FocusableInTouchMode { get; set; }

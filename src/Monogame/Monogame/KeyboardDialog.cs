@@ -63,7 +63,7 @@ namespace velleza
 	{
 		private KeyboardEditText EditText;
 		private Button Button;
-		private bool DontCancel;
+		internal bool DontCancel;
 		private View ContentView;
 		
 		public KeyboardDialog(bool showTextBar = true) : base(GameActivity.I)
@@ -85,8 +85,11 @@ namespace velleza
 			SetCanceledOnTouchOutside(!Keyboard.Fixed);
 			DismissEvent += (sender, e) => 
 			{
-				Keyboard.Dialog = null;
-				Keyboard.Visible = false;
+				if (Keyboard.Dialog == this)
+				{
+					Keyboard.Dialog = null;
+					Keyboard.Visible = false;
+				}
 				
 				if (!DontCancel)
 				{
@@ -261,6 +264,7 @@ namespace velleza
 			layout.AddView(EditText);
 
 			Button = new Button(GameActivity.I);
+			Button.Id = 1057292290;
 			if (Keyboard.ButtonText!=null)
 				Button.Text = Keyboard.ButtonText;
 			Button.Click += (sender, e) => 
@@ -317,6 +321,7 @@ namespace velleza
 				if (Dialog != null)
 				{
 					try{
+						Dialog.DontCancel = true;
 						Dialog.Dismiss();
 						Dialog = null;
 					}catch(Exception e){

@@ -78,8 +78,8 @@ namespace velleza
                 {
                     if (Keyboard.Canceled)
                     {
-                        if (OnSuccess != null)
-                            OnSuccess(this);
+                        if (OnCancel != null)
+                            OnCancel(this);
 
                         _isFieldActive = false;
                         this.Color = 0xffffffff;
