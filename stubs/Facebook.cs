@@ -36,8 +36,9 @@ namespace Xamarin.Facebook
 
 	public class AccessToken : Java.Lang.Object
 	{
-		internal AccessToken()
+		internal AccessToken(ICollection<string> permissions)
 		{
+			Permissions = new List<string>(permissions);
 			UserId = Android.Content.Context.Kept("facebook_user", () => (100000000000000L + Random.Shared.NextInt64(900000000000000L)).ToString());
 			Token = UserId + "." + Guid.NewGuid().ToString("N");
 		}
@@ -46,6 +47,7 @@ namespace Xamarin.Facebook
 		public static bool IsCurrentAccessTokenActive => CurrentAccessToken != null;
 		public string Token { get; }
 		public string UserId { get; }
+		public ICollection<string> Permissions { get; }
 		public ICollection<string> DeclinedPermissions { get; } = new List<string>();
 	}
 
@@ -110,7 +112,7 @@ namespace Xamarin.Facebook.Login
 
 		public void LogInWithReadPermissions(Activity activity, ICollection<string> permissions)
 		{
-			AccessToken.CurrentAccessToken = new AccessToken();
+			AccessToken.CurrentAccessToken = new AccessToken(permissions);
 			activity.DeliverResult(CallbackManagerImpl.LoginRequestCode, Result.Ok, new Intent());
 		}
 

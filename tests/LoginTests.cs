@@ -84,5 +84,15 @@ namespace GinRummyExtra.Tests
 			Assert.Equal(id, Host.OnGame(() => GlobalModel.myId));
 			App.Logout();
 		}
+
+		// the login asks public_profile and user_friends: a permission never asked is no access
+		[Fact]
+		public void AFacebookLoginHasAccessToTheAskedPermissionsOnly()
+		{
+			FacebookLogin();
+			Assert.True(Host.OnGame(() => Plugin.Facebook.FbHelper.HasAccessTo("user_friends")));
+			Assert.False(Host.OnGame(() => Plugin.Facebook.FbHelper.HasAccessTo("user_photos")));
+			App.Logout();
+		}
 	}
 }

@@ -155,7 +155,7 @@ namespace Plugin.Facebook
         public static bool HasAccessTo(string permission)
         {
             var token = AccessToken.CurrentAccessToken;
-            return token != null && token.DeclinedPermissions != null && !token.DeclinedPermissions.Contains(permission);
+            return token != null && token.Permissions != null && token.Permissions.Contains(permission);
         }
 
         class GraphRequestCallback : Java.Lang.Object, GraphRequest.ICallback

@@ -37,7 +37,7 @@ namespace velleza
 				return;
 			}
 
-			WebView.Navigate("https://www.facebook.com/dialog/oauth?client_id=" + appId + "&response_type=token&redirect_uri=" + redirectUrl, (action, url)=>
+			WebView.Navigate("https://www.facebook.com/dialog/oauth?client_id=" + appId + "&response_type=token&redirect_uri=" + redirectUrl + "&scope=" + string.Join(",", permissions), (action, url)=>
 			{
 				if (action == WebView.ActionType.ShouldLoad)
 				{
