@@ -17,7 +17,7 @@ namespace GinRummyExtra.Tests
 	{
 		const string Body = "hello ş";
 
-		// a loopback HTTP listener answering `count` requests with `status` and Body; it keeps each request line
+		// a loopback HTTP listener answering `count` requests with `status` and Body; it keeps each request line and body
 		static int Listen(int status, int count, List<string> requests)
 		{
 			var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -30,7 +30,12 @@ namespace GinRummyExtra.Tests
 					{
 						var reader = new StreamReader(stream, Encoding.ASCII);
 						lock (requests) requests.Add(reader.ReadLine());
-						while (reader.ReadLine() != "") { }
+						int length = 0;
+						for (string line; (line = reader.ReadLine()) != ""; )
+							if (line.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase)) length = int.Parse(line.Substring(15));
+						var form = new char[length];
+						reader.ReadBlock(form, 0, length);
+						if (length > 0) lock (requests) requests.Add(new string(form));
 						var body = Encoding.UTF8.GetBytes(Body);
 						var head = Encoding.ASCII.GetBytes("HTTP/1.1 " + status + " X\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
 						stream.Write(head, 0, head.Length);
@@ -42,10 +47,10 @@ namespace GinRummyExtra.Tests
 		}
 
 		// Http.load's answer and the thread its callback ran on
-		static (T, int) Load<T>(string url, Dynamic args = null)
+		static (T, int) Load<T>(string url, Dynamic args = null, bool post = false)
 		{
 			var done = new TaskCompletionSource<(T, int)>();
-			Http.load<T>(url, r => done.SetResult((r, Environment.CurrentManagedThreadId)), args);
+			Http.load<T>(url, r => done.SetResult((r, Environment.CurrentManagedThreadId)), args, post);
 			Assert.True(done.Task.Wait(10000), "no callback");
 			return done.Task.Result;
 		}
@@ -88,6 +93,16 @@ namespace GinRummyExtra.Tests
 			int game = Host.OnGame(() => Environment.CurrentManagedThreadId);
 			Assert.Equal((null, game), Load<string>("//127.0.0.1:" + refused + "/api/x"));
 			Assert.Equal((null, game), Load<string>("//127.0.0.1:" + Listen(404, 1, new List<string>()) + "/api/x"));
+		}
+
+		// with the post flag the params go as a form in a POST's body, not in the URL
+		[Fact]
+		public void HttpLoadPostsItsParamsAsAForm()
+		{
+			var requests = new List<string>();
+			int port = Listen(200, 1, requests);
+			Assert.Equal(Body, Load<string>("//127.0.0.1:" + port + "/api/x", new Dynamic { { "a", "b c" }, { "f", 1.5 } }, true).Item1);
+			Assert.Equal(new[] { "POST /api/x HTTP/1.1", "a=b%20c&f=1.5" }, requests);
 		}
 
 		// a second Show while the keyboard dialog is open: the typed text goes to the second caller;

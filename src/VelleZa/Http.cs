@@ -18,8 +18,8 @@ namespace velleza.net
 					if (url.StartsWith("//")) url = "http:" + url;
 					string query = @params == null ? "" : string.Join("&", @params.Where(p => p.Value != null)
 						.Select(p => Uri.EscapeDataString(p.Key) + "=" + Uri.EscapeDataString(Convert.ToString(p.Value, CultureInfo.InvariantCulture))));
-					if (query != "") url += (url.Contains("?") ? "&" : "?") + query;
-					var response = await _client.GetAsync(url);
+					if (query != "" && !post) url += (url.Contains("?") ? "&" : "?") + query;
+					var response = post ? await _client.PostAsync(url, new StringContent(query, null, "application/x-www-form-urlencoded")) : await _client.GetAsync(url);
 					response.EnsureSuccessStatusCode();
 					if (typeof(T) == typeof(byte[])) result = await response.Content.ReadAsByteArrayAsync();
 					else result = await response.Content.ReadAsStringAsync();
