@@ -26,18 +26,18 @@ namespace Velleza
 
 			if (isActive) return;
 
-			Intent activityIntent = new Intent(GameActivity.I, Type.GetType("Velleza." + _activityName));
-			PendingIntent contentIntent = PendingIntent.GetActivity(GameActivity.I, 0, activityIntent, PendingIntentFlags.OneShot);
+			Intent activityIntent = new Intent(context, Type.GetType("Velleza." + intent.GetStringExtra("activity")));
+			PendingIntent contentIntent = PendingIntent.GetActivity(context, 0, activityIntent, PendingIntentFlags.OneShot);
 
-			var notification = new NotificationCompat.Builder(GameActivity.I, CHANNEL_ID)
+			var notification = new NotificationCompat.Builder(context, CHANNEL_ID)
 				.SetAutoCancel(true) // Dismiss the notification from the notification area when the user clicks on it
 				.SetContentIntent(contentIntent) // Start up this activity when the user clicks the intent
 				.SetContentTitle(intent.GetStringExtra("title")) // Set the title
 				.SetNumber(1) // Display the count in the Content Info
-				.SetSmallIcon(_logoId) 
+				.SetSmallIcon(intent.GetIntExtra("logo", 0)) 
 				.SetContentText(intent.GetStringExtra("message"));
 
-			NotificationManagerCompat notificationManager = NotificationManagerCompat.From(GameActivity.I);
+			NotificationManagerCompat notificationManager = NotificationManagerCompat.From(context);
 			notificationManager.Notify(NOTIFICATION_ID, notification.Build());
 		}
 		public static bool GetApplicationNotificationSettings()
@@ -55,6 +55,8 @@ namespace Velleza
 			var alarmIntent = new Intent(global::Android.App.Application.Context, typeof(NotificationReceiver));
 			alarmIntent.PutExtra("title", title);
 			alarmIntent.PutExtra("message", message);
+			alarmIntent.PutExtra("activity", _activityName);
+			alarmIntent.PutExtra("logo", _logoId);
 			PendingIntent p = PendingIntent.GetBroadcast(global::Android.App.Application.Context, 0, alarmIntent, PendingIntentFlags.UpdateCurrent);
 			AlarmManager manager = (AlarmManager)global::Android.App.Application.Context.GetSystemService("alarm");
 			manager.Set(AlarmType.ElapsedRealtime, global::Android.OS.SystemClock.ElapsedRealtime() + seconds * 1000, p);
@@ -65,15 +67,15 @@ namespace Velleza
 			_logoId = logoId;
 			_activityName = activity;
 
-			if ((int)Android.OS.Build.VERSION.SdkInt < (int)Android.OS.BuildVersionCodes.O)
-				return;
-
-			var notificationChannel = new NotificationChannel(CHANNEL_ID, CHANNEL_ID, NotificationImportance.Default)
+			if ((int)Android.OS.Build.VERSION.SdkInt >= (int)Android.OS.BuildVersionCodes.O)
 			{
-				Description = CHANNEL_ID
-			};
-			var notificationManager = (NotificationManager)GameActivity.I.GetSystemService(Context.NotificationService);
-			notificationManager.CreateNotificationChannel(notificationChannel);
+				var notificationChannel = new NotificationChannel(CHANNEL_ID, CHANNEL_ID, NotificationImportance.Default)
+				{
+					Description = CHANNEL_ID
+				};
+				var notificationManager = (NotificationManager)GameActivity.I.GetSystemService(Context.NotificationService);
+				notificationManager.CreateNotificationChannel(notificationChannel);
+			}
 
 			isActive = true;
 			GameActivity.PauseEvent += OnPause;
