@@ -32,7 +32,8 @@ namespace velleza
 			get {return _keepScreenOn;}
 			set {
 				if (value != _keepScreenOn) {
-					Velleza.GameActivity.I.RunOnUiThread( () =>{ Velleza.GameActivity.I.GameView.KeepScreenOn = _keepScreenOn = value; } );
+					_keepScreenOn = value;
+					Velleza.GameActivity.I.RunOnUiThread( () =>{ Velleza.GameActivity.I.GameView.KeepScreenOn = value; } );
 				}
 			}
 		}

@@ -15,6 +15,7 @@ namespace velleza.net
 
 		public void connect(string host, int port)
 		{
+			close();
 			var client = _client = new TcpClient();
 			new System.Threading.Thread(() => {
 				try {

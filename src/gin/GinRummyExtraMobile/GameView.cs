@@ -112,6 +112,7 @@ namespace Velleza
         public void QueueMotionEvent(float type, float x, float y)
         {
             var p = touchWritePtr;
+            if ((p + 3) % touchQueue.Length == touchReadPtr) return;
             touchQueue[p + 0] = type;
             touchQueue[p + 1] = x;
             touchQueue[p + 2] = y;
