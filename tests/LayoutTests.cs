@@ -170,5 +170,41 @@ namespace GinRummyExtra.Tests
 			Assert.Equal("Nick", ((Label)prompt.FirstChild).Text);
 			return (new WeakReference(binding), new WeakReference(prompt.FirstChild));
 		}
+
+		[Fact]
+		public void AGroupLaysOutAndStretchesOnlyTheChildrenAfterItsBackground()
+		{
+			Host.OnGame(() =>
+			{
+				foreach (var vertical in new[] { false, true })
+				{
+					velleza.layout.Group2D group = vertical
+						? new velleza.layout.VGroup { HasBackground = true, StretchZero = true, Height = 300 }
+						: new velleza.layout.HGroup { HasBackground = true, StretchZero = true, Width = 300 };
+					group.AddChild(new UISprite());
+					group.InvalidateContentIfRequired();
+					var size = new UISprite { Width = 100, Height = 100 };
+					var zero = new UISprite();
+					foreach (var child in new[] { new UISprite { Width = 100, Height = 100, Hidden = true }, size, zero })
+						group.AddChild(child);
+					group.InvalidateContentIfRequired();
+					Assert.Equal((0f, 100f, 200f), vertical ? (size.Top, zero.Top, zero.Height) : (size.Left, zero.Left, zero.Width));
+				}
+			});
+		}
+
+		[Fact]
+		public void A3DGroupComposesItsRotationWithoutAParentAndUnderATransformParent()
+		{
+			Host.OnGame(() =>
+			{
+				var matrix = typeof(velleza.layout.Group3D).GetField("Matrix", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+				foreach (var group in new[] { new velleza.layout.Group3D { RotationY = 30 }, new velleza.layout.Group3D { RotationY = 30, TransformParent = Stage2D.I } })
+				{
+					Assert.Same(group.GetWorldMatrix(), group.GetWorldMatrix());
+					Assert.NotEqual(new velleza.geom.Matrix3D().raw, ((velleza.geom.Matrix3D)matrix.GetValue(group)).raw);
+				}
+			});
+		}
 	}
 }

@@ -55,12 +55,16 @@ namespace velleza.layout {
             Matrix3D.multiply(Matrix3D.convertTo3D(parentMatrix),Matrix,Matrix);
             if(PivotX!=0 || PivotY!=0) Matrix.prependTranslation(-PivotX*GetNaturalWidth(),-PivotY*GetNaturalHeight(),0);
             _worldMatrix.identity();
-            _parentMatrixUpdateCount=Parent._matrixUpdateCount;
+            _parentMatrixUpdateCount=parent._matrixUpdateCount;
             _worldMatrix.modifyCounter=localMatrix.modifyCounter;
             _matrixUpdateCount++;
           }
         }
-        else return localMatrix;
+        else {
+          Matrix.compose(X,Y,0,_RotationX,_RotationY,Rotation,ScaleX,ScaleY,0);
+          if(PivotX!=0 || PivotY!=0) Matrix.prependTranslation(-PivotX*GetNaturalWidth(),-PivotY*GetNaturalHeight(),0);
+          _worldMatrix.identity();
+        }
       }
       return _worldMatrix;
     }

@@ -180,7 +180,7 @@ namespace velleza.layout {
           continue;
         }
         if(HasBackground && sprite==FirstChild) {
-          if(!Reverse) sprite=sprite.Next;
+          if(!Reverse) { sprite=sprite.Next; continue; }
           else break;
         }
         sprite.InvalidateContentIfRequired();
@@ -207,7 +207,7 @@ namespace velleza.layout {
           x=0;
           while(sprite!=null) {
             UISprite uisprite=sprite as UISprite;
-            if(uisprite!=null && uisprite.Hidden) {
+            if(uisprite!=null && uisprite.Hidden || HasBackground && sprite==FirstChild) {
               sprite=Reverse ? sprite.Prev : sprite.Next;
               continue;
             }
@@ -292,7 +292,7 @@ namespace velleza.layout {
           continue;
         }
         if(HasBackground && sprite==FirstChild) {
-          if(!Reverse) sprite=sprite.Next;
+          if(!Reverse) { sprite=sprite.Next; continue; }
           else break;
         }
         sprite.InvalidateContentIfRequired();
@@ -319,7 +319,7 @@ namespace velleza.layout {
           y=0;
           while(sprite!=null) {
             UISprite uisprite=sprite as UISprite;
-            if(uisprite!=null && uisprite.Hidden) {
+            if(uisprite!=null && uisprite.Hidden || HasBackground && sprite==FirstChild) {
               sprite=Reverse ? sprite.Prev : sprite.Next;
               continue;
             }
