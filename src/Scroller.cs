@@ -338,9 +338,9 @@ namespace velleza
 					var y = _Sticky.Y - _Sticky.AnimY;
 					var topLeft = sticky.Parent.ToCoordinateSystem(this, x, y);
 					var stickyTop = topLeft.y - (sticky.PivotY * sticky.GetNaturalHeight());
-					var stickyBottom = topLeft.y + (sticky.PivotY * sticky.GetNaturalHeight());
+					var stickyBottom = topLeft.y + ((1 - sticky.PivotY) * sticky.GetNaturalHeight());
 					var stickyLeft = topLeft.x - (sticky.PivotX * sticky.GetNaturalWidth());
-					var stickyRight = topLeft.x + (sticky.PivotX * sticky.GetNaturalWidth());
+					var stickyRight = topLeft.x + ((1 - sticky.PivotX) * sticky.GetNaturalWidth());
 
 					if (Direction == UISprite.DirectionEnum.Horizontal)
 					{

@@ -271,5 +271,83 @@ namespace GinRummyExtra.Tests
 			}
 			finally { Remove(box); }
 		}
+
+		[Fact]
+		public void ALabelWhoseShadowIsTakenAwayDrawsWithoutIt()
+		{
+			Host.OnGame(() =>
+			{
+				var label = new Label { Face = "regular", Size = 40, Shadow = "#000000 2 2", Text = "Gin" };
+				label.InvalidateContentIfRequired();
+				label.Draw();
+				label.Shadow = "";
+				label.InvalidateContentIfRequired();
+				label.Draw();
+			});
+		}
+
+		[Fact]
+		public void AScrollViewsAnimatedAutoScrollEndsShortOfAnUnreachableBottomAndGoesToTheTop()
+		{
+			var box = Box();
+			var (shortList, longList) = Host.OnGame(() =>
+			{
+				var s = new ScrollView { Width = 400, Height = 300, colCount = 1, autoScrollY = ScrollView.AUTOSCROLL_BOTTOMANIMATED };
+				var l = new ScrollView { Width = 400, Height = 300, X = 500, colCount = 1, autoScrollY = ScrollView.AUTOSCROLL_TOPANIMATED };
+				s.AddChild(new UISprite { Width = 400, Height = 100 });
+				for (int i = 0; i < 10; i++)
+					l.AddChild(new UISprite { Width = 400, Height = 100 });
+				box.AddChild(s);
+				box.AddChild(l);
+				return (s, l);
+			});
+			try
+			{
+				Assert.True(Host.WaitFor(() => shortList.contentSize.y == 100 && longList.contentSize.y == 1000));
+				Assert.True(Host.WaitFor(() => !shortList.isScrolling(), 3000));
+				Host.OnGame(() => longList.scrollTo(0, 5000));
+				Assert.True(Host.WaitFor(() => longList.GetChildOffsetY() == 700, 3000));
+				Host.OnGame(() => longList.AddChild(new UISprite { Width = 400, Height = 100 }));
+				Assert.True(Host.WaitFor(() => longList.GetChildOffsetY() == 0, 3000));
+			}
+			finally { Remove(box); }
+		}
+
+		[Fact]
+		public void AScrollersStickyChildWithATopLeftPivotPinsItsBottomEdgeToTheView()
+		{
+			var box = Box();
+			var pin = Host.OnGame(() =>
+			{
+				var s = new Scroller { Width = 400, Height = 300, Direction = UISprite.DirectionEnum.Vertical };
+				var p = new UISprite { Name = "Pin", Width = 400, Height = 50, PivotX = 0, PivotY = 0, Y = 500 };
+				s.AddChild(new UISprite { Width = 400, Height = 1000, PivotX = 0, PivotY = 0 });
+				s.AddChild(p);
+				s.StickyName = "Pin";
+				box.AddChild(s);
+				return p;
+			});
+			try { Assert.True(Host.WaitFor(() => pin.AnimY == -250, 3000)); }
+			finally { Remove(box); }
+		}
+
+		[Fact]
+		public void AnImageKeepsItsCropAndIgnoresTheLateLoadOfASourceItNoLongerShows()
+		{
+			string gone = App.Server.ApiUrl + "/none.png";
+			var (cropped, changed, waiting) = Host.OnGame(() =>
+			{
+				var c = new Image { Src = "bg0", CropRect = "0,0,16,8" };
+				c.InvalidateContentIfRequired();
+				c.MarkContentInvalid();
+				c.InvalidateContentIfRequired();
+				var i = new Image { Src = gone };
+				i.Src = "bg0";
+				return (c, i, new Image { Src = gone });
+			});
+			Assert.Equal(16f, Host.OnGame(() => cropped.GetNaturalWidth()));
+			Assert.True(Host.WaitFor(() => waiting.RemoteImageLoaded, 3000));
+			Assert.NotNull(Host.OnGame(() => changed.texture));
+		}
 	}
 }

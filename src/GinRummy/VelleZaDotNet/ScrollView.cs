@@ -300,7 +300,7 @@ namespace velleza {
 						}
 						case AUTOSCROLL_TOPANIMATED: {
 							scrollTarget.y = 0;
-							scrolling = false;
+							scrolling = true;
 							break;
 						}
 					}
@@ -330,8 +330,8 @@ namespace velleza {
 				float newCameraY = camera.y + distY * partitions;
 				float newCameraX = camera.x + distX * partitions;
 				setCameraPos(newCameraX, newCameraY);
-				if ((camera.x != newCameraX && camera.y != newCameraY) ||
-					(Math.Abs(camera.x - scrollTarget.x) <= 4 && Math.Abs(camera.y - scrollTarget.y) <= 4)) {
+				if ((camera.x != newCameraX || Math.Abs(camera.x - scrollTarget.x) <= 4) &&
+					(camera.y != newCameraY || Math.Abs(camera.y - scrollTarget.y) <= 4)) {
 					setCameraPos(scrollTarget.x, scrollTarget.y);
 					scrolling = false;
 					normalizeExcess();

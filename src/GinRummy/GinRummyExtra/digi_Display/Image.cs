@@ -183,6 +183,7 @@ namespace velleza {
             if (s != null && (s.StartsWith("//") || s.StartsWith("http://") || s.StartsWith("https://")))
             {
                 LoadRemoteTexture(_Src, tex => {
+                    if (s != _Src) return;
                     if (tex != null) {
                         texture = Texture2D.fromTexture(tex, 0, 0, false);
                     } else {
@@ -190,6 +191,7 @@ namespace velleza {
                     }
                     setFlags(12);
                     MarkContentInvalid();
+                    _cropDirty = true;
                     RemoteImageLoaded = true;
 
                     Stage2D.I.InvokeLater(() => {
@@ -206,7 +208,7 @@ namespace velleza {
         }
 
         public override void RebuildContent() {
-            calculatedTexture = texture;
+            if (_cropDirty || cropRectArray == null) calculatedTexture = texture;
             if (calculatedTexture != null) {
                 if (cropRectArray != null && _cropDirty) {
                     calculatedTexture = Texture2D.fromTexture2D(

@@ -169,6 +169,7 @@ namespace velleza {
             set {
                 if (value == null || value == "") {
                     _ShadowColor = null;
+                    MarkContentInvalid();
                     return;
                 }
                 var parts = value.Trim().Split(" ");
