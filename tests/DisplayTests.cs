@@ -349,5 +349,36 @@ namespace GinRummyExtra.Tests
 			Assert.True(Host.WaitFor(() => waiting.RemoteImageLoaded, 3000));
 			Assert.NotNull(Host.OnGame(() => changed.texture));
 		}
+
+		class Running : velleza.behaviour.Behaviour
+		{
+			public override bool update(float time) => true;
+		}
+
+		[Fact]
+		public void AColourAnimationEndsOnItsLastColourAndASequenceDetachesItsRunningBehaviour()
+		{
+			var box = Box();
+			var running = new Running();
+			var (sprite, sequence) = Host.OnGame(() =>
+			{
+				var s = new UISprite();
+				box.AddChild(s);
+				new Animation().Color().Key2(0, 0xff00, 0).Key2(50, 0xffff, 0xffff).End().Play(s);
+				var type = typeof(velleza.behaviour.Behaviour).Assembly.GetType("velleza.behaviour.BehaviourGroup");
+				var group = (velleza.behaviour.Behaviour)Activator.CreateInstance(type, new object[] { false });
+				type.GetMethod("addBehaviour").Invoke(group, new object[] { running });
+				box.AddBehaviour(group);
+				return (s, group);
+			});
+			try
+			{
+				Assert.True(Host.WaitFor(() => !Animation.IsAnimating(sprite) && running.isRunning(), 3000));
+				Assert.Equal(0xffffffffu, Host.OnGame(() => sprite.Color));
+				Host.OnGame(() => box.RemoveBehaviour(sequence));
+				Assert.True(Host.WaitFor(() => !running.isRunning(), 3000));
+			}
+			finally { Remove(box); }
+		}
 	}
 }

@@ -43,6 +43,8 @@ namespace velleza.behaviour {
 		
 		override public void dispose()
 		{
+			if (_current != null && _current.parent != null)
+				_current.parent = null;
 			for (var c = _children; c != null; c = c.next) {
 				if (!c.markedForRemoval && c.parent != null) {
 					c.parent = null;
