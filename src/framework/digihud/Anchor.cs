@@ -44,7 +44,7 @@ namespace velleza
 		public string right { set { if(value == null || value=="") { _right = null; } else { _right = parseValue(value, RIGHT); } } }
 		public string x { set { if(value == null || value=="") { _left = _right = null; } else { _left = parseValue(value, X); } } }
 
-		public string top { set { if(value == null || value == "") { _top = _bottom = null; } else { _top = parseValue(value, TOP); } } }
+		public string top { set { if(value == null || value == "") { _top = null; } else { _top = parseValue(value, TOP); } } }
 		public string bottom { set { if(value == null || value=="") { _bottom = null; } else { _bottom = parseValue(value, BOTTOM); } } }
 		public string y { set { if(value == null || value == "") { _top = null; } else { _top = parseValue(value, Y); } } }
 
