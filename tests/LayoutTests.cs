@@ -170,5 +170,29 @@ namespace GinRummyExtra.Tests
 			Assert.Equal("Nick", ((Label)prompt.FirstChild).Text);
 			return (new WeakReference(binding), new WeakReference(prompt.FirstChild));
 		}
+
+		// a minus takes one operand; and/or leave their right side unrun once the left decides; a block may end in ';';
+		// a script or list row that fails leaves no key or sender behind for the next script
+		[Fact]
+		public void ScriptsNegateShortCircuitEndBlocksAndCleanUpAfterAFailure()
+		{
+			Host.OnGame(() =>
+			{
+				var ctx = new Dynamic { ["A"] = 2, ["B"] = new Binding(0), ["Zero"] = 0 };
+				Assert.Equal(1f, Script.compile("{-A + 3}").eval(ctx, null, null));
+				Assert.Equal(false, Script.compile("{false and (B = 1)}").eval(ctx, null, null));
+				Assert.Equal(true, Script.compile("{true or (B = 2)}").eval(ctx, null, null));
+				Assert.Equal(0, ((Binding)ctx["B"]).Value);
+				Assert.Equal(4f, Script.compile("{B = 3; B + 1;}").eval(ctx, null, null));
+				Assert.ThrowsAny<Exception>(() => Script.compile("{1 % Zero}").eval(ctx, "k", new Sprite2D()));
+				XmlLoader.XMLCACHE[Row] = Xml.Parse("<Label Text='{1 % $}'/>", false);
+				try
+				{
+					Assert.ThrowsAny<Exception>(() => new ListBinding { Container = new UISprite(), XmlPath = Row, Value = new Map<string, object> { ["a"] = 0 } });
+				}
+				finally { XmlLoader.XMLCACHE.Remove(Row); }
+				Assert.Equal((null, null), (Script.compile("{@key}").eval(ctx, null, null), Script.compile("{@sender}").eval(ctx, null, null)));
+			});
+		}
 	}
 }

@@ -45,9 +45,13 @@ namespace velleza.binding {
                     if(map != null) {
                         Script.KeyStack.Add(keys[i]);
                     }
-                    Sprite2D row = XmlLoader.loadFromAsset(XmlPath, Iterator, Container);
-                    if(map != null) {
-                        Script.KeyStack.RemoveAt(Script.KeyStack.Count - 1);
+                    Sprite2D row;
+                    try {
+                        row = XmlLoader.loadFromAsset(XmlPath, Iterator, Container);
+                    }finally {
+                        if(map != null) {
+                            Script.KeyStack.RemoveAt(Script.KeyStack.Count - 1);
+                        }
                     }
                     if(row != null) {
                         rows.Add(row);

@@ -39,6 +39,10 @@ namespace velleza.binding {
             
                 object result = expr != null? expr.eval(ctx): null;
 
+                return result;
+            }catch(Exception err) {
+                throw(new Exception("Script Error: "+err.Message + " ["+code+"]", err));
+            }finally {
                 if(key != null) {
                     KeyStack.RemoveAt(KeyStack.Count - 1);
                 }
@@ -46,9 +50,6 @@ namespace velleza.binding {
                 if(sender != null) {
                     SenderStack.RemoveAt(SenderStack.Count - 1);
                 }
-                return result;
-            }catch(Exception err) {
-                throw(new Exception("Script Error: "+err.Message + " ["+code+"]", err));
             }
         }
 

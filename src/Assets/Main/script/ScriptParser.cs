@@ -30,7 +30,7 @@ namespace velleza.binding {
                 Use();
                 BlockExpr block = new BlockExpr();
                 block.expressions.Add(expr);
-                while(true) {
+                while(!Test(Token.TokenType.Symbol, "}")) {
                     expr = Unary();
                     if(expr == null) {
                         break;
@@ -253,7 +253,7 @@ namespace velleza.binding {
                             childBehaviourExpr.Root = root;
                             root = child;
                         }else {
-                            root = new PropertyExpr(root, (child as VariableExpr).name);
+                            root = new PropertyExpr(root, (child as VariableExpr ?? throw new Exception("Name expected after .")).name);
                         }
                     }
                     
@@ -397,7 +397,7 @@ namespace velleza.binding {
                         }
                         case "-":{
                             Use();
-                            return new NegExpr(Unary());
+                            return new NegExpr(Accessor());
                         }
                     }
                 break;

@@ -93,8 +93,7 @@ namespace velleza.binding {
 
         public override object eval(object ctx, bool bindingValue = true) {
             bool lbool = left.eval(ctx, bindingValue).ToBool();
-            bool rbool = right.eval(ctx, bindingValue).ToBool();
-            return lbool && rbool;
+            return lbool && right.eval(ctx, bindingValue).ToBool();
         }
     }
 
@@ -110,8 +109,7 @@ namespace velleza.binding {
 
         public override object eval(object ctx, bool bindingValue = true) {
             bool lbool = left.eval(ctx, bindingValue).ToBool();
-            bool rbool = right.eval(ctx, bindingValue).ToBool();
-            return lbool || rbool;
+            return lbool || right.eval(ctx, bindingValue).ToBool();
         }
     }
     
