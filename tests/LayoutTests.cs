@@ -194,5 +194,29 @@ namespace GinRummyExtra.Tests
 				Assert.Equal((null, null), (Script.compile("{@key}").eval(ctx, null, null), Script.compile("{@sender}").eval(ctx, null, null)));
 			});
 		}
+
+		class Rows : UISprite, IBindingContext
+		{
+			public string Title = "Friends";
+			public Label First;
+		}
+
+		// a row with no item of its own reads the list's context, and a named row goes into its field
+		[Fact]
+		public void ARowIsBuiltUnderItsListSoItsBindingsAndNameReachTheListsContext()
+		{
+			Host.OnGame(() =>
+			{
+				XmlLoader.XMLCACHE[Row] = Xml.Parse("<Label Name='First' Text='{Title}'/>", false);
+				try
+				{
+					var rows = new Rows();
+					new ListBinding { Container = rows, XmlPath = Row, Value = new List<object> { null } };
+					Assert.Equal("Friends", ((Label)rows.FirstChild).Text);
+					Assert.Same(rows.FirstChild, rows.First);
+				}
+				finally { XmlLoader.XMLCACHE.Remove(Row); }
+			});
+		}
 	}
 }

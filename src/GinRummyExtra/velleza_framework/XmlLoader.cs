@@ -20,7 +20,7 @@ namespace velleza {
             TYPES.Clear();
         }
 
-        // load a layout from the assets; ctx is the data context of the root, parent receives the root once built
+        // load a layout from the assets; ctx is the data context of the root, parent receives the root before it is built
         public static Sprite2D loadFromAsset(string path, object ctx = null, Sprite2D parent = null) {
             Xml xml = XMLCACHE[path];
             if (xml == null) {
@@ -50,8 +50,8 @@ namespace velleza {
                 Sprite2D root = Activator.CreateInstance(Resolve(node.nodeName)) as Sprite2D;
                 if (ctx != null)
                     Binding.SetContext(root, ctx);
-                Build(node, root);
                 parent?.AddChild(root);
+                Build(node, root);
                 return root;
             } finally {
                 Loading--;
