@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Thread = System.Threading.Thread;
 using calrario.net;
 using GinRummyExtra.Example;
 using velleza;
 using velleza.binding;
+using velleza.util;
 using Timer = velleza.Timer;
 using Xunit;
 
@@ -115,6 +117,19 @@ namespace GinRummyExtra.Tests
 				victim.stop();
 				return ran;
 			}));
+		}
+
+		// English groups with ',' and marks the fraction with '.'; a minus is no digit group; a comma culture changes neither
+		[Fact]
+		public void NumbersAreGroupedWithTheirFractionAndSignWhateverTheCulture()
+		{
+			var culture = CultureInfo.CurrentCulture;
+			try
+			{
+				CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+				Assert.Equal(("1,234.5", "-123,456"), (Format.numberFormat(1234.5), Format.numberFormat(-123456)));
+			}
+			finally { CultureInfo.CurrentCulture = culture; }
 		}
 	}
 }

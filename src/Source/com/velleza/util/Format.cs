@@ -24,7 +24,7 @@ namespace velleza.util
 
         public static string numberFormat(double number, int maxDecimals = 2, bool forceDecimals = false, bool siStyle = true)
         {
-            string[] parts = number.ToString().Split(".", StringSplitOptions.None);
+            string[] parts = number.ToString(System.Globalization.CultureInfo.InvariantCulture).Split(".", StringSplitOptions.None);
 
             string starting = parts[0];
             int len = starting.Length;
@@ -40,7 +40,7 @@ namespace velleza.util
                     nextIndex = 0;
                 }
 
-                if (complete != "")
+                if (complete != "" && starting.Substring(0, len) != "-")
                 {
                     complete = isEn ? "," + complete : "." + complete;
                 }
@@ -67,7 +67,7 @@ namespace velleza.util
 
                 if (str.Length > 0)
                 {
-                    complete += isEn ? "," + str : "." + str;
+                    complete += isEn ? "." + str : "," + str;
                 }
 
             }
