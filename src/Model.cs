@@ -26,9 +26,9 @@ namespace velleza
 						((JsonModel)o).Deserialize(itemJson);
 						list.Add(o);
 					} else if (typeof(IList).IsAssignableFrom(itemType)) {
-						list.Add(Deserialize<IList>(itemJson));
+						list.Add(typeof(JsonModel).GetMethod("Deserialize", 1, new[] { typeof(object) }).MakeGenericMethod(itemType).Invoke(null, new[] { itemJson }));
 					} else {
-						list.Add(Deserialize<object>(itemJson));
+						list.Add(Reflect.ToType(itemType, itemJson));
 					}
 				}
 				return r;

@@ -131,5 +131,23 @@ namespace GinRummyExtra.Tests
 			}
 			finally { CultureInfo.CurrentCulture = culture; }
 		}
+
+		// lists of plain values and of lists come back whole; removing the last item leaves later additions reachable
+		[Fact]
+		public void JsonListsAndTheLinkedListKeepTheirItems()
+		{
+			Assert.Equal(new List<string> { "a", "b" }, JsonModel.Deserialize<List<string>>(Json.parse("[\"a\",\"b\"]")));
+			Assert.Equal(new List<List<int>> { new List<int> { 1, 2 }, new List<int> { 3 } }, JsonModel.Deserialize<List<List<int>>>(Json.parse("[[1,2],[3]]")));
+
+			var list = new SingleLinkedList<LinkedListItem>();
+			LinkedListItem first = new LinkedListItem(), last = new LinkedListItem(), added = new LinkedListItem();
+			list.addItem(first);
+			list.addItem(last);
+			list.iterateItems();
+			list.nextItem();
+			list.nextItem(true);
+			list.addItem(added);
+			Assert.Same(added, list.head.next);
+		}
 	}
 }

@@ -50,6 +50,10 @@ namespace velleza.util
                 {
                     iteratorPre.next = iteratorPtr.next;
                 }
+                if (iteratorPtr == tail)
+                {
+                    tail = iteratorPre;
+                }
                 itemCount--;
             }
             else
