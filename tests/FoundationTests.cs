@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Thread = System.Threading.Thread;
 using calrario.net;
 using GinRummyExtra.Example;
 using velleza;
 using velleza.binding;
+using velleza.util;
 using Timer = velleza.Timer;
 using Xunit;
 
@@ -115,6 +117,37 @@ namespace GinRummyExtra.Tests
 				victim.stop();
 				return ran;
 			}));
+		}
+
+		// English groups with ',' and marks the fraction with '.'; a minus is no digit group; a comma culture changes neither
+		[Fact]
+		public void NumbersAreGroupedWithTheirFractionAndSignWhateverTheCulture()
+		{
+			var culture = CultureInfo.CurrentCulture;
+			try
+			{
+				CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+				Assert.Equal(("1,234.5", "-123,456"), (Format.numberFormat(1234.5), Format.numberFormat(-123456)));
+			}
+			finally { CultureInfo.CurrentCulture = culture; }
+		}
+
+		// lists of plain values and of lists come back whole; removing the last item leaves later additions reachable
+		[Fact]
+		public void JsonListsAndTheLinkedListKeepTheirItems()
+		{
+			Assert.Equal(new List<string> { "a", "b" }, JsonModel.Deserialize<List<string>>(Json.parse("[\"a\",\"b\"]")));
+			Assert.Equal(new List<List<int>> { new List<int> { 1, 2 }, new List<int> { 3 } }, JsonModel.Deserialize<List<List<int>>>(Json.parse("[[1,2],[3]]")));
+
+			var list = new SingleLinkedList<LinkedListItem>();
+			LinkedListItem first = new LinkedListItem(), last = new LinkedListItem(), added = new LinkedListItem();
+			list.addItem(first);
+			list.addItem(last);
+			list.iterateItems();
+			list.nextItem();
+			list.nextItem(true);
+			list.addItem(added);
+			Assert.Same(added, list.head.next);
 		}
 	}
 }
