@@ -271,5 +271,52 @@ namespace GinRummyExtra.Tests
 			}
 			finally { Remove(box); }
 		}
+
+		// a sprite moved to another parent or disposed while it has one keeps or gives back its own matrices;
+		// a root's world matrix is its local one however often it is asked; LookAt faces the point; invert undoes a rotation
+		[Fact]
+		public void ASpriteMovedOrDisposedKeepsItsOwnMatricesAndFacesWhatItLooksAt()
+		{
+			var box = Box();
+			try
+			{
+				Host.OnGame(() =>
+				{
+					UISprite from = new UISprite(), to = new UISprite(), moved = new UISprite { X = 100 };
+					box.AddChild(from);
+					box.AddChild(to);
+					from.AddChild(moved);
+					moved.AddChild(new UISprite());
+					to.AddChild(moved);
+					Assert.False(moved.IsDisposed);
+					Assert.Equal((to, 0, 1), (moved.Parent, from.NumChildren, moved.NumChildren));
+
+					var gone = new UISprite();
+					box.AddChild(gone);
+					gone.GetViewMatrix();
+					gone.Dispose();
+					Assert.NotSame(new UISprite().GetLocalMatrix(), new UISprite().GetLocalMatrix());
+
+					var root = new UISprite { X = 100 };
+					root.GetWorldMatrix();
+					Assert.Equal(100, root.GetWorldMatrix().m02);
+
+					root.LookAt(300, 0);
+					Assert.Equal(0, root.Rotation, 3);
+					root.LookAt(100, 200);
+					Assert.Equal(90, root.Rotation, 3);
+
+					var m = new Matrix2D();
+					m.updateRotAndSkew(30, 0, 0);
+					m.compose(50, 20, 2, 1, 0, 0);
+					var inverse = m.clone();
+					Assert.True(inverse.invert());
+					var p = m.transform(7, 9, new Point2D());
+					p = inverse.transform(p.x, p.y, new Point2D());
+					Assert.Equal((7f, 9f), ((float)Math.Round(p.x, 3), (float)Math.Round(p.y, 3)));
+				});
+			}
+			finally { Remove(box); }
+		}
 	}
 }

@@ -62,7 +62,7 @@ namespace velleza.layout {
         }
         else return localMatrix;
       }
-      return _worldMatrix;
+      return TransformParent==null && Parent==null ? GetLocalMatrix() : _worldMatrix;
     }
     public override void Draw() {
       if(Is3D) Render2D.setModelMatrix3D(Matrix);

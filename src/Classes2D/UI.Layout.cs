@@ -63,6 +63,10 @@ namespace velleza.layout {
       base.RemoveChild(child,afterAnimation);
       MarkContentInvalid();
     }
+    public override void RemoveChildNoDispose(Sprite2D child) {
+      base.RemoveChildNoDispose(child);
+      MarkContentInvalid();
+    }
         
     //****Fullscreen
     internal bool _fullScreenDirty;

@@ -119,7 +119,7 @@ namespace velleza.geom {
     public bool invert() {
       float d=determinant();
       if(d==0) return false;
-      set(m11/d, -m01/d, -m10/d, m00/d, (m01*m12-m11*m02)/d, (m10*m02-m00*m12)/d);
+      set(m11/d, -m10/d, -m01/d, m00/d, (m01*m12-m11*m02)/d, (m10*m02-m00*m12)/d);
       return true;
     }
     

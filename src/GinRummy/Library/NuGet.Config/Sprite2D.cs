@@ -721,7 +721,7 @@ namespace velleza
                     _matrixUpdateCount++;
                 }
             }
-            return _worldMatrix;
+            return this.TransformParent == null && this.Parent == null ? GetLocalMatrix() : _worldMatrix;
         }
 
         public Matrix2D GetViewMatrix()
@@ -774,7 +774,7 @@ namespace velleza
 
         public void LookAt(float x, float y)
         {
-            Rotation = (float)Math.Atan2(Y - y, X - x) / (float)Math.PI * 180;
+            Rotation = (float)Math.Atan2(y - Y, x - X) / (float)Math.PI * 180;
         }
 
         void _UpdateWorldAlpha()
@@ -1042,7 +1042,7 @@ namespace velleza
                 return;
 
             if (child.Parent != null)
-                child.Parent.RemoveChild(child);
+                child.Parent.RemoveChildNoDispose(child);
 
             child.Next = null;
             child.Parent = this;
@@ -1323,7 +1323,7 @@ namespace velleza
                 return;
             if (this.Parent != null)
             {
-                this.Parent.RemoveChild(this);
+                this.Parent.RemoveChildNoDispose(this);
             }
             {
                 var b = this.FirstBehaviour;
