@@ -318,5 +318,43 @@ namespace GinRummyExtra.Tests
 			}
 			finally { Remove(box); }
 		}
+
+		class Counted : GameObject
+		{
+			public int Updates;
+			public override void update() => Updates++;
+		}
+
+		// a 3D child follows its own moves and a new parent; an object added after the last one died is still updated;
+		// AppendRotation rotates what the matrix already holds
+		[Fact]
+		public void A3DObjectFollowsItsOwnMovesAndOneAddedAfterTheLastDiedIsUpdated()
+		{
+			Host.OnGame(() =>
+			{
+				GameObject parent = new GameObject { x = 1 }, other = new GameObject { x = 10 }, child = new GameObject { parent = parent };
+				Assert.Equal(1, child.getWorldMatrix().raw[Matrix3D.M03]);
+				child.x = 2;
+				Assert.Equal(3, child.getWorldMatrix().raw[Matrix3D.M03]);
+				other.getWorldMatrix();
+				child.parent = other;
+				Assert.Equal(12, child.getWorldMatrix().raw[Matrix3D.M03]);
+
+				var container = new Container3D();
+				Counted first = new Counted(), last = new Counted(), added = new Counted();
+				container.addGameObject(first);
+				container.addGameObject(last);
+				last.dispose();
+				container.Draw();
+				container.addGameObject(added);
+				container.Draw();
+				Assert.Equal((2, 0, 1), (first.Updates, last.Updates, added.Updates));
+
+				var matrix = new Matrix3D();
+				matrix.prependTranslation(10, 0, 0);
+				matrix.AppendRotation(0, 0, 1, MathF.PI / 2);
+				Assert.Equal((0f, 10f), ((float)Math.Round(matrix.raw[Matrix3D.M03], 3), (float)Math.Round(matrix.raw[Matrix3D.M13], 3)));
+			});
+		}
 	}
 }

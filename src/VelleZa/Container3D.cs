@@ -53,6 +53,7 @@ namespace velleza
 				if (!c.hasFlag(DeadFlag)) { c.update(); }
 				if (c.hasFlag(DeadFlag)) {
 					if (p == null) GOHEAD = GOHEAD._next; else p._next = c._next;
+					if (c == GOTAIL) GOTAIL = p;
 					c._container = null;
 					
 				} else {

@@ -121,6 +121,7 @@ namespace velleza
 
         private int _localMatrixVersion;
         private int _parentMatrixVersion;
+        private int _worldLocalVersion;
         internal Matrix3D _localMatrix = new Matrix3D();
         internal Matrix3D _worldMatrix = new Matrix3D();
 
@@ -173,11 +174,12 @@ namespace velleza
             if (_parent != null) {
                 //update parent world matrix of parent needed
                 Matrix3D parent = _parent.getWorldMatrix();
-                //multiply parent's world matrix with local if the parent changed
-                if (_parentMatrixVersion != _parent._localMatrixVersion) {
+                //multiply parent's world matrix with local if the parent or the local matrix changed
+                if (_parentMatrixVersion != _parent._localMatrixVersion || _worldLocalVersion != _localMatrixVersion) {
                     Matrix3D.multiply(parent, local, _worldMatrix);
                     _localMatrixVersion++;
                     _parentMatrixVersion = _parent._localMatrixVersion;
+                    _worldLocalVersion = _localMatrixVersion;
                 }
                 return _worldMatrix;
             }

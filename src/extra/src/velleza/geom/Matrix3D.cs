@@ -77,7 +77,7 @@ namespace velleza.geom
 		public void AppendRotation(float x, float y, float z, float radians)
 		{
 			TMP.SetRotation(x, y, z, radians);
-			multiply(this, TMP, this);
+			multiply(TMP, this, this);
 		}
 
 		public void set(float m00, float m01, float m02, float m03, float m10, float m11, float m12, float m13, float m20, float m21, float m22, float m23, float m30, float m31, float m32, float m33)
@@ -175,6 +175,7 @@ namespace velleza.geom
 			raw[M22] = f / (f - n);
 			raw[M23] = -f * n / (f - n);
 			raw[M32] = 1;
+			raw[M33] = 0;
 		
 		
 			raw[M00] *= aspect;
