@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using GinRummyExtra.Example;
 using gin;
@@ -26,6 +27,15 @@ namespace GinRummyExtra.Tests
 		static void Remove(Sprite2D box) => Host.OnGame(() => box.RemoveSelf());
 
 		static void Pointer(int action, float x, float y) => Host.OnGame(() => Input.dispatchPointer(action, x, y));
+
+		// a 400x300 scroller at 300,300 in the box over a 400x1000 content
+		static Scroller TallScroller(Sprite2D box) => Host.OnGame(() =>
+		{
+			var s = new Scroller { X = 300, Y = 300, Width = 400, Height = 300 };
+			s.AddChild(new UISprite { Width = 400, Height = 1000, PivotX = 0, PivotY = 0 });
+			box.AddChild(s);
+			return s;
+		});
 
 		[Fact]
 		public void ATapReachesTheSpriteOnTopAndNotTheOneBehind()
@@ -90,13 +100,7 @@ namespace GinRummyExtra.Tests
 		public void AScrollerDraggedPastItsEndComesBackInsideItsBounds()
 		{
 			var box = Box();
-			var scroller = Host.OnGame(() =>
-			{
-				var s = new Scroller { X = 300, Y = 300, Width = 400, Height = 300 };
-				s.AddChild(new UISprite { Width = 400, Height = 1000, PivotX = 0, PivotY = 0 });
-				box.AddChild(s);
-				return s;
-			});
+			var scroller = TallScroller(box);
 			try
 			{
 				Assert.True(Host.WaitFor(() => { scroller.ScrollY = 700; return scroller.ScrollY == 700; }));
@@ -355,6 +359,41 @@ namespace GinRummyExtra.Tests
 				matrix.AppendRotation(0, 0, 1, MathF.PI / 2);
 				Assert.Equal((0f, 10f), ((float)Math.Round(matrix.raw[Matrix3D.M03], 3), (float)Math.Round(matrix.raw[Matrix3D.M13], 3)));
 			});
+		}
+
+		// triangles past the batch's index room go to the next batch; a second blended material gets its own blend;
+		// a scroller's camera follows its scale
+		[Fact]
+		public void TheBatchesFlushWhenFullEachMaterialBlendsItsWayAndTheCameraFollowsItsScale()
+		{
+			var box = Box();
+			var scroller = TallScroller(box);
+			try
+			{
+				Assert.True(Host.WaitFor(() => { scroller.ScrollY = 100; return scroller.ScrollY == 100; }));
+				Host.OnGame(() =>
+				{
+					var all = BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
+					Render2D.setModelMatrix(new Matrix2D(), false);
+					var triangle = new float[] { 0, 0, 10, 0, 0, 10 };
+					var indices = Enumerable.Repeat(new short[] { 0, 1, 2 }, 341).SelectMany(t => t).ToArray();
+					Render2D.DrawTriangles(triangle, 6, indices, indices.Length);
+					Render2D.DrawTriangles(triangle, 6, indices, 3);
+					Assert.Equal(3, typeof(Render2D).GetField("IndexCount", all).GetValue(null));
+					Render2D.prepare();
+
+					GLState.clear();
+					GLState.setMaterial(new Material { blending = true, blendSrc = Render2D.ONE, blendDst = Render2D.ONE_MINUS_SOURCE_ALPHA });
+					GLState.setMaterial(new Material { blending = true, blendSrc = Render2D.SOURCE_ALPHA, blendDst = Render2D.ONE });
+					Assert.Equal((Render2D.SOURCE_ALPHA, Render2D.ONE), ((int)typeof(GLState).GetField("blendSrc", all).GetValue(null), (int)typeof(GLState).GetField("blendDst", all).GetValue(null)));
+
+					var camera = typeof(Scroller).GetField("camera", all).GetValue(scroller);
+					var getMatrix = camera.GetType().GetMethod("getMatrix");
+					Assert.Equal(-100, ((Matrix2D)getMatrix.Invoke(camera, new object[] { 1f, 1f })).m12);
+					Assert.Equal(-200, ((Matrix2D)getMatrix.Invoke(camera, new object[] { 1f, 2f })).m12);
+				});
+			}
+			finally { Remove(box); }
 		}
 	}
 }

@@ -464,6 +464,10 @@ namespace velleza
         public static void DrawTriangles(float[] vertices, int count, short[] indices, int indexCount)
         {
             SwitchToTriangleMode();
+            if (VertexCount + count / 2 > MAX_TRIANGLES || IndexCount + indexCount > TriangleIndexBuffer.Count)
+            {
+                Flush();
+            }
             int vertDelta = VertexCount;
             VertexCount += TriangleBuffer.Triangle(VertexCount, CurrentMatrix, vertices, count, ref CurrentColor);
             for (var i = 0; i < indexCount; i++)

@@ -34,9 +34,10 @@ namespace velleza
 		}
 		public geom.Matrix2D getMatrix(float scaleX, float scaleY)
 		{
-			if (_dirty) {
+			int tx = -(int)((x + OffsetX) * Stage2D.I.scaleFactor * scaleX + 0.5), ty = -(int)((y + OffsetY) * Stage2D.I.scaleFactor * scaleY + 0.5);
+			if (_dirty || tx != matrix.m02 || ty != matrix.m12) {
 				matrix.identity();
-				matrix.compose(-(int)((x + OffsetX) * Stage2D.I.scaleFactor * scaleX + 0.5), -(int)((y + OffsetY) * Stage2D.I.scaleFactor * scaleY + 0.5), 1, 1, 0, 0);
+				matrix.compose(tx, ty, 1, 1, 0, 0);
 				_dirty = false;
 			}
 			return matrix;

@@ -66,11 +66,11 @@ namespace velleza
 								if ((blending = mat.blending))
 								{
 									Enable( EnableCap.Blend );
-									if ( mat.blendSrc != blendSrc || mat.blendDst != blendDst ) BlendFunc( (BlendingFactorSrc)(blendSrc=mat.blendSrc), (BlendingFactorDest)(blendDst=mat.blendDst) );
 								}
 								else
 					Disable( EnableCap.Blend );
 						}
+						if ( blending && (mat.blendSrc != blendSrc || mat.blendDst != blendDst) ) BlendFunc( (BlendingFactorSrc)(blendSrc=mat.blendSrc), (BlendingFactorDest)(blendDst=mat.blendDst) );
 						if (mat.depthWrite != depthWrite)
 						{
 								DepthMask( depthWrite = mat.depthWrite );
