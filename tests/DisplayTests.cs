@@ -395,5 +395,24 @@ namespace GinRummyExtra.Tests
 			}
 			finally { Remove(box); }
 		}
+
+		// an asset texture tells its handler it has loaded; a wide atlas places glyphs only inside its height
+		[Fact]
+		public void AnAssetTextureReportsItsLoadAndAWideAtlasKeepsInsideItsHeight()
+		{
+			Host.OnGame(() =>
+			{
+				Texture loaded = null;
+				new AssetTexture().load("img/bg0.png", t => loaded = t);
+				Assert.True(loaded != null && loaded.Valid);
+
+				var atlas = new DynamicTextureAtlas(256, 64);
+				var places = new List<int[]>();
+				for (int[] at; (at = atlas.allocate(30, 30)) != null; )
+					places.Add(at);
+				Assert.NotEmpty(places);
+				Assert.All(places, at => Assert.InRange(at[1] + 30, 30, 64));
+			});
+		}
 	}
 }

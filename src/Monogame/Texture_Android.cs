@@ -66,6 +66,9 @@ namespace velleza
 				    UploadBitmap(_bmp);
             }catch(Exception e){
             }
+
+            if (completeHandler != null)
+                completeHandler(this);
         }
     }
     

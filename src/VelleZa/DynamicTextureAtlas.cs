@@ -8,14 +8,16 @@ namespace velleza
 		private int[] grid;
 		private int[] freeCells;
 		private int cellCount;
+		private int rowCount;
 		public DynamicTextureAtlas( int width, int height, int padding = 1 )
 		{
 			pixmap = new Pixmap( width, height );
 			pixmap.Premultiplied = true;
 			this.padding = padding;
 			this.cellCount = width >> 2;
-			this.grid = new int[ this.cellCount * (this.cellCount >> 5) ];
-			this.freeCells = new int[ this.cellCount ];
+			this.rowCount = height >> 2;
+			this.grid = new int[ this.rowCount * (this.cellCount >> 5) ];
+			this.freeCells = new int[ this.rowCount ];
 		}
 		private bool isCellFree( int x, int y )
 		{
@@ -42,7 +44,7 @@ namespace velleza
 			if (h % 4 == 0) h ++;
 			w = (int)(w + 3) >> 2;
 			h = (int)(h + 3) >> 2;
-			for (int y=0; y < cellCount-h; y++)
+			for (int y=0; y < rowCount-h; y++)
 			{
 				for (x=0; x < cellCount-w; x++)
 				{
@@ -73,11 +75,11 @@ namespace velleza
 		}
 		public void clear()
 		{
-			for (int i = 0, len = cellCount * (cellCount >> 5); i < len; i ++)
+			for (int i = 0, len = rowCount * (cellCount >> 5); i < len; i ++)
 			{
 				grid[i] = 0;
 			}
-			for (int i = 0; i < cellCount; i++)
+			for (int i = 0; i < rowCount; i++)
 			{
 				freeCells[i] = 0;
 			}
