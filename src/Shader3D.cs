@@ -32,8 +32,8 @@ namespace velleza
             uniform vec4 ucolor;
             uniform mat4 camera;
             varying lowp vec2 vuv;
-            varying lowp vec3 vpos;
-            varying lowp vec3 mpos;
+            varying mediump vec3 vpos;
+            varying mediump vec3 mpos;
 
             void main()
             {
@@ -59,8 +59,8 @@ namespace velleza
             #endif
             varying lowp vec4 vcolor;
             varying lowp vec2 vuv;
-            varying lowp vec3 vpos;
-            varying lowp vec3 mpos;
+            varying mediump vec3 vpos;
+            varying mediump vec3 mpos;
             varying lowp float dist;
 
             uniform sampler2D texture;

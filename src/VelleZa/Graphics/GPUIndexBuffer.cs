@@ -22,6 +22,11 @@ namespace velleza
         ~GPUIndexBuffer()
         {
             Marshal.FreeHGlobal(BufferHandle);
+            if (GPUHandle != -1)
+            {
+                int bufferHandle=GPUHandle;
+                Velleza.Threading.RunOnGameThread(() => GL.DeleteBuffers(1, ref bufferHandle));
+            }
         }
 
         public short this[int index]

@@ -246,7 +246,7 @@ namespace velleza
             {
                 unsafe{
                     int bufferHandle=GPUHandle;
-                    GL.DeleteBuffers(1, ref bufferHandle);
+                    Velleza.Threading.RunOnGameThread(() => GL.DeleteBuffers(1, ref bufferHandle));
                 }
                 GPUHandle=-1;
             }
@@ -394,7 +394,8 @@ namespace velleza
         {
             if (GPUHandle != -1)
             {
-                GL.DeleteProgram(GPUHandle);
+                int programHandle=GPUHandle;
+                Velleza.Threading.RunOnGameThread(() => GL.DeleteProgram(programHandle));
                 GPUHandle=-1;
             }
         }
