@@ -17,7 +17,7 @@ namespace velleza
 		{
 			if (_items == null || _count == _items.Length)
 			{
-				var n = new T[_items.Length * 2];
+				var n = new T[Math.Max(1, _items.Length * 2)];
 				Array.Copy(_items, n, _count);
 				_items = n;
 			}

@@ -728,7 +728,7 @@ namespace velleza
                 {                   
                     if (Burst)
                     {
-                        return !Bursted || ParticleCount > 0;
+                        return (!Bursted && !Stopped) || ParticleCount > 0;
                     }
                     else
                     {

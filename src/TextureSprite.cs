@@ -67,8 +67,8 @@ namespace velleza
 			{
 				if (value != _src)
 				{
-					_src = value;
 					this.Texture = Texture2D.get(value);
+					_src = value;
 					_BuildQuad();
 				}
 			}

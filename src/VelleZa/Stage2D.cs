@@ -307,6 +307,7 @@ namespace velleza
 				Render2D.setModelMatrix (matrix, sprite.PixelSnapping);
 
 				var needRestoreClip = sprite.Clipping;
+				var outerColorTransform = Render2D.GetColorMatrix ();
 
 				if (sprite.Clipping) {
 					if (sprite._ClipExtend != null)
@@ -337,7 +338,7 @@ namespace velleza
 
 				if (sprite.ColorTransform != null)
 				{
-					Render2D.SetColorMatrix (null);
+					Render2D.SetColorMatrix (outerColorTransform);
 				}
 
 				if (needRestoreClip)
