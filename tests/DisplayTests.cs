@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using GinRummyExtra.Example;
 using gin;
@@ -26,6 +27,15 @@ namespace GinRummyExtra.Tests
 		static void Remove(Sprite2D box) => Host.OnGame(() => box.RemoveSelf());
 
 		static void Pointer(int action, float x, float y) => Host.OnGame(() => Input.dispatchPointer(action, x, y));
+
+		// a 400x300 scroller at 300,300 in the box over a 400x1000 content
+		static Scroller TallScroller(Sprite2D box) => Host.OnGame(() =>
+		{
+			var s = new Scroller { X = 300, Y = 300, Width = 400, Height = 300 };
+			s.AddChild(new UISprite { Width = 400, Height = 1000, PivotX = 0, PivotY = 0 });
+			box.AddChild(s);
+			return s;
+		});
 
 		[Fact]
 		public void ATapReachesTheSpriteOnTopAndNotTheOneBehind()
@@ -90,13 +100,7 @@ namespace GinRummyExtra.Tests
 		public void AScrollerDraggedPastItsEndComesBackInsideItsBounds()
 		{
 			var box = Box();
-			var scroller = Host.OnGame(() =>
-			{
-				var s = new Scroller { X = 300, Y = 300, Width = 400, Height = 300 };
-				s.AddChild(new UISprite { Width = 400, Height = 1000, PivotX = 0, PivotY = 0 });
-				box.AddChild(s);
-				return s;
-			});
+			var scroller = TallScroller(box);
 			try
 			{
 				Assert.True(Host.WaitFor(() => { scroller.ScrollY = 700; return scroller.ScrollY == 700; }));
@@ -313,6 +317,126 @@ namespace GinRummyExtra.Tests
 			finally { Remove(box); }
 		}
 
+		// a sprite moved to another parent or disposed while it has one keeps or gives back its own matrices;
+		// a root's world matrix is its local one however often it is asked; LookAt faces the point; invert undoes a rotation
+		[Fact]
+		public void ASpriteMovedOrDisposedKeepsItsOwnMatricesAndFacesWhatItLooksAt()
+		{
+			var box = Box();
+			try
+			{
+				Host.OnGame(() =>
+				{
+					UISprite from = new UISprite(), to = new UISprite(), moved = new UISprite { X = 100 };
+					box.AddChild(from);
+					box.AddChild(to);
+					from.AddChild(moved);
+					moved.AddChild(new UISprite());
+					to.AddChild(moved);
+					Assert.False(moved.IsDisposed);
+					Assert.Equal((to, 0, 1), (moved.Parent, from.NumChildren, moved.NumChildren));
+
+					var gone = new UISprite();
+					box.AddChild(gone);
+					gone.GetViewMatrix();
+					gone.Dispose();
+					Assert.NotSame(new UISprite().GetLocalMatrix(), new UISprite().GetLocalMatrix());
+
+					var root = new UISprite { X = 100 };
+					root.GetWorldMatrix();
+					Assert.Equal(100, root.GetWorldMatrix().m02);
+
+					root.LookAt(300, 0);
+					Assert.Equal(0, root.Rotation, 3);
+					root.LookAt(100, 200);
+					Assert.Equal(90, root.Rotation, 3);
+
+					var m = new Matrix2D();
+					m.updateRotAndSkew(30, 0, 0);
+					m.compose(50, 20, 2, 1, 0, 0);
+					var inverse = m.clone();
+					Assert.True(inverse.invert());
+					var p = m.transform(7, 9, new Point2D());
+					p = inverse.transform(p.x, p.y, new Point2D());
+					Assert.Equal((7f, 9f), ((float)Math.Round(p.x, 3), (float)Math.Round(p.y, 3)));
+				});
+			}
+			finally { Remove(box); }
+		}
+
+		class Counted : GameObject
+		{
+			public int Updates;
+			public override void update() => Updates++;
+		}
+
+		// a 3D child follows its own moves and a new parent; an object added after the last one died is still updated;
+		// AppendRotation rotates what the matrix already holds
+		[Fact]
+		public void A3DObjectFollowsItsOwnMovesAndOneAddedAfterTheLastDiedIsUpdated()
+		{
+			Host.OnGame(() =>
+			{
+				GameObject parent = new GameObject { x = 1 }, other = new GameObject { x = 10 }, child = new GameObject { parent = parent };
+				Assert.Equal(1, child.getWorldMatrix().raw[Matrix3D.M03]);
+				child.x = 2;
+				Assert.Equal(3, child.getWorldMatrix().raw[Matrix3D.M03]);
+				other.getWorldMatrix();
+				child.parent = other;
+				Assert.Equal(12, child.getWorldMatrix().raw[Matrix3D.M03]);
+
+				var container = new Container3D();
+				Counted first = new Counted(), last = new Counted(), added = new Counted();
+				container.addGameObject(first);
+				container.addGameObject(last);
+				last.dispose();
+				container.Draw();
+				container.addGameObject(added);
+				container.Draw();
+				Assert.Equal((2, 0, 1), (first.Updates, last.Updates, added.Updates));
+
+				var matrix = new Matrix3D();
+				matrix.prependTranslation(10, 0, 0);
+				matrix.AppendRotation(0, 0, 1, MathF.PI / 2);
+				Assert.Equal((0f, 10f), ((float)Math.Round(matrix.raw[Matrix3D.M03], 3), (float)Math.Round(matrix.raw[Matrix3D.M13], 3)));
+			});
+		}
+
+		// triangles past the batch's index room go to the next batch; a second blended material gets its own blend;
+		// a scroller's camera follows its scale
+		[Fact]
+		public void TheBatchesFlushWhenFullEachMaterialBlendsItsWayAndTheCameraFollowsItsScale()
+		{
+			var box = Box();
+			var scroller = TallScroller(box);
+			try
+			{
+				Assert.True(Host.WaitFor(() => { scroller.ScrollY = 100; return scroller.ScrollY == 100; }));
+				Host.OnGame(() =>
+				{
+					var all = BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
+					Render2D.setModelMatrix(new Matrix2D(), false);
+					var triangle = new float[] { 0, 0, 10, 0, 0, 10 };
+					var indices = Enumerable.Repeat(new short[] { 0, 1, 2 }, 341).SelectMany(t => t).ToArray();
+					Render2D.DrawTriangles(triangle, 6, indices, indices.Length);
+					Render2D.DrawTriangles(triangle, 6, indices, 3);
+					Assert.Equal(3, typeof(Render2D).GetField("IndexCount", all).GetValue(null));
+					Render2D.prepare();
+
+					GLState.clear();
+					GLState.setMaterial(new Material { blending = true, blendSrc = Render2D.ONE, blendDst = Render2D.ONE_MINUS_SOURCE_ALPHA });
+					GLState.setMaterial(new Material { blending = true, blendSrc = Render2D.SOURCE_ALPHA, blendDst = Render2D.ONE });
+					Assert.Equal((Render2D.SOURCE_ALPHA, Render2D.ONE), ((int)typeof(GLState).GetField("blendSrc", all).GetValue(null), (int)typeof(GLState).GetField("blendDst", all).GetValue(null)));
+
+					var camera = typeof(Scroller).GetField("camera", all).GetValue(scroller);
+					var getMatrix = camera.GetType().GetMethod("getMatrix");
+					Assert.Equal(-100, ((Matrix2D)getMatrix.Invoke(camera, new object[] { 1f, 1f })).m12);
+					Assert.Equal(-200, ((Matrix2D)getMatrix.Invoke(camera, new object[] { 1f, 2f })).m12);
+				});
+			}
+			finally { Remove(box); }
+		}
+
 		[Fact]
 		public void AScrollersStickyChildWithATopLeftPivotPinsItsBottomEdgeToTheView()
 		{
@@ -379,6 +503,25 @@ namespace GinRummyExtra.Tests
 				Assert.True(Host.WaitFor(() => !running.isRunning(), 3000));
 			}
 			finally { Remove(box); }
+		}
+
+		// an asset texture tells its handler it has loaded; a wide atlas places glyphs only inside its height
+		[Fact]
+		public void AnAssetTextureReportsItsLoadAndAWideAtlasKeepsInsideItsHeight()
+		{
+			Host.OnGame(() =>
+			{
+				Texture loaded = null;
+				new AssetTexture().load("img/bg0.png", t => loaded = t);
+				Assert.True(loaded != null && loaded.Valid);
+
+				var atlas = new DynamicTextureAtlas(256, 64);
+				var places = new List<int[]>();
+				for (int[] at; (at = atlas.allocate(30, 30)) != null; )
+					places.Add(at);
+				Assert.NotEmpty(places);
+				Assert.All(places, at => Assert.InRange(at[1] + 30, 30, 64));
+			});
 		}
 	}
 }
