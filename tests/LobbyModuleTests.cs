@@ -689,5 +689,121 @@ namespace GinRummyExtra.Tests
 			}
 			finally { Leave(); }
 		}
+
+		[Fact]
+		public void ALeaderboardOfTwoShowsThemOnThePodiumAndNoRowsOnEachTab()
+		{
+			long me = App.LoginAsGuest();
+			int size = OnServer(() => App.Server.LeaderboardSize);
+			// the leaderboard was fetched longer ago than it is kept
+			var fetched = typeof(Calrario.model.LeaderBoardModel).GetField("_lastFetchedTime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+			try
+			{
+				OnServer(() => App.Server.LeaderboardSize = 2);
+				Host.OnGame(() => fetched.SetValue(null, 0L));
+				Tap("LeaderBoardButton");
+				foreach (string tab in new[] { "LeaderBoardGeneralTab", "LeaderBoardDailyTab", "LeaderBoardXpTab" })
+				{
+					Tap(tab);
+					Assert.True(Host.WaitFor(() => Label(tab)?.StartsWith("[") == true && Label("LeaderBoardSecond")?.StartsWith("2. ") == true), "no " + tab);
+					Assert.Empty(Host.OnGame(() => Labels(Named("LeaderBoard").GetChildByNameRecursive("Container"))));
+				}
+			}
+			finally
+			{
+				OnServer(() => App.Server.LeaderboardSize = size);
+				Host.OnGame(() => fetched.SetValue(null, 0L));
+				Leave();
+			}
+		}
+
+		[Fact]
+		public void ChoosingTheOwnAvatarAgainInEditProfileDropsTheOtherChoice()
+		{
+			long me = App.LoginAsGuest();
+			try
+			{
+				long own = Host.OnGame(() => GlobalModel.myAvatarId);
+				long other = OnServer(() => Enumerable.Range(1, App.Server.AvatarCount - 1).First(a => a != own && App.Server.AvatarPrice(a) > 0));
+				Load("layout/editprofile.xml");
+				Assert.True(Host.WaitFor(() => AvatarRows("EditProfileAvatars") == App.Server.AvatarCount - 1), "no avatars to edit");
+				TapText("EditProfileAvatars", "Avatar " + other + " ");
+				Assert.True(Host.WaitFor(() => Label("EditProfileSelected") == "Avatar " + other + "  " + Money(App.Server.AvatarPrice(other))), "the other avatar was not chosen");
+				TapText("EditProfileAvatars", "Avatar " + own + " ");
+				Assert.True(Host.WaitFor(() => Label("EditProfileSelected") == "Avatar " + own + "  " + Money(0)), "the other avatar stayed chosen");
+				Tap("EditProfileSaveButton");
+				Assert.False(Host.WaitFor(() => Server(me).Avatar != own, 1000), "the other avatar was taken");
+			}
+			finally { Leave(); }
+		}
+
+		[Fact]
+		public void AFriendsTableAndBetAreForgottenWhenHeGoesOfflineOrHasNoLocation()
+		{
+			var friend = new FriendModel { Online = true, Loc = "1/7/500" };
+			Assert.Equal(("7", "500"), (friend.TableId, friend.TableBet));
+			friend.Online = false;
+			Assert.Null(friend.TableId);
+			Assert.Null(friend.TableBet);
+			friend.Loc = "1/7/500";
+			friend.Online = true;
+			Assert.Equal("7", friend.TableId);
+			friend.Loc = null;
+			Assert.Null(friend.TableId);
+			Assert.Null(friend.TableBet);
+		}
+
+		[Fact]
+		public void AThreadThatComesLateForTheFriendLeftIsNotShownInTheChatOfTheNextFriend()
+		{
+			long me = App.LoginAsGuest();
+			try
+			{
+				using (var left = new Peer("p5-left"))
+				using (var next = new Peer("p5-next"))
+				{
+					try
+					{
+						foreach (Peer p in new[] { left, next })
+						{
+							lock (App.Server.Sync)
+							{
+								App.Server.Friendship(App.Server.Players[p.Id], me, SocialNetwork.OP_ADD_FRIEND);
+								App.Server.Friendship(App.Server.Players[me], p.Id, SocialNetwork.OP_ACCEPT_FRIENDREQUEST);
+							}
+							p.Http("msg", "p=" + p.Id + "&a=nm&t=" + me + "&m=From+" + p.Name);
+						}
+						Assert.True(Host.WaitFor(() => GlobalModel.socialModel.findFriendById(left.Id) != null && GlobalModel.socialModel.findFriendById(next.Id) != null), "no friends");
+						// the server answers the thread of the friend left after that of the next one
+						bool nextAsked = false;
+						App.Server.Log = line =>
+						{
+							if (!line.StartsWith("http ") || !line.Contains("\"a\":\"mb\"")) return;
+							if (line.Contains("\"t\":\"" + next.Id + "\"")) nextAsked = true;
+							else if (line.Contains("\"t\":\"" + left.Id + "\""))
+							{
+								Monitor.Exit(App.Server.Sync);
+								SpinWait.SpinUntil(() => nextAsked, 5000);
+								Thread.Sleep(300);
+								Monitor.Enter(App.Server.Sync);
+							}
+						};
+						Load("layout/chat.xml", left.Id);
+						Host.OnGame(() => ((ChatModule)Named("Chat")).FriendId = next.Id);
+						Assert.True(Host.WaitFor(() => Labels(Named("Chat")).Any(l => l.Text.EndsWith("From " + next.Name))), "no thread of the next friend");
+						Thread.Sleep(1000);
+						Assert.DoesNotContain(Texts("Chat"), t => t.EndsWith("From " + left.Name));
+						Assert.StartsWith(next.Name + "  ", Text("ChatTitle"));
+					}
+					finally
+					{
+						App.Server.Log = null;
+						OnServer(() => App.Server.Messages.RemoveAll(m => m.To == me && (m.From == left.Id || m.From == next.Id)));
+						Unrelate(me, left.Id, next.Id);
+					}
+				}
+			}
+			finally { Leave(); }
+		}
 	}
 }

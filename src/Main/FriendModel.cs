@@ -144,6 +144,10 @@ namespace calrario.model
 						_tableId = null;
 					}
 				}
+				else
+				{
+					_tableId = null;
+				}
 				return _tableId;
 			}
 			set

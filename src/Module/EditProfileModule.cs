@@ -29,6 +29,10 @@ namespace Calrario.Module
                 Changes["avatarId"] = SelectedAvatarId.Value = sAvatarId;
                 TotalPrice.Value = price;
             }
+            else
+            {
+                EditProfile();
+            }
         }
 
         public void SaveProfile(long avatarId, int chip)

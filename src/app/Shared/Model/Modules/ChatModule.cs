@@ -87,8 +87,11 @@ namespace Calrario.Module
             if (_currentFethingFriendId == FriendId)
                 return;
 
-            _currentFethingFriendId = FriendId;
-            _messages = await Api.FetchFriendMessages(FriendId);
+            long friendId = _currentFethingFriendId = FriendId;
+            var messages = await Api.FetchFriendMessages(friendId);
+            if (friendId != FriendId)
+                return;
+            _messages = messages;
             _currentFethingFriendId = -1;
             
             MessageCount.Value = _messages.Count;

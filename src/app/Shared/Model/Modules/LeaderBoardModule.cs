@@ -1,5 +1,6 @@
 using velleza.binding;
 using System;
+using System.Linq;
 using velleza;
 
 namespace Calrario.Module
@@ -60,9 +61,9 @@ namespace Calrario.Module
                     {
                         if (ListBinding != null)
                         {
-                            ListBinding.Value = LeaderBoardModel.General.GetRange(3, LeaderBoardModel.General.Count - 3);
+                            ListBinding.Value = LeaderBoardModel.General.Skip(3).ToList();
                         }
-                        Podium.Value = LeaderBoardModel.General.GetRange(0, 3);
+                        Podium.Value = LeaderBoardModel.General.Take(3).ToList();
                     }
                     break;
                 case 1:
@@ -70,9 +71,9 @@ namespace Calrario.Module
                     {
                         if (ListBinding != null)
                         {
-                            ListBinding.Value = LeaderBoardModel.Daily.GetRange(3, LeaderBoardModel.Daily.Count - 3);
+                            ListBinding.Value = LeaderBoardModel.Daily.Skip(3).ToList();
                         }
-                        Podium.Value = LeaderBoardModel.Daily.GetRange(0, 3);
+                        Podium.Value = LeaderBoardModel.Daily.Take(3).ToList();
                     }
                     break;
                 case 2:
@@ -80,9 +81,9 @@ namespace Calrario.Module
                     {
                         if (ListBinding != null)
                         {
-                            ListBinding.Value = LeaderBoardModel.Xp.GetRange(3, LeaderBoardModel.Xp.Count - 3);
+                            ListBinding.Value = LeaderBoardModel.Xp.Skip(3).ToList();
                         }
-                        Podium.Value = LeaderBoardModel.Xp.GetRange(0, 3);
+                        Podium.Value = LeaderBoardModel.Xp.Take(3).ToList();
                     }
                     break;
             }
