@@ -149,5 +149,22 @@ namespace GinRummyExtra.Tests
 				App.Logout();
 			}
 		}
+
+		[Fact]
+		public void SeventeenLobbiesSomeOfOneEntryAreListedByEntryWithTheFreeChatLobbyLast()
+		{
+			var added = Enumerable.Range(1, 14).Select(i => new Lobby { Id = "pro" + i, Name = "Pro" + i, Entry = 25000, MinBet = 1000, MaxBet = 25000 }).ToList();
+			OnServer(() => App.Server.Lobbies.AddRange(added));
+			try
+			{
+				App.LoginAsGuest();
+				Assert.True(Host.WaitFor(() => GlobalModel.lobbyList?.Count == 17), "no lobby list");
+				var names = Host.OnGame(() => GlobalModel.lobbyList.Select(l => l.ToString("name")).ToList());
+				Assert.Equal(new[] { "Master", "Novice" }, names.Skip(15));
+				Assert.Equal(added.Select(l => l.Name).Append("Pro").OrderBy(n => n), names.Take(15).OrderBy(n => n));
+				App.Logout();
+			}
+			finally { OnServer(() => App.Server.Lobbies.RemoveAll(added.Contains)); }
+		}
 	}
 }

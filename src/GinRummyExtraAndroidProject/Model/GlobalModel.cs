@@ -218,7 +218,7 @@ namespace calrario.model
                 var ax = 0;
                 var bx = 0;
                 if (x.ToLong("entry") > y.ToLong("entry")) ax++;
-                else bx++;
+                else if (x.ToLong("entry") < y.ToLong("entry")) bx++;
                 if (x.ToBool("freeChat")) ax += 2;
                 if (y.ToBool("freeChat")) bx += 2;
                 return ax - bx;
