@@ -244,5 +244,19 @@ namespace GinRummyExtra.Tests
 			}
 			finally { Finish(); }
 		}
+
+		[Fact]
+		public void AnOpponentWhoLeavesTheSeatIsKeptAsAGuestOfTheTable()
+		{
+			try
+			{
+				Player me = Sit();
+				Player opponent = OnServer(() => me.Table.Players.First(p => p != me));
+				OnServer(() => App.Server.LeaveTable(opponent));
+				Assert.True(Host.WaitFor(() => Model.raw.ToList<object>("guests")?.Count > 0), "no guest");
+				Assert.Equal(new[] { opponent.Id }, Host.OnGame(() => Model.raw.ToList<object>("guests").Select(g => g.ToLong("id")).ToArray()));
+			}
+			finally { Finish(); }
+		}
 	}
 }

@@ -369,5 +369,32 @@ namespace GinRummyExtra.Tests
 			Assert.Equal(KingOfSpades, best.Last());
 			Assert.Equal(nos.Where(c => c != KingOfSpades).OrderBy(c => c), best.Take(9).OrderBy(c => c));
 		}
+
+		[Fact]
+		public void MyDiscardOfTheCardTheServerDiscardsForMeAsTheTurnRunsOutIsOnThePileOnce()
+		{
+			lock (App.Server.Sync) App.Server.TurnTime = 4000;
+			var lagEnds = DateTime.UtcNow;
+			try
+			{
+				long id = Play(Deck(Melded, QueenOfDiamonds));
+				WaitMyTurn(true);
+				TakeTheUpcard();
+				Assert.True(Host.WaitFor(() => OnServer(() => Me(id).Hand.Count) == 11), "not taken");
+				// a slow connection: my discard of the king reaches the server after its timeout has discarded the king for me
+				lagEnds = DateTime.UtcNow.AddMilliseconds(10000);
+				App.Server.Lag = 10000;
+				Discard(KingOfSpades);
+				Assert.True(Host.WaitFor(() => Stage2D.I.GetChild<Prompt>()?.Type.Value.ToInt() == (int)PromptMessage.TimeoutTurn), "no timeout");
+				Assert.True(Host.WaitFor(() => Model.GetThrownCards().SequenceEqual(OnServer(() => Me(id).Table.Thrown.ToList())), 3000), "the piles differ");
+			}
+			finally
+			{
+				App.Server.Lag = 0;
+				lock (App.Server.Sync) App.Server.TurnTime = 20000;
+				System.Threading.Thread.Sleep(Math.Max(0, (int)(lagEnds - DateTime.UtcNow).TotalMilliseconds));
+				Finish();
+			}
+		}
 	}
 }

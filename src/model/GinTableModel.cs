@@ -341,7 +341,7 @@ namespace gin.model
                     int card = val.ToInt("card");
                     if (card != -1)
                     {
-                        PushThrownCard(card);
+                        if (played != mySeat || myCards.Contains(card)) PushThrownCard(card);
                         if (played == mySeat)
                         {
                             for (var vc = myCards.Count - 1; vc >= 0; --vc)

@@ -361,7 +361,7 @@ namespace calrario.model
                 return;
 
             if (!raw.ContainsKey("guests"))
-                raw["guests"] = new List<Dynamic>();
+                raw["guests"] = new List<object>();
 
             List<object> guests = raw.ToList<object>("guests");
 
