@@ -451,5 +451,32 @@ namespace GinRummyExtra.Tests
 			Assert.Equal(money + 2 * step, OnServer(() => me.Money));
 			LogoutWith(me, money);
 		}
+
+		[Fact]
+		public void MissionsOfADayWithoutOneOfThemKeepTheirOwnNames()
+		{
+			Player me = Device();
+			App.LoginAsGuest();
+			long money = OnServer(() => me.Money);
+			Mission missing = OnServer(() => App.Server.Missions[1]);
+			int all = OnServer(() => App.Server.Missions.Count);
+			try
+			{
+				// the names came with the whole list
+				Assert.True(Host.WaitFor(() => EventDescModel.EventDescs.Count == all), "no names");
+				OnServer(() => { App.Server.Missions.Remove(missing); App.Server.SendEvents(me); });
+				var missions = OnServer(() => App.Server.Missions.ToList());
+				Assert.True(Host.WaitFor(() => EventModel.GetEvents().Count == missions.Count), "no missions");
+				Tap("MissionsButton");
+				Assert.True(Host.WaitFor(() => Stage2D.I.GetChildByNameRecursive("Events") != null));
+				Assert.Equal(missions.Select(m => m.Name + ": " + m.Desc + "  ").OrderBy(r => r), Rows("Events", "Container").Select(r => r.Substring(0, r.IndexOf("  ") + 2)).OrderBy(r => r));
+				Close("EventsCloseButton", "Events");
+			}
+			finally
+			{
+				OnServer(() => { if (!App.Server.Missions.Contains(missing)) App.Server.Missions.Insert(1, missing); });
+				LogoutWith(me, money);
+			}
+		}
 	}
 }

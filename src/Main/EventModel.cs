@@ -101,12 +101,13 @@ namespace calrario.model
                 Order = 2;
             }
             Completion = Progress.ToString() + "/" + Total.ToString();
-            if (EventDescModel.EventDescs.Count - 1 < index)
+            var desc = EventDescModel.EventDescs.Find(d => d.Id == Id);
+            if (desc == null)
             {
                 return;
             }
-            Name = EventDescModel.EventDescs[index].Name;
-            Description = EventDescModel.EventDescs[index].Desc;
+            Name = desc.Name;
+            Description = desc.Desc;
         }
 
         public override void Deserialize(object json)
