@@ -84,5 +84,22 @@ namespace GinRummyExtra.Tests
 			Assert.Equal(id, Host.OnGame(() => GlobalModel.myId));
 			App.Logout();
 		}
+
+		[Fact]
+		public void APingTheServerLeavesUnansweredMarksTheNetworkSlow()
+		{
+			App.LoginAsGuest();
+			try
+			{
+				Assert.False(Host.OnGame(() => calrario.net.GameNetwork.I.isNetworkSlow));
+				App.Server.Lag = 17000;
+				Assert.True(Host.WaitFor(() => calrario.net.GameNetwork.I.isNetworkSlow, 35000), "not marked slow");
+			}
+			finally
+			{
+				App.Server.Lag = 0;
+				App.Logout();
+			}
+		}
 	}
 }

@@ -123,7 +123,7 @@ namespace calrario.net {
 					_timerLimit = 2000;
 					if (hasFirstPacketReceived) {
 						_timerLimit = 15000;
-						isNetworkSlow = _lastPingReceivedTime-_lastPingSentTime >= _timerLimit;
+						isNetworkSlow = _lastPingReceivedTime < _lastPingSentTime;
 						if (isNetworkSlow) {
 							_lastPingDuration = _timerLimit;
 							CalrarioController.instance.refreshNetworkQuality ();
