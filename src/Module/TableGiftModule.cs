@@ -38,7 +38,7 @@ namespace Calrario.Module
             if (_shouldFetchGifts)
             {
                 _giftList = await Api.Gift();
-                _lastFetchedTime = Platform.GetTimer();
+                _lastFetchedTime = _giftList.Count > 0 ? Platform.RealTime : 0;
             }
 
             if (_giftList != null && _giftList.Count > 0)
