@@ -163,6 +163,9 @@ namespace gin
 					table.camera.x = TargetX;
 					table.camera.y = TargetY;
 					table.camera.z = TargetZ;
+					table.lookAtX = TargetLX;
+					table.lookAtY = TargetLY;
+					table.lookAtZ = TargetLZ;
 					parent.Visible = Visibility;
 					return false;
 				}

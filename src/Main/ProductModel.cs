@@ -33,8 +33,8 @@ namespace calrario.model
 			{
 				if(_Currency == null)
 				{
-					_Currency = UserPreferences.Language;
-					switch (_Currency)
+					var language = UserPreferences.Language;
+					switch (language)
 					{
 						case "tr":
 							return "TRY";
@@ -43,7 +43,7 @@ namespace calrario.model
 						case "de":
 							return "EUR";
 						default:
-							return _Currency;
+							return language;
 					}
 				}
 				else
@@ -71,7 +71,7 @@ namespace calrario.model
                     case "de":
                         return AttentionDe;
                     default:
-                        return _LocaleLanguage;
+                        return AttentionEn;
                 }
 			}
 			set

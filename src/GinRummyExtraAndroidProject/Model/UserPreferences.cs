@@ -104,7 +104,7 @@ namespace calrario.model
                 {
                     setFlag(FLAG_LOCALNOTIFICATION, value);
                 } else { 
-                    value = false;
+                    setFlag(FLAG_LOCALNOTIFICATION, false);
                 }
             }
         }

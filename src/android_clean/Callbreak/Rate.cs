@@ -43,6 +43,7 @@ namespace calrario
             if (isNewPlayer) {
                 _rateModel.IsFirstDay = true;
                 _rateModel.FirstDayDate = Now() + ONEDAY;
+                SaveRateModel(_rateModel, _playerId);
             }
 
             var ask2RateResult = await Api.Ask2Rate(_playerId);

@@ -30,7 +30,7 @@ namespace calrario
                 intent.Data.Query == null || _deepLinkHost == null) return;
             
             if (intent.Data.Host.EndsWith(_deepLinkHost, StringComparison.OrdinalIgnoreCase)
-                && !_pagePostData.Contains(intent.Data.Query)) {
+                && !_pagePostData.Contains(intent.Data.Query.Replace(_deepLinkHost + "=", ""))) {
 
                 _pagePostData.Add(intent.Data.Query.Replace(_deepLinkHost + "=", ""));
                 OnReady?.Invoke();
@@ -57,7 +57,7 @@ namespace calrario
             if (_deepLinkHost == null) return;
 
             if (intent.Data.Host.EndsWith(_deepLinkHost, StringComparison.OrdinalIgnoreCase) 
-                && !_pagePostData.Contains(intent.Data.Query)) {
+                && !_pagePostData.Contains(intent.Data.Query.Replace(_deepLinkHost + "=", ""))) {
 
                 _pagePostData.Add(intent.Data.Query.Replace(_deepLinkHost + "=", ""));
                 OnReady?.Invoke();

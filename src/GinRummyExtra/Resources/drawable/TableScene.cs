@@ -402,6 +402,8 @@ namespace gin.table {
 
             if (now - _chatlastMessageSent <= _chatThreshold) {
                 _chatMessageCount++;
+            } else if (!_chatlimited) {
+                _chatMessageCount = 0;
             }
 
             _chatlastMessageSent = Platform.GetTimer();

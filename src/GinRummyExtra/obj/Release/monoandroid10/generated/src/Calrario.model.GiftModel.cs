@@ -44,7 +44,7 @@ namespace Calrario.model {
 					case "de":
 						return DescriptionDe;
 					default:
-						return _LocaleLanguage;
+						return DescriptionEn;
 				}
 			}
 			set{
