@@ -1,4 +1,4 @@
-// Stands in for the StbTrueType C# port that StbFont (src/stb_truetype.cs) calls; hands on to NuGet StbTrueTypeSharp.
+// Stands in for the StbTrueType C# port that StbFont (src/velleza/StbFont.cs) calls; hands on to NuGet StbTrueTypeSharp.
 using Stb = StbTrueTypeSharp.StbTrueType;
 
 public static unsafe class StbTrueType
