@@ -25,7 +25,7 @@ namespace Velleza
                 {
                     while (_queue.Count > 0)
                     {
-                        System.Action method = (System.Action)_queue.Dequeue();
+                        System.Action method = _queue.Dequeue();
                         method();
                     }
                 }
