@@ -43,8 +43,7 @@ namespace Velleza
 		public static bool GetApplicationNotificationSettings()
 		{
 			var nm = NotificationManagerCompat.From(global::Android.App.Application.Context);
-			var isEnabled = nm.AreNotificationsEnabled();
-			return isEnabled;
+			return nm.AreNotificationsEnabled();
 		}
 
 		public static void Schedule(String title, String message, int seconds)
