@@ -48,7 +48,6 @@ namespace Xamarin.Facebook
 		public string Token { get; }
 		public string UserId { get; }
 		public ICollection<string> Permissions { get; }
-		public ICollection<string> DeclinedPermissions { get; } = new List<string>();
 	}
 
 	public enum HttpMethod { Get }
