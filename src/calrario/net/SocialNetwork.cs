@@ -169,26 +169,26 @@ namespace calrario.net
         {
             switch (OpCode)
             {
-                case 1:
+                case SocialType.REQUEST_FRIENDSHIP:
                     sendFriendshipUpdate(targetId, OP_ADD_FRIEND);
                     break;
-                case 2:
+                case SocialType.CANCEL_FRIENDSHIP:
                     sendFriendshipUpdate(targetId, OP_REMOVE_FRIEND);
                     GlobalModel.socialModel.removeFriendById(targetId);
                     break;
-                case 3:
+                case SocialType.APPROVE_FRIENDSHIP:
                     sendFriendshipUpdate(targetId, OP_ACCEPT_FRIENDREQUEST);
                     break;
-                case 4:
+                case SocialType.DECLINE_FRIENDSHIP:
                     sendFriendshipUpdate(targetId, OP_DENY_FRIENDREQUEST);
                     GlobalModel.socialModel.removeFriendById(targetId);
                     GlobalModel.socialModel.updateLastPlayed();
                     break;
-                case 5:
+                case SocialType.BLOCK_PLAYER:
                     sendFriendshipUpdate(targetId, OP_BLOCK_PLAYER);
                     GlobalModel.socialModel.removeFriendById(targetId);
                     break;
-                case 6:
+                case SocialType.UNBLOCK_PLAYER:
                     sendFriendshipUpdate(targetId, OP_UNBLOCK_PLAYER);
                     break;
 
