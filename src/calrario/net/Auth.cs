@@ -26,7 +26,7 @@ namespace calrario.net
 
                 if(FbHelper.ResponseType.Success != result)
                 {
-                    callback?.Invoke(new calrario.model.LoginModel { ErrorCode = -15 });
+                    callback?.Invoke(new calrario.model.LoginModel { ErrorCode = (int)LoginError.CancelFbLogin });
                     return;
                 }
 
@@ -69,13 +69,13 @@ namespace calrario.net
             {
                 if (Api.InternetFiltered)
                 {
-                    callback?.Invoke(new calrario.model.LoginModel { ErrorCode = -17 });
+                    callback?.Invoke(new calrario.model.LoginModel { ErrorCode = (int)LoginError.InternetFilter });
                     return;
                 }
 
                 var hasInternet = await CheckInternetConnection();
 
-                callback?.Invoke(new calrario.model.LoginModel { ErrorCode = hasInternet ? -13 : -10 });
+                callback?.Invoke(new calrario.model.LoginModel { ErrorCode = hasInternet ? (int)LoginError.WebserverError : (int)LoginError.NoInternet });
             }
         }
 
