@@ -44,20 +44,17 @@ namespace calrario.net
                 Api.ApiUrl = response.ServiceHost;
                 Api.LeagueApiUrl = response.ServiceHost;
 
-                var isNew = response.IsNew;
-                GlobalModel.isNewPlayer = isNew;
+                GlobalModel.isNewPlayer = response.IsNew;
 
                 GlobalModel.myId = response.PlayerId.ToInt();
 
-                var networkParams = new Dynamic {
+                GlobalModel.gameNetworkParams = new Dynamic {
                     ["host"] = response.GameHost,
                     ["port"] = response.GamePort,
                     ["session"] = response.SessionId,
                     ["player"] = response.PlayerId,
                     ["portAlternatives"] = response.GamePortAlternatives.Split(",")
                 };
-
-                GlobalModel.gameNetworkParams = networkParams;
 
                 callback?.Invoke(response);
             }
