@@ -344,8 +344,7 @@ namespace calrario.net
 
         public static Task<string> Achievement()
         {
-            var defaultApiUrl = DefaultStaticUrl;
-            var url = defaultApiUrl + "/i18n/badges.json";
+            var url = DefaultStaticUrl + "/i18n/badges.json";
             var tcs = new TaskCompletionSource<string>();
             Http.load<string>(url, (response) => {
                 if (response == null || response == "") {
