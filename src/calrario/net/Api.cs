@@ -301,17 +301,17 @@ namespace calrario.net
 
         public static Task<List<FriendModel>> FetchMessageBuddies()
         {
-            return Message<List<FriendModel>>(GlobalModel.myId, "bd");
+            return Message<List<FriendModel>>(GlobalModel.myId, MessageModel.ACTION_LIST);
         }
 
         public static Task<List<MessageModel>> FetchFriendMessages(long friendId)
         {
-            return Message<List<MessageModel>>(GlobalModel.myId, "mb", null, friendId);
+            return Message<List<MessageModel>>(GlobalModel.myId, MessageModel.ACTION_FETCH, null, friendId);
         }
 
         public static Task<int> UnreadMessageCount()
         {
-            return Message<int>(GlobalModel.myId, "uc", null);
+            return Message<int>(GlobalModel.myId, MessageModel.ACTION_UNREAD, null);
         }
 
         public static void Contact(long player, string email, string msg, int type, string ss = null, string subject = null)
