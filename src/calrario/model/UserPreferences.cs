@@ -207,7 +207,7 @@ namespace calrario.model
                 var lp = Storage.Load<Dynamic>(LastPlayedStorageKey);
                 if (lp == null || lp.ContainsKey("" + GlobalModel.myId) == false) return new List<FriendModel>();
 
-                var playerLp = (List<object>)lp.ToList<object>("" + GlobalModel.myId);
+                var playerLp = lp.ToList<object>("" + GlobalModel.myId);
 
                 return JsonModel.Deserialize<List<FriendModel>>(playerLp);
             }

@@ -183,7 +183,7 @@ namespace calrario.net {
                 int a = dictionary.Keys.Count;
                 output.writeByte(OBJECT);
                 output.writeByte(a);
-                foreach (object key in ((System.Collections.IDictionary)dictionary).Keys)
+                foreach (object key in dictionary.Keys)
                 {
                     EncodeKey(key.ToString(), output);
                     internalEncode(dictionary[key], output);
@@ -241,7 +241,7 @@ namespace calrario.net {
                     }
                     return dictionary;
                 default:
-                    return (int)(type - 0xB);
+                    return type - 0xB;
             }
         }
 
