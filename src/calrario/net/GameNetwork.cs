@@ -132,8 +132,7 @@ namespace calrario.net {
 							if (message.ContainsKey ("l")) {
 								GlobalModel.refreshLobby (message.ToString ("id"), message.ToString ("name"), message.ToDynamic ("params"), message ["l"] as List<object>);
 							} else if (message.ContainsKey ("r")) {
-								int i = message.ToInt ("r");
-								GlobalModel.removeTableList (i);
+								GlobalModel.removeTableList (message.ToInt ("r"));
 							} else if (message.ContainsKey ("u")) {
 								Dynamic displayTable = message.ToDynamic ("u");
 								GlobalModel.updateTableList (displayTable);
@@ -157,11 +156,9 @@ namespace calrario.net {
 							} else if (message.ContainsKey ("seat")) {
 								object seat = message ["seat"];
 								if (seat is int) {
-									int i = (int)seat;
-									GlobalModel.tableModel.standup (i, message);
+									GlobalModel.tableModel.standup ((int)seat, message);
 								} else {
-									Dynamic seatPlayer = (Dynamic)seat;
-									GlobalModel.tableModel.sitdown (seatPlayer, message);
+									GlobalModel.tableModel.sitdown ((Dynamic)seat, message);
 								}
 							} else if (message.ContainsKey ("guest")) {
 								object guest = message ["guest"];
