@@ -112,21 +112,21 @@ namespace calrario.model
             _lastBonusPlayerId = GlobalModel.myId;
             foreach (string event_Id in map.Keys)
             {
-                var aval = map[event_Id] as velleza.Dynamic; // d:definition, c:CurrentIndex, r:Duration, w:waiting, n:NextRefreshTime, o:order, m:claim
-                var bval = aval["d"] as velleza.Dynamic; // l:list, t:EventType
+                var entry = map[event_Id] as velleza.Dynamic; // d:definition, c:CurrentIndex, r:Duration, w:waiting, n:NextRefreshTime, o:order, m:claim
+                var definition = entry["d"] as velleza.Dynamic; // l:list, t:EventType
 
                 var bonus = new BonusModel()
                 {
                     Id = event_Id,
-                    Type = (BonusType)bval.ToInt("t"),
-                    CurrentIndex = aval.ToInt("c"),
-                    Duration = aval.ToInt("r"),
-                    IsWaiting = aval.ToBool("w"),
+                    Type = (BonusType)definition.ToInt("t"),
+                    CurrentIndex = entry.ToInt("c"),
+                    Duration = entry.ToInt("r"),
+                    IsWaiting = entry.ToBool("w"),
                     ReceiveTime = Platform.RealTime,
-                    NextRefreshTime = aval.ToLong("n"),
-                    Order = aval.ToInt("o")
+                    NextRefreshTime = entry.ToLong("n"),
+                    Order = entry.ToInt("o")
                 };
-                var list = bval["l"] as List<object>;
+                var list = definition["l"] as List<object>;
                 foreach (object data in list)
                 {
                     bonus.Items.Add(new BonusItemModel()
@@ -140,9 +140,9 @@ namespace calrario.model
                 _bonusMap[event_Id] = bonus;
 
                 BonusClaimInfo claim = null;
-                if (aval.ContainsKey("m"))
+                if (entry.ContainsKey("m"))
                 {
-                    var m = aval.ToDynamic("m");
+                    var m = entry.ToDynamic("m");
                     claim = new BonusClaimInfo()
                     {
                         Index = m.ToInt("c"),
