@@ -8,13 +8,13 @@ namespace calrario.model
         public double FirstDayDate { get; set; }
         public bool IsFirstDay { get; set; }
 
-        public RateModel(int playCount, bool ratedBefore, double nextRateDate = 0, bool isFirstDay = false, double firstDayRate = 0)
+        public RateModel(int playScore, bool ratedBefore, double nextRateDate = 0, bool isFirstDay = false, double firstDayDate = 0)
         {
-            this.PlayScore = playCount;
+            this.PlayScore = playScore;
             this.RatedBefore = ratedBefore;
             this.NextRateDate = nextRateDate;
             this.IsFirstDay = isFirstDay;
-            this.FirstDayDate = firstDayRate;
+            this.FirstDayDate = firstDayDate;
         }
     }
 }
