@@ -355,7 +355,7 @@ namespace calrario.model
             CalrarioController.instance.sitDown(seat.ToInt ("pos"), seat.ToInt ("id"), seat);
         }
 
-        public void addGuest(Dynamic guest, Dynamic message, bool promt = true) 
+        public void addGuest(Dynamic guest, Dynamic message, bool prompt = true) 
         {
             if (raw == null || guest == null || !guest.ContainsKey("name"))
                 return;
@@ -369,7 +369,7 @@ namespace calrario.model
             {
                 guests.Add(guest);
 
-                if(promt)
+                if(prompt)
                     CalrarioController.instance.guestEntered(guest.ToInt("id"), guest);
             }
         }
