@@ -32,7 +32,7 @@ namespace calrario
         virtual public void addNewTableToTableList(Dynamic table)
         {
         }
-        virtual public void removeTableFromTableList(int it)
+        virtual public void removeTableFromTableList(int tableId)
         {
         }
         virtual public void updateTableInTableList(Dynamic table)
