@@ -132,10 +132,10 @@ namespace calrario
         {
             try
             {
-                var fba = new Bundle();
-                fba.PutString("fb_level", level.ToString());
+                var bundle = new Bundle();
+                bundle.PutString("fb_level", level.ToString());
                 var logger = AppEventsLogger.NewLogger(Velleza.GameActivity.I);
-                logger.LogEvent("fb_mobile_level_achieved", fba);
+                logger.LogEvent("fb_mobile_level_achieved", bundle);
             }
             catch (Exception) { }
         }
@@ -143,8 +143,8 @@ namespace calrario
         public void TrackRetention()
         {
             long firstLoginTime = GetFirstLoginTime();
-            long memberDays = DateTime.Now.Ticks - firstLoginTime;
-            TimeSpan t = new TimeSpan(memberDays);
+            long memberTicks = DateTime.Now.Ticks - firstLoginTime;
+            TimeSpan t = new TimeSpan(memberTicks);
             if (t.Days > 0 && t.Days < 8)
             {
                 LogFirebaseEvent("RetentionDay" + t.Days.ToString());
