@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using static calrario.model.ProfileModel;
 using velleza;
-using DynamicPropertyNamespace = velleza.Dynamic;
 using velleza.util;
 
 namespace calrario.model
@@ -220,7 +219,7 @@ namespace calrario.model
 			if (json == null) return;
 			base.Deserialize(json);
 			Loc = json.ToString("loc");
-			if (((DynamicPropertyNamespace)json).ContainsKey("online"))
+			if (((Dynamic)json).ContainsKey("online"))
 			{
 				Online = json.ToBool("online");
 			}
@@ -244,7 +243,7 @@ namespace calrario.model
 		}
 		public override object Serialize()
 		{
-			var o = new DynamicPropertyNamespace
+			var o = new Dynamic
 			{
 				["loc"] = this.Loc,
 				["online"] = this.Online,
