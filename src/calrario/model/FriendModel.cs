@@ -47,11 +47,11 @@ namespace calrario.model
 		}
 		public bool IsFacebookFriend
 		{
-			get { return this.ChannelId == 1; }
+			get { return this.ChannelId == (int)ChannelType.Facebook; }
 		}
 		public bool IsRemoveFriend
 		{
-			get { return this.RelationTypeId == ProfileModel.RelationType.Friend && (this.ChannelId == 1) == false; }
+			get { return this.RelationTypeId == ProfileModel.RelationType.Friend && (this.ChannelId == (int)ChannelType.Facebook) == false; }
 		}
 		public bool IsAddFriend
 		{
