@@ -64,9 +64,9 @@ namespace calrario
                     param["Type"] = "-4";
                     param["Loc"] = props.ToString("loc");
                 } else if (props["rel"] != null && (int) props["rel"] <= 1) {
-                    if ((int) props["rel"] == 0)
+                    if ((int) props["rel"] == SocialModel.REL_REQUESTED)
                         param["Type"] = -1;
-                    else if ((int) props["rel"] == 1)
+                    else if ((int) props["rel"] == SocialModel.REL_FRIEND)
                         param["Type"] = -2;
                 } else if (props["rel"] == null && props["online"] != null && props["loc"] == null) {
                     if (props["unreadcount"] != null) {

@@ -378,7 +378,7 @@ namespace calrario.model
 
         public static int RequestedFriendCount
         {
-            get { return socialModel.friends.Sum((friend) => ((int)friend.RelationTypeId == 0 && (friend.Online ?? false) == false ) ? 1 : 0); }
+            get { return socialModel.friends.Sum((friend) => ((int)friend.RelationTypeId == SocialModel.REL_REQUESTED && (friend.Online ?? false) == false ) ? 1 : 0); }
         }
 
         public static int UnreadContactMessageCount;
