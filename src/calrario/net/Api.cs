@@ -301,17 +301,17 @@ namespace calrario.net
 
         public static Task<List<FriendModel>> FetchMessageBuddies()
         {
-            return Message<List<FriendModel>>(GlobalModel.myId, "bd");
+            return Message<List<FriendModel>>(GlobalModel.myId, MessageModel.ACTION_LIST);
         }
 
         public static Task<List<MessageModel>> FetchFriendMessages(long friendId)
         {
-            return Message<List<MessageModel>>(GlobalModel.myId, "mb", null, friendId);
+            return Message<List<MessageModel>>(GlobalModel.myId, MessageModel.ACTION_FETCH, null, friendId);
         }
 
         public static Task<int> UnreadMessageCount()
         {
-            return Message<int>(GlobalModel.myId, "uc", null);
+            return Message<int>(GlobalModel.myId, MessageModel.ACTION_UNREAD, null);
         }
 
         public static void Contact(long player, string email, string msg, int type, string ss = null, string subject = null)
@@ -344,8 +344,7 @@ namespace calrario.net
 
         public static Task<string> Achievement()
         {
-            var defaultApiUrl = DefaultStaticUrl;
-            var url = defaultApiUrl + "/i18n/badges.json";
+            var url = DefaultStaticUrl + "/i18n/badges.json";
             var tcs = new TaskCompletionSource<string>();
             Http.load<string>(url, (response) => {
                 if (response == null || response == "") {

@@ -26,7 +26,7 @@ namespace calrario.net
 
                 if(FbHelper.ResponseType.Success != result)
                 {
-                    callback?.Invoke(new calrario.model.LoginModel { ErrorCode = -15 });
+                    callback?.Invoke(new calrario.model.LoginModel { ErrorCode = (int)LoginError.CancelFbLogin });
                     return;
                 }
 
@@ -44,20 +44,17 @@ namespace calrario.net
                 Api.ApiUrl = response.ServiceHost;
                 Api.LeagueApiUrl = response.ServiceHost;
 
-                var isNew = response.IsNew;
-                GlobalModel.isNewPlayer = isNew;
+                GlobalModel.isNewPlayer = response.IsNew;
 
                 GlobalModel.myId = response.PlayerId.ToInt();
 
-                var networkParams = new Dynamic {
+                GlobalModel.gameNetworkParams = new Dynamic {
                     ["host"] = response.GameHost,
                     ["port"] = response.GamePort,
                     ["session"] = response.SessionId,
                     ["player"] = response.PlayerId,
                     ["portAlternatives"] = response.GamePortAlternatives.Split(",")
                 };
-
-                GlobalModel.gameNetworkParams = networkParams;
 
                 callback?.Invoke(response);
             }
@@ -69,13 +66,13 @@ namespace calrario.net
             {
                 if (Api.InternetFiltered)
                 {
-                    callback?.Invoke(new calrario.model.LoginModel { ErrorCode = -17 });
+                    callback?.Invoke(new calrario.model.LoginModel { ErrorCode = (int)LoginError.InternetFilter });
                     return;
                 }
 
                 var hasInternet = await CheckInternetConnection();
 
-                callback?.Invoke(new calrario.model.LoginModel { ErrorCode = hasInternet ? -13 : -10 });
+                callback?.Invoke(new calrario.model.LoginModel { ErrorCode = hasInternet ? (int)LoginError.WebserverError : (int)LoginError.NoInternet });
             }
         }
 
