@@ -22,7 +22,7 @@ namespace velleza
             set {
                 if (value != _x) {
                     _x = value;
-                    _flags |= 1;
+                    _flags |= TRANSFORM_DIRTY;
                 }
             }
         }
@@ -33,7 +33,7 @@ namespace velleza
             set {
                 if (value != _y) {
                     _y = value;
-                    _flags |= 1;
+                    _flags |= TRANSFORM_DIRTY;
                 }
             }
         }
@@ -44,7 +44,7 @@ namespace velleza
             set {
                 if (value != _z) {
                     _z = value;
-                    _flags |= 1;
+                    _flags |= TRANSFORM_DIRTY;
                 }
             }
         }
@@ -55,7 +55,7 @@ namespace velleza
             set {
                 if (value != _rotationX) {
                     _rotationX = value;
-                    _flags |= 1;
+                    _flags |= TRANSFORM_DIRTY;
                 }
             }
         }
@@ -66,7 +66,7 @@ namespace velleza
             set {
                 if (value != _rotationY) {
                     _rotationY = value;
-                    _flags |= 1;
+                    _flags |= TRANSFORM_DIRTY;
                 }
             }
         }
@@ -77,7 +77,7 @@ namespace velleza
             set {
                 if (value != _rotationZ) {
                     _rotationZ = value;
-                    _flags |= 1;
+                    _flags |= TRANSFORM_DIRTY;
                 }
             }
         }
@@ -88,7 +88,7 @@ namespace velleza
             set {
                 if (value != _scaleX) {
                     _scaleX = value;
-                    _flags |= 1;
+                    _flags |= TRANSFORM_DIRTY;
                 }
             }
         }
@@ -99,7 +99,7 @@ namespace velleza
             set {
                 if (value != _scaleY) {
                     _scaleY = value;
-                    _flags |= 1;
+                    _flags |= TRANSFORM_DIRTY;
                 }
             }
         }
@@ -110,7 +110,7 @@ namespace velleza
             set {
                 if (value != _scaleZ) {
                     _scaleZ = value;
-                    _flags |= 1;
+                    _flags |= TRANSFORM_DIRTY;
                 }
             }
         }

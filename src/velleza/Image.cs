@@ -189,7 +189,7 @@ namespace velleza {
                     } else {
                         texture = null;
                     }
-                    setFlags(12);
+                    setFlags(LOCAL_MATRIX_DIRTY | VIEW_MATRIX_DIRTY);
                     MarkContentInvalid();
                     _cropDirty = true;
                     RemoteImageLoaded = true;
@@ -201,7 +201,7 @@ namespace velleza {
             }
             else {
                 texture = s != null ? Texture2D.get(s) : null;
-                setFlags(12);
+                setFlags(LOCAL_MATRIX_DIRTY | VIEW_MATRIX_DIRTY);
                 MarkContentInvalid();
             }
             _cropDirty = true;
@@ -229,7 +229,7 @@ namespace velleza {
                       Height > 0f ? Height : calculatedTexture.drawHeight
                 );
             }
-            setFlags(12);
+            setFlags(LOCAL_MATRIX_DIRTY | VIEW_MATRIX_DIRTY);
             _matrixVersion = -1;
         }
 

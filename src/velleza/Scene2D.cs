@@ -25,7 +25,7 @@ namespace velleza {
 
         public Scene2D() : base()
         {
-            setFlags(16);
+            setFlags(INTERACTIVE_CHILD);
             X = Stage2D.I.designSize.x / 2f;
             Y = Stage2D.I.designSize.y / 2f;
             Depth = 0;
@@ -66,7 +66,7 @@ namespace velleza {
                 _width = Stage2D.I.designSize.x;
                 _height = Stage2D.I.designSize.y;
             }
-            setFlags(12);
+            setFlags(LOCAL_MATRIX_DIRTY | VIEW_MATRIX_DIRTY);
         }
 
         public override float GetNaturalWidth()

@@ -502,7 +502,7 @@ namespace velleza
         int _Depth;
         public virtual bool Visible
         {
-            get { return ((_flags & 1) != 0); }
+            get { return ((_flags & VISIBLE) != 0); }
             set
             {
                 bool last = ((_flags & VISIBLE) != 0);

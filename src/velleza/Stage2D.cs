@@ -42,7 +42,7 @@ namespace velleza
 
 		private Stage2D(Point2D designSize) {
 			this.designSize = designSize;
-			this.setFlags(82);
+			this.setFlags(INTERACTIVE | INTERACTIVE_CHILD | IN_STAGE);
 			OnResize ();
 			Input.addPointerListener (_PointerListener);
 		}

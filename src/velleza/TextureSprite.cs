@@ -97,7 +97,7 @@ namespace velleza
 				_quad.SetTexture(_texture);
 				_quad.SetSize(_texture.drawX, _texture.drawY, _texture.drawWidth, _texture.drawHeight);
 			}
-			setFlags(12);
+			setFlags(LOCAL_MATRIX_DIRTY | VIEW_MATRIX_DIRTY);
 			_matrixVersion = -1;
 		}
 		

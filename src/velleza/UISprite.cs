@@ -48,7 +48,7 @@ namespace velleza
 			set {
 				if (value != _ContentWidth) {
 					_ContentWidth = value;
-					this.setFlags(12);
+					this.setFlags(LOCAL_MATRIX_DIRTY | VIEW_MATRIX_DIRTY);
 				}
 			}
 		}
@@ -60,7 +60,7 @@ namespace velleza
 				if (value != _ContentHeight)
 				{
 					_ContentHeight = value;
-					this.setFlags(12);
+					this.setFlags(LOCAL_MATRIX_DIRTY | VIEW_MATRIX_DIRTY);
 				}
 			}
 		}
@@ -73,7 +73,7 @@ namespace velleza
 
 		public UISprite()
 		{
-			this.setFlags (18);
+			this.setFlags (INTERACTIVE | INTERACTIVE_CHILD);
 		}
 
 		public string Margin
@@ -160,7 +160,7 @@ namespace velleza
 				if (value != _Width) {
 					_Width = value;
 					clamp ();
-					this.setFlags(12);
+					this.setFlags(LOCAL_MATRIX_DIRTY | VIEW_MATRIX_DIRTY);
 					MarkContentInvalid ();
 				}
 			}
@@ -173,7 +173,7 @@ namespace velleza
 				if (value != _Height) {
 					_Height = value;
 					clamp ();
-					this.setFlags(12);
+					this.setFlags(LOCAL_MATRIX_DIRTY | VIEW_MATRIX_DIRTY);
 					MarkContentInvalid ();
 				}
 			}
@@ -183,7 +183,7 @@ namespace velleza
 		{
 			set {
 				_Snap = value;
-				if (!hasFlags (128) && this.Parent != null)
+				if (!hasFlags (CONTENT_INVALID) && this.Parent != null)
 					updateSnap ();
 			}
 			get { return _Snap; }
