@@ -173,8 +173,7 @@ namespace velleza {
             StringBuilder byteHash = new StringBuilder();
             RemoteImageCacheItem test = CachedImages.FirstOrDefault(x => x.Path == src);
             if (test == null || test.Bytes == null || test.Bytes.Length == 0) return "";
-            MD5 md5Hash = new MD5(test.Bytes);
-            return md5Hash.getMD5();
+            return new MD5(test.Bytes).getMD5();
         }
 
         internal virtual void updateSrc() {

@@ -148,12 +148,12 @@ namespace velleza
             int y = 0;
             while (data[index] != -1)
             {
-                int size = (int)data[index++];
+                int size = data[index++];
                 for (int x = 0; x < size; x++)
                     FillPixmap.SetPixel(x, y, 0xffffffff);
                 while (data[index] != 0)
                 {
-                    int alpha = (int)data[index++];
+                    int alpha = data[index++];
                     FillPixmap.SetPixel(size, y, (uint)((alpha << 24) | (alpha << 16) | (alpha << 8) | alpha));
                     size++;
                 }

@@ -1414,7 +1414,7 @@ namespace velleza
         private static Point2D _goloc = new Point2D(0, 0);
         public Point2D GlobalToLocal(float x, float y)
         {
-            var localResult = GetViewMatrix().inverseTransform(x, y, _goloc);
+            GetViewMatrix().inverseTransform(x, y, _goloc);
             return _goloc;
         }
         public Point2D LocalToGlobal(float x, float y)

@@ -50,8 +50,8 @@ namespace velleza
 		public void OnResize () {
 			var offs_x = 0;
 			var offs_y = 0;
-			var sw = (float)designSize.x;
-			var sh = (float)designSize.y;
+			var sw = designSize.x;
+			var sh = designSize.y;
 			var ratio = sh / sw;
 
 			var dw = (float)Device.screenWidth;

@@ -452,7 +452,7 @@ namespace velleza
             {
                 GL.BindBuffer(BufferTarget.ArrayBuffer, 0);
                 unsafe{
-                    var ptr=((IntPtr)vertexBuffer.BufferHandle).ToInt64();
+                    var ptr=vertexBuffer.BufferHandle.ToInt64();
 
                     GL.EnableVertexAttribArray(AttrPos);
                     GL.VertexAttribPointer(AttrPos, 3, VertexAttribPointerType.Float, false, Vertex2D.Byte, (IntPtr)(ptr));
