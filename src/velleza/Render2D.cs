@@ -14,7 +14,7 @@ namespace velleza
         internal static VertexBuffer2D VertexBuffer;
         internal static GPUIndexBuffer IndexBuffer;
         internal static VertexBuffer2D TriangleBuffer;
-        private const int MAX_TRIANGLES = 3072;
+        private const int MAX_TRIANGLE_VERTICES = 3072;
         internal static GPUIndexBuffer TriangleIndexBuffer;
 
         private static Matrix3D ProjectionMatrix = new Matrix3D();
@@ -124,7 +124,7 @@ namespace velleza
                 IndexBuffer[i * 6 + 5] = (short)(i * 4 + 3);
             }
             IndexBuffer.Upload(true);
-            TriangleBuffer = new VertexBuffer2D(MAX_TRIANGLES);
+            TriangleBuffer = new VertexBuffer2D(MAX_TRIANGLE_VERTICES);
             TriangleIndexBuffer = new GPUIndexBuffer(1024, true);
 
             //Initialize fillpixmap
@@ -464,7 +464,7 @@ namespace velleza
         public static void DrawTriangles(float[] vertices, int count, short[] indices, int indexCount)
         {
             SwitchToTriangleMode();
-            if (VertexCount + count / 2 > MAX_TRIANGLES || IndexCount + indexCount > TriangleIndexBuffer.Count)
+            if (VertexCount + count / 2 > MAX_TRIANGLE_VERTICES || IndexCount + indexCount > TriangleIndexBuffer.Count)
             {
                 Flush();
             }

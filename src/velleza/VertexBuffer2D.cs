@@ -131,7 +131,7 @@ namespace velleza
         }
         public int Quad(int offset, ref Color color, Quad[] quads, int quadOffset, int quadCount)
         {
-            int ptr=0;
+            int quadsWritten=0;
             unsafe{
                 Vertex2D *vOutMax=Buffer + Capacity - 4;
                 Vertex2D *vOut=Buffer + offset;
@@ -163,11 +163,11 @@ namespace velleza
                         ++vOut;
 
                         ++quad;
-                        ++ptr;
+                        ++quadsWritten;
                     }
                 }
             }
-            return ptr;
+            return quadsWritten;
         }
 
         public void Quad(int offset, ref Quad quad, ref Color color)
@@ -205,7 +205,7 @@ namespace velleza
             float e=matrix.m11;
             float f=matrix.m12;
 
-            int ptr=0;
+            int verticesWritten=0;
             unsafe{
                 Vertex2D *vOutMax=Buffer + Capacity;
 
@@ -229,11 +229,11 @@ namespace velleza
                         vOut->UV.Y=0;
                         vOut->Color=color;
                         ++vOut;
-                        ++ptr;
+                        ++verticesWritten;
                     }
                 }
             }
-            return ptr;
+            return verticesWritten;
         }
     }
     public class VertexBuffer3D
