@@ -31,17 +31,17 @@ namespace velleza
 
             public void Setup(ref ParticleFloatValue val)
             {
-                var valDiff = velleza.util.Random.Float(Min.X, Min.Y);
-                var maxDiff = velleza.util.Random.Float(Max.X, Max.Y);
+                var minValue = velleza.util.Random.Float(Min.X, Min.Y);
+                var maxValue = velleza.util.Random.Float(Max.X, Max.Y);
 
                 if (Keys == null || Keys.Length == 0)
                 {
-                    val.Value = maxDiff; return;
+                    val.Value = maxValue; return;
                 }
 
                 if (Keys.Length == 1)
                 {
-                    val.Value = valDiff + (maxDiff - valDiff) * Keys[0].Y; return;
+                    val.Value = minValue + (maxValue - minValue) * Keys[0].Y; return;
                 }
 
                 if (val.Keys == null || val.Keys.Length < Keys.Length)
@@ -52,7 +52,7 @@ namespace velleza
                 for (int i = 0; i < Keys.Length; i++)
                 {
                     ParticleVec2 key = Keys[i];
-                    val.Keys[i] = valDiff + (maxDiff - valDiff) * key.Y;
+                    val.Keys[i] = minValue + (maxValue - minValue) * key.Y;
                 }
             }
 
@@ -753,7 +753,7 @@ namespace velleza
             public ParticleVec2 Position;
             public Sprite2D TargetSprite;
             private ParticleVec2 TargetSpriteInitialPos;
-            private ParticleVec2 TargetSpriteGlobalPos;
+            private ParticleVec2 TargetSpriteLocalPos;
             private bool TargetSpriteInitialized;
 
             public void Update(ParticleSprite particleSprite)
@@ -766,16 +766,16 @@ namespace velleza
 
                         var sp2 = particleSprite.GlobalToLocal(sp.x, sp.y);
 
-                        TargetSpriteGlobalPos.X = sp2.x;
-                        TargetSpriteGlobalPos.Y = sp2.y;
+                        TargetSpriteLocalPos.X = sp2.x;
+                        TargetSpriteLocalPos.Y = sp2.y;
                         TargetSpriteInitialPos.X = TargetSprite.X;
                         TargetSpriteInitialPos.Y = TargetSprite.Y;
 
                         TargetSpriteInitialized = true;
                     }
 
-                    Position.X = TargetSpriteGlobalPos.X + TargetSprite.X - TargetSpriteInitialPos.X;
-                    Position.Y = TargetSpriteGlobalPos.Y + TargetSprite.Y - TargetSpriteInitialPos.Y;
+                    Position.X = TargetSpriteLocalPos.X + TargetSprite.X - TargetSpriteInitialPos.X;
+                    Position.Y = TargetSpriteLocalPos.Y + TargetSprite.Y - TargetSpriteInitialPos.Y;
                 }
 
                 for (var e = Emitters; e != null; e = e.Next)
