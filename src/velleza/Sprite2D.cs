@@ -1411,15 +1411,15 @@ namespace velleza
         }
         private static Point2D _hitPoint = new Point2D(0, 0);
 
-        private static Point2D _goloc = new Point2D(0, 0);
+        private static Point2D _convertedPoint = new Point2D(0, 0);
         public Point2D GlobalToLocal(float x, float y)
         {
-            GetViewMatrix().inverseTransform(x, y, _goloc);
-            return _goloc;
+            GetViewMatrix().inverseTransform(x, y, _convertedPoint);
+            return _convertedPoint;
         }
         public Point2D LocalToGlobal(float x, float y)
         {
-            return GetViewMatrix().transform(x, y, _goloc);
+            return GetViewMatrix().transform(x, y, _convertedPoint);
         }
         public Point2D ToCoordinateSystem(Sprite2D target, float x, float y)
         {
