@@ -363,27 +363,27 @@ namespace velleza.geom
 			var ay = q * v;
 			var bx = r * v;
 			
-			fixed (float* by = raw)
+			fixed (float* ptr = raw)
 			{
-                by[M00] = _sx * (1 - (ax + bx));
-                by[M01] = _sy * (ac - y);
-                by[M02] = _sz * (@as + x);
-				by[M03] = _x;
+                ptr[M00] = _sx * (1 - (ax + bx));
+                ptr[M01] = _sy * (ac - y);
+                ptr[M02] = _sz * (@as + x);
+				ptr[M03] = _x;
 
-                by[M10] = _sx * (ac + y);
-                by[M11] = _sy * (1 - (z + bx));
-                by[M12] = _sz * (ay - w);
-				by[M13] = _y;
+                ptr[M10] = _sx * (ac + y);
+                ptr[M11] = _sy * (1 - (z + bx));
+                ptr[M12] = _sz * (ay - w);
+				ptr[M13] = _y;
 
-                by[M20] = _sx * (@as - x);
-                by[M21] = _sy * (ay + w);
-                by[M22] = _sz * (1 - (z + ax));
-				by[M23] = _z;
+                ptr[M20] = _sx * (@as - x);
+                ptr[M21] = _sy * (ay + w);
+                ptr[M22] = _sz * (1 - (z + ax));
+				ptr[M23] = _z;
 
-				by[M30] = 0;
-                by[M31] = 0;
-                by[M32] = 0;
-				by[M33] = 1;
+				ptr[M30] = 0;
+                ptr[M31] = 0;
+                ptr[M32] = 0;
+				ptr[M33] = 1;
             }
                 
 		}
@@ -395,36 +395,36 @@ namespace velleza.geom
 		   var z = quat.z;
 		   var w = quat.w;
 		 
-		   var xx = x * 2f;
-		   var yy = y * 2f;
-		   var zz = z * 2f;
+		   var x2 = x * 2f;
+		   var y2 = y * 2f;
+		   var z2 = z * 2f;
 		
-		   var xy_2 = w * xx;
-		   var zy_2 = w * yy;
-		   var xz_2 = w * zz;
+		   var wx = w * x2;
+		   var wy = w * y2;
+		   var wz = w * z2;
 		 
-		   var xx_2 = x * xx;
-		   var yx_2 = x * yy;
-		   var zx_2 = x * zz;
+		   var xx = x * x2;
+		   var xy = x * y2;
+		   var xz = x * z2;
 		 
-		   var yy_2 = y * yy;
-		   var zy_2_ = y * zz;
-		   var zz_2 = z * zz;
+		   var yy = y * y2;
+		   var yz = y * z2;
+		   var zz = z * z2;
 		
 		   fixed (float* _M = raw){
-			   _M[M00]  = 1 - (yy_2 + zz_2);
-			   _M[M01]  = yx_2 - xz_2;
-			   _M[M02]  = zx_2 + zy_2;
+			   _M[M00]  = 1 - (yy + zz);
+			   _M[M01]  = xy - wz;
+			   _M[M02]  = xz + wy;
 			   _M[M03]  = 0;
 			 
-			   _M[M10]  = yx_2 + xz_2;
-			   _M[M11]  = 1 - (xx_2 + zz_2);
-			   _M[M12]  = zy_2_ - xy_2;
+			   _M[M10]  = xy + wz;
+			   _M[M11]  = 1 - (xx + zz);
+			   _M[M12]  = yz - wx;
 			   _M[M13]  = 0;
 			 
-			   _M[M20]  = zx_2 - zy_2;
-			   _M[M21]  = zy_2_ + xy_2;
-			   _M[M22]  = 1 - (xx_2 + yy_2);
+			   _M[M20]  = xz - wy;
+			   _M[M21]  = yz + wx;
+			   _M[M22]  = 1 - (xx + yy);
 			   _M[M23]  = 0;
 			 
 			   _M[M30]  = 0;
