@@ -173,8 +173,7 @@ namespace velleza {
             StringBuilder byteHash = new StringBuilder();
             RemoteImageCacheItem test = CachedImages.FirstOrDefault(x => x.Path == src);
             if (test == null || test.Bytes == null || test.Bytes.Length == 0) return "";
-            MD5 md5Hash = new MD5(test.Bytes);
-            return md5Hash.getMD5();
+            return new MD5(test.Bytes).getMD5();
         }
 
         internal virtual void updateSrc() {
@@ -189,7 +188,7 @@ namespace velleza {
                     } else {
                         texture = null;
                     }
-                    setFlags(12);
+                    setFlags(LOCAL_MATRIX_DIRTY | VIEW_MATRIX_DIRTY);
                     MarkContentInvalid();
                     _cropDirty = true;
                     RemoteImageLoaded = true;
@@ -201,7 +200,7 @@ namespace velleza {
             }
             else {
                 texture = s != null ? Texture2D.get(s) : null;
-                setFlags(12);
+                setFlags(LOCAL_MATRIX_DIRTY | VIEW_MATRIX_DIRTY);
                 MarkContentInvalid();
             }
             _cropDirty = true;
@@ -229,7 +228,7 @@ namespace velleza {
                       Height > 0f ? Height : calculatedTexture.drawHeight
                 );
             }
-            setFlags(12);
+            setFlags(LOCAL_MATRIX_DIRTY | VIEW_MATRIX_DIRTY);
             _matrixVersion = -1;
         }
 
