@@ -90,7 +90,7 @@ namespace Calrario.Module
                 return;
             }
 
-            GameNetwork.sendByInstance(1, new Dynamic {["t"] = 3, ["avatar"] = avatarId});
+            GameNetwork.sendByInstance(GameNetwork.UPDATE, new Dynamic {["t"] = GameNetwork.TARGET_PLAYER, ["avatar"] = avatarId});
 
             if (animation != null) Stage2D.I.Animation = animation;
         }

@@ -39,7 +39,7 @@ namespace Calrario.Module
         {
             if (GlobalModel.myAvatarId != avatarId)
             {
-                GameNetwork.sendByInstance(1, new Dynamic {{"t", 3},
+                GameNetwork.sendByInstance(GameNetwork.UPDATE, new Dynamic {{"t", GameNetwork.TARGET_PLAYER},
                     {"avatar", avatarId},
                     {"chip", chip}
                 });
@@ -64,7 +64,7 @@ namespace Calrario.Module
                 nick = Keyboard.Text;
                 if (!string.IsNullOrEmpty(nick) && !nick.Equals(GlobalModel.myNick))
                 {
-                    GameNetwork.sendByInstance(1, new Dynamic {{"t", 3}, {"name", nick}});
+                    GameNetwork.sendByInstance(GameNetwork.UPDATE, new Dynamic {{"t", GameNetwork.TARGET_PLAYER}, {"name", nick}});
                 }
             });
         }

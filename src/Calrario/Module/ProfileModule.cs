@@ -92,7 +92,7 @@ namespace Calrario.Module
             value = value.Trim();
             if (!string.IsNullOrEmpty(value) && !value.Equals(GlobalModel.myNick))
             {
-                GameNetwork.sendByInstance(1, new Dynamic {["t"] = 3, ["name"] = value});
+                GameNetwork.sendByInstance(GameNetwork.UPDATE, new Dynamic {["t"] = GameNetwork.TARGET_PLAYER, ["name"] = value});
             }
         }
 
@@ -100,7 +100,7 @@ namespace Calrario.Module
         {
             if (GlobalModel.myAvatarId != avatarId)
             {
-                GameNetwork.sendByInstance(1, new Dynamic {["t"] = 3, ["avatar"] = avatarId});
+                GameNetwork.sendByInstance(GameNetwork.UPDATE, new Dynamic {["t"] = GameNetwork.TARGET_PLAYER, ["avatar"] = avatarId});
             }
 
             if (animation != null) Stage2D.I.Animation = animation;

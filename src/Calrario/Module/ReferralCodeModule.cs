@@ -64,7 +64,7 @@ namespace Calrario.Module
                     InviteCodeModel invite = await Api.InviteCode<InviteCodeModel>(code);
                     if (invite.Success == true)
                     {
-                        SocialNetwork.ConnectingPlayers(3, invite.TargetId);
+                        SocialNetwork.ConnectingPlayers(SocialType.APPROVE_FRIENDSHIP, invite.TargetId);
                         GlobalModel.socialModel.TryAddFriend(new Dynamic
                         {
                             {"id", invite.TargetId},

@@ -99,9 +99,9 @@ namespace Calrario.Module
 
             var text = Locale.get("tableChatQuickMessage" + i.ToString());
 
-            GameNetwork.sendByInstance(1, new Dynamic
+            GameNetwork.sendByInstance(GameNetwork.UPDATE, new Dynamic
             {
-                {"t", 2},
+                {"t", GameNetwork.TARGET_TABLE},
                 {"chat", text}
             });
         }
@@ -121,9 +121,9 @@ namespace Calrario.Module
                 text = Keyboard.Text;
                 if (!String.IsNullOrWhiteSpace(text))
                 {
-                    GameNetwork.sendByInstance(1, new Dynamic
+                    GameNetwork.sendByInstance(GameNetwork.UPDATE, new Dynamic
                     {
-                        {"t", 2},
+                        {"t", GameNetwork.TARGET_TABLE},
                         {"chat", text.Trim()},
                     });
                 }

@@ -58,9 +58,9 @@ namespace Calrario.Module
                 return;
             }
  
-            GameNetwork.sendByInstance(1, new Dynamic
+            GameNetwork.sendByInstance(GameNetwork.UPDATE, new Dynamic
             {
-                {"t", 2},
+                {"t", GameNetwork.TARGET_TABLE},
                 {"receiver",PlayerId},
                 {"gift", giftId}
             });
