@@ -24,7 +24,7 @@ namespace Calrario.Module
         public const string ChatTag = "ChatModule:Chat";
         public Action<Sprite2D> OnMessageSent;
         public Action<Sprite2D> OnUpdate;
-        private long _currentFethingFriendId = -1;
+        private long _currentFetchingFriendId = -1;
         private long _friendId = -99;
         private List<calrario.model.MessageModel> _messages;
 
@@ -84,15 +84,15 @@ namespace Calrario.Module
             if (ActiveFriend.Value != null && ActiveFriend.Value.ToLong("PlayerId") != FriendId)
                 return;
 
-            if (_currentFethingFriendId == FriendId)
+            if (_currentFetchingFriendId == FriendId)
                 return;
 
-            long friendId = _currentFethingFriendId = FriendId;
+            long friendId = _currentFetchingFriendId = FriendId;
             var messages = await Api.FetchFriendMessages(friendId);
             if (friendId != FriendId)
                 return;
             _messages = messages;
-            _currentFethingFriendId = -1;
+            _currentFetchingFriendId = -1;
             
             MessageCount.Value = _messages.Count;
             ListBinding.Value = GenerateMessages(_messages);

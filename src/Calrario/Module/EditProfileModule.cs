@@ -10,7 +10,7 @@ namespace Calrario.Module
     public class EditProfileModule : ListModule
     {
         public static Binding SelectedAvatarId = new Binding(GlobalModel.myAvatarId);
-        public static Binding SelectdAvatarLevel = new Binding(GlobalModel.myLevelId);
+        public static Binding SelectedAvatarLevel = new Binding(GlobalModel.myLevelId);
         public static Binding TotalPrice = new Binding(0);
         public static Binding SelectedNick=new Binding(GlobalModel.myNick);
         public static Dynamic Changes;
