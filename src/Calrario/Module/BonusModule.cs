@@ -40,7 +40,7 @@ namespace Calrario.Module
         private calrario.model.BonusItemModel _bonusItem;
         private int _lastRemaining = -1;
         private int _state = -1;
-        private int _lastRefreshTime = -1;
+        private int _lastRemainingRefresh = -1;
         private long _playEndTime;
         private bool _claiming;
         private bool _ready;
@@ -125,10 +125,10 @@ namespace Calrario.Module
                 return;
 
             var remainingRefresh = _bonus.RemainingRefresh;
-            if (_bonus.NextRefreshTime > 0 && _lastRefreshTime != remainingRefresh)
+            if (_bonus.NextRefreshTime > 0 && _lastRemainingRefresh != remainingRefresh)
             {
-                _lastRefreshTime = remainingRefresh;
-                RemainingRefresh.Value = _lastRefreshTime;
+                _lastRemainingRefresh = remainingRefresh;
+                RemainingRefresh.Value = _lastRemainingRefresh;
                 if (remainingRefresh == 0 && !_refreshing)
                 {
                     OnRefreshing?.Invoke(this);

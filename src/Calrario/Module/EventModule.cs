@@ -14,9 +14,9 @@ namespace Calrario.Module
                 ListBinding.Value = EventModel.GetEvents();
         }
         
-        public void ClaimEvent(int _eventId)
+        public void ClaimEvent(int eventId)
         {
-            GameNetwork.sendPlayerEvent("ClaimEvent", _eventId.ToString());
+            GameNetwork.sendPlayerEvent("ClaimEvent", eventId.ToString());
         }
     }
 }

@@ -137,7 +137,7 @@ namespace Calrario.Module
             Timer.delay(() => { FetchGroup(true); }, 1);
         }
 
-        public async void FetchGroup(bool OnInit = false) {
+        public async void FetchGroup(bool firstFetch = false) {
             LeagueModel lm = await LeagueModel.UpdateLeague();
             LeagueModel.League = lm;
 
@@ -163,7 +163,7 @@ namespace Calrario.Module
 
                 OnLoaded?.Invoke(this);
             }
-            if (OnInit) {
+            if (firstFetch) {
                 OnFirstFetch?.Invoke(this);
             }
         }

@@ -158,7 +158,7 @@ namespace Calrario.Module
             profileModel.RelationTypeId = relationType;
             ProfileData.Value = profileModel;
         }
-        public void MergeAchs(List<Calrario.model.AchievementModel> achs, List<Calrario.model.AchievementListModel> achs1)
+        public void MergeAchs(List<Calrario.model.AchievementModel> achs, List<Calrario.model.AchievementListModel> allAchs)
         {
             if (AchsContainer != null && AchsXml != null)
             {
@@ -168,18 +168,18 @@ namespace Calrario.Module
                     XmlPath = AchsXml
                 };
             }
-            for (int i = 0; i < achs1.Count; i++)
+            for (int i = 0; i < allAchs.Count; i++)
             {
-                achs1[i].Completed = false;
+                allAchs[i].Completed = false;
                 for (int j = 0; j < achs.Count; j++)
                 {
-                    if(achs1[i].id == achs[j].id)
+                    if(allAchs[i].id == achs[j].id)
                     {
-                        achs1[i].Completed = true;
+                        allAchs[i].Completed = true;
                     }
                 }
             }
-            AchievementList.Value = achs1;
+            AchievementList.Value = allAchs;
         }
     }
 }
