@@ -51,8 +51,7 @@ namespace Calrario.Module
 
         public async void FetchLeagueInfo()
         {
-	        var info = await LeagueGeneralInfoModel.UpdateLeagueInfo() ?? null;
-	        LeagueGeneralInfoModel.LeagueInfo = info;
+	        LeagueGeneralInfoModel.LeagueInfo = await LeagueGeneralInfoModel.UpdateLeagueInfo() ?? null;
 	        if (LeagueGeneralInfoModel.LeagueInfo == null)
 		        return;
 	        if (LeagueListBinding != null) LeagueListBinding.Value = LeagueGeneralInfoModel.LeagueInfo;

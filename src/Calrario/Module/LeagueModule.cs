@@ -138,8 +138,7 @@ namespace Calrario.Module
         }
 
         public async void FetchGroup(bool firstFetch = false) {
-            LeagueModel lm = await LeagueModel.UpdateLeague();
-            LeagueModel.League = lm;
+            LeagueModel.League = await LeagueModel.UpdateLeague();
 
             if (LeagueModel.League == null || LeagueModel.League.Success != true || LeagueModel.League.LeagueStatus != true) {
                 OnError?.Invoke(this);
