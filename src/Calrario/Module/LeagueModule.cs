@@ -137,9 +137,8 @@ namespace Calrario.Module
             Timer.delay(() => { FetchGroup(true); }, 1);
         }
 
-        public async void FetchGroup(bool OnInit = false) {
-            LeagueModel lm = await LeagueModel.UpdateLeague();
-            LeagueModel.League = lm;
+        public async void FetchGroup(bool firstFetch = false) {
+            LeagueModel.League = await LeagueModel.UpdateLeague();
 
             if (LeagueModel.League == null || LeagueModel.League.Success != true || LeagueModel.League.LeagueStatus != true) {
                 OnError?.Invoke(this);
@@ -163,7 +162,7 @@ namespace Calrario.Module
 
                 OnLoaded?.Invoke(this);
             }
-            if (OnInit) {
+            if (firstFetch) {
                 OnFirstFetch?.Invoke(this);
             }
         }
