@@ -25,13 +25,13 @@ namespace velleza.binding {
         }
 
         private ScriptExpr Block(){
-            ScriptExpr expr = Unary();
+            ScriptExpr expr = Ternary();
             if(Test(Token.TokenType.Symbol, ";")) {
                 Use();
                 BlockExpr block = new BlockExpr();
                 block.expressions.Add(expr);
                 while(!Test(Token.TokenType.Symbol, "}")) {
-                    expr = Unary();
+                    expr = Ternary();
                     if(expr == null) {
                         break;
                     }
@@ -48,7 +48,7 @@ namespace velleza.binding {
             }            
         }
 
-        private ScriptExpr Unary(){
+        private ScriptExpr Ternary(){
             ScriptExpr condition = If();
             if(condition == null) {
                 return null;
@@ -56,13 +56,13 @@ namespace velleza.binding {
             while(true) {
                 if(Test(Token.TokenType.Symbol, "?")) {
                     Use();
-                    ScriptExpr success = Unary();
+                    ScriptExpr success = Ternary();
                     if(!Test(Token.TokenType.Symbol, ":")) {
                         throw new Exception(": expected before "+Token?.Value);
                     }
                     Use();
-                    ScriptExpr fail = Unary();
-                    condition = new UnaryExpr(condition, success, fail);    
+                    ScriptExpr fail = Ternary();
+                    condition = new TernaryExpr(condition, success, fail);    
                 }else{
                     break;
                 }
@@ -101,7 +101,7 @@ namespace velleza.binding {
                     left = new OrExpr(left, Compare());    
                 }else if(Test(Token.TokenType.Symbol, "=")) {
                     Use();
-                    left = new AssignExpr(left, Unary());    
+                    left = new AssignExpr(left, Ternary());    
                 }else{
                     break;
                 }    
@@ -235,7 +235,7 @@ namespace velleza.binding {
             while(true) {
                 if(Test(Token.TokenType.Symbol, "[")) {
                     Use();
-                    root = new ArrayExpr(root, Unary());
+                    root = new ArrayExpr(root, Ternary());
                     if(!Test(Token.TokenType.Symbol, "]")) {
                         throw new Exception("] expected before " + Token?.Value);
                     }
@@ -379,7 +379,7 @@ namespace velleza.binding {
                         }
                         case "(":{
                             Use();
-                            ScriptExpr value = Unary();
+                            ScriptExpr value = Ternary();
                             if(!Test(Token.TokenType.Symbol, ")")){
                                 throw new Exception(") expected before "+Token?.Value);
                             }
@@ -417,7 +417,7 @@ namespace velleza.binding {
                 Use();
             }else {
                 while(true) {
-                    argExpr.args.Add(Unary());
+                    argExpr.args.Add(Ternary());
                     if(Test(Token.TokenType.Symbol, ",")){
                         Use();
                     }else{

@@ -279,13 +279,13 @@ namespace velleza.binding {
             return last;
         }
     }
-    class UnaryExpr : ScriptExpr {
+    class TernaryExpr : ScriptExpr {
 
         private ScriptExpr condition;
         private ScriptExpr success;
         private ScriptExpr fail;
 
-        public UnaryExpr(ScriptExpr condition, ScriptExpr success, ScriptExpr fail) {
+        public TernaryExpr(ScriptExpr condition, ScriptExpr success, ScriptExpr fail) {
             this.condition = condition;
             this.success = success;
             this.fail = fail;
