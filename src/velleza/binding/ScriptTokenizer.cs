@@ -26,7 +26,7 @@ namespace velleza.binding {
 			return ch >= '0' && ch <= '9';
 		}
 		
-		private Boolean IsIdentity(char ch) {
+		private Boolean IsIdentChar(char ch) {
 			return (ch >= 'a' && ch <= 'z') || (ch >= 'A' && ch <= 'Z') || ch == '_' || ch == '@' || ch == '$' || ch == '^';
 		}
 		
@@ -49,14 +49,14 @@ namespace velleza.binding {
 			int p = 0;
 			int len = expression.Length;
 			while (p < len) {
-				var test = "";
+				var sign = "";
 				char ch = expression[p++];
 				
 				if (ch <= ' ') continue;
 				
 				if (ch == '-' && p < len) {
 					if (IsNumber(expression[p]) || expression[p] == '.') {
-						test = "-";
+						sign = "-";
 						ch = expression[p++];
 					}
 				}
@@ -66,21 +66,21 @@ namespace velleza.binding {
 					
 					bool dotfound = false;
 					
-					AddToken(Token.TokenType.Number, test + RunRule(expression, ref p, len, (c) => {
+					AddToken(Token.TokenType.Number, sign + RunRule(expression, ref p, len, (c) => {
 						var r = IsNumber(c) || (!dotfound && c == '.');
 						if (r && c == '.')
 							dotfound = true;
 						return r;
 					}));
-				} else if (IsIdentity(ch)) {
+				} else if (IsIdentChar(ch)) {
 					p--;
 					
 					AddToken(Token.TokenType.Ident, RunRule(expression, ref p, len, (c) => {
-						return IsIdentity(c) || IsNumber(c);
+						return IsIdentChar(c) || IsNumber(c);
 					}));
 				} else if (ch == '.') {
 					if (p < len && IsNumber(expression[p])) {
-						AddToken(Token.TokenType.Number, test + "." + RunRule(expression, ref p, len, IsNumber));
+						AddToken(Token.TokenType.Number, sign + "." + RunRule(expression, ref p, len, IsNumber));
 					} else {
 						AddToken(Token.TokenType.Symbol, ".");
 					}
@@ -100,7 +100,7 @@ namespace velleza.binding {
 					}
 				} else if (ch == '#') {
 					AddToken(Token.TokenType.Color, RunRule(expression, ref p, len, (c) => {
-						return IsNumber(c) || IsIdentity(c);
+						return IsNumber(c) || IsIdentChar(c);
 					}));
 				} else if (ch == '\'') {
 					AddToken(Token.TokenType.String, RunRule(expression, ref p, len, (c) => {
