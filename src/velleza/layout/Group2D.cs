@@ -533,7 +533,7 @@ namespace velleza.layout {
       float x=0,y=0;
       float realWidth=0,realHeight=0;
       float x0=0,y0=0;
-      float minSupplyCount=0; int supplyCount=0;
+      float lineExtent=0; int lineItemCount=0;
       
       int colCount=_colCount;
       if(_itemWidth>0) {
@@ -565,26 +565,26 @@ namespace velleza.layout {
         sprite.X=x+sprite.PivotX*naturalWidth+marginX;
         sprite.Y=y+sprite.PivotY*naturalHeight+marginY;
         if(colCount>0) {
-          if(naturalHeight>minSupplyCount) {
-            minSupplyCount=naturalHeight;
-            realHeight=Math.Max(realHeight,y+minSupplyCount);
+          if(naturalHeight>lineExtent) {
+            lineExtent=naturalHeight;
+            realHeight=Math.Max(realHeight,y+lineExtent);
           }
           x+=naturalWidth+_hSpacing;
           if(x>realWidth) realWidth=x;
-          if(++supplyCount>=colCount) {
-            x=x0; supplyCount=0; y+=minSupplyCount+_vSpacing;
-            minSupplyCount=0;
+          if(++lineItemCount>=colCount) {
+            x=x0; lineItemCount=0; y+=lineExtent+_vSpacing;
+            lineExtent=0;
           }
         } else if(rowCount>0) {
-          if(naturalWidth>minSupplyCount) {
-            minSupplyCount=naturalWidth;
-            realWidth=Math.Max(realWidth,x+minSupplyCount);
+          if(naturalWidth>lineExtent) {
+            lineExtent=naturalWidth;
+            realWidth=Math.Max(realWidth,x+lineExtent);
           }
           y+=naturalHeight+_vSpacing;
           if(y>realHeight) realHeight=y;
-          if(++supplyCount>=rowCount) {
-            y=y0; supplyCount=0; x+=minSupplyCount+_hSpacing;
-            minSupplyCount=0; 
+          if(++lineItemCount>=rowCount) {
+            y=y0; lineItemCount=0; x+=lineExtent+_hSpacing;
+            lineExtent=0; 
           }
         }
         
