@@ -215,9 +215,9 @@ namespace velleza {
 
         public float TextWidth {
             get {
-                if (hasFlags(128)) {
+                if (hasFlags(CONTENT_INVALID)) {
                     InvalidateContent();
-                    clearFlags(128);
+                    clearFlags(CONTENT_INVALID);
                 }
                return _TextWidth / _scaleFactor;
             }
@@ -225,9 +225,9 @@ namespace velleza {
 
         public float TextHeight {
             get {
-                if (hasFlags(128)) {
+                if (hasFlags(CONTENT_INVALID)) {
                     InvalidateContent();
-                    clearFlags(128);
+                    clearFlags(CONTENT_INVALID);
                 }
                 return _TextHeight / _scaleFactor;
             }
@@ -308,7 +308,7 @@ namespace velleza {
             }
 
             _quadMatrixVersion = -1;
-            setFlags(12);
+            setFlags(LOCAL_MATRIX_DIRTY | VIEW_MATRIX_DIRTY);
         }
 
         public override void Draw() {

@@ -86,7 +86,7 @@ namespace velleza {
                 return false;
             }
             if (animation._AutoShow)
-                sprite.setFlags(0x101);
+                sprite.setFlags(Sprite2D.VISIBLE | Sprite2D.RENDERABLE);
 
             // get next two frames
             if (frameIndex == 0 && it.Frame1 == null) {

@@ -86,7 +86,7 @@ namespace velleza.behaviour {
 		public void HandleAction() {
 			if (Frequency > 0) {
 				var now = DateTime.Now.Ticks;
-				var r = (now - _lastClickTime) / 10000000;
+				var r = (now - _lastClickTime) / TimeSpan.TicksPerSecond;
 				
 				if (r < Frequency) {
 					return;

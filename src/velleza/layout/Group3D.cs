@@ -22,7 +22,7 @@ namespace velleza.layout {
       set {
         if(value!=_RotationX) {
           _RotationX=value;
-          _flags|=44;
+          _flags|=LOCAL_MATRIX_DIRTY|ROT_SKEW_DIRTY|VIEW_MATRIX_DIRTY;
           _frameVersion=0;
           Is3D=_RotationX!=0 || _RotationY!=0;
         }
@@ -33,7 +33,7 @@ namespace velleza.layout {
       set {
         if(value!=_RotationY) {
           _RotationY=value;
-          _flags|=44;
+          _flags|=LOCAL_MATRIX_DIRTY|ROT_SKEW_DIRTY|VIEW_MATRIX_DIRTY;
           _frameVersion=0;
           Is3D=_RotationX!=0 || _RotationY!=0;
         }
