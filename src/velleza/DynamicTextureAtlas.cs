@@ -42,8 +42,8 @@ namespace velleza
 			int x;
 			if (w % 4 == 0) w ++;
 			if (h % 4 == 0) h ++;
-			w = (int)(w + 3) >> 2;
-			h = (int)(h + 3) >> 2;
+			w = (w + 3) >> 2;
+			h = (h + 3) >> 2;
 			for (int y=0; y < rowCount-h; y++)
 			{
 				for (x=0; x < cellCount-w; x++)
