@@ -37,9 +37,7 @@ namespace velleza.binding {
                     SenderStack.Add(sender);
                 }
             
-                object result = expr != null? expr.eval(ctx): null;
-
-                return result;
+                return expr != null? expr.eval(ctx): null;
             }catch(Exception err) {
                 throw(new Exception("Script Error: "+err.Message + " ["+code+"]", err));
             }finally {
@@ -67,8 +65,7 @@ namespace velleza.binding {
             Script script = CACHE[expression];
             if(script == null) {
                 ScriptParser parser = new ScriptParser();
-                ScriptExpr expr = parser.Parse(expression);
-                script = new Script(expr);
+                script = new Script(parser.Parse(expression));
                 script.bindings = parser.Bindings;
                 script.code = expression;
                 CACHE[expression] = script;

@@ -272,8 +272,7 @@ namespace velleza.binding {
             switch(token.Type){
                 case Token.TokenType.Color:{
                     Use();
-                    uint col = Parser.parseColor("#"+token.Value);
-                    return new ConstantExpr(col);
+                    return new ConstantExpr(Parser.parseColor("#"+token.Value));
                 }
                 case Token.TokenType.Number:{
                     Use();

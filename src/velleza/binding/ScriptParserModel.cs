@@ -62,8 +62,7 @@ namespace velleza.binding {
         }
 
         public override object eval(object ctx, bool bindingValue = true) {
-            bool v = condition.eval(ctx, bindingValue).ToBool();
-            return !v;
+            return !condition.eval(ctx, bindingValue).ToBool();
         }
     }
 
@@ -76,8 +75,7 @@ namespace velleza.binding {
         }
 
         public override object eval(object ctx, bool bindingValue = true) {
-            float v = expr.eval(ctx, bindingValue).ToFloat();
-            return -v;
+            return -expr.eval(ctx, bindingValue).ToFloat();
         }
     }
     
@@ -92,8 +90,7 @@ namespace velleza.binding {
         }
 
         public override object eval(object ctx, bool bindingValue = true) {
-            bool lbool = left.eval(ctx, bindingValue).ToBool();
-            return lbool && right.eval(ctx, bindingValue).ToBool();
+            return left.eval(ctx, bindingValue).ToBool() && right.eval(ctx, bindingValue).ToBool();
         }
     }
 
@@ -108,8 +105,7 @@ namespace velleza.binding {
         }
 
         public override object eval(object ctx, bool bindingValue = true) {
-            bool lbool = left.eval(ctx, bindingValue).ToBool();
-            return lbool || right.eval(ctx, bindingValue).ToBool();
+            return left.eval(ctx, bindingValue).ToBool() || right.eval(ctx, bindingValue).ToBool();
         }
     }
     
@@ -292,8 +288,7 @@ namespace velleza.binding {
         }
 
         public override object eval(object ctx, bool bindingValue = true) {
-            bool b = condition.eval(ctx, bindingValue).ToBool();
-            if(b) {
+            if(condition.eval(ctx, bindingValue).ToBool()) {
                 return success.eval(ctx, bindingValue);
             }else {
                 return fail.eval(ctx, bindingValue);
@@ -312,8 +307,7 @@ namespace velleza.binding {
         }
 
         public override object eval(object ctx, bool bindingValue = true) {
-            bool b = condition.eval(ctx, bindingValue).ToBool();
-            if(b) {
+            if(condition.eval(ctx, bindingValue).ToBool()) {
                 return action.eval(ctx, bindingValue);
             }else {
                 return null;
@@ -334,8 +328,7 @@ namespace velleza.binding {
 
         public override object eval(object ctx, bool bindingValue = true) {
             object value = expr.eval(ctx, bindingValue);
-            object formatter = this.formatter.eval(ctx, bindingValue);
-            return Script.format(value, formatter.ToString());
+            return Script.format(value, this.formatter.eval(ctx, bindingValue).ToString());
         }
     }
 
@@ -488,8 +481,7 @@ namespace velleza.binding {
             if(this.args.Count > 0){
                 object name = args[0].eval(ctx, bindingValue);
                 if(name != null){
-                    string path = name.ToString();
-                    AudioManager.PlayEffect(path, 1f);
+                    AudioManager.PlayEffect(name.ToString(), 1f);
                 }                
             }
             return 0;
@@ -515,8 +507,7 @@ namespace velleza.binding {
                         volume = Mathf.Clamp(args[1].eval(ctx, bindingValue).ToFloat(), 0f, 1f);
                     }
 
-                    string path = name.ToString();
-                    AudioManager.PlayMusic(path, volume, loop);
+                    AudioManager.PlayMusic(name.ToString(), volume, loop);
                 }
             }
             return 0;
@@ -541,9 +532,7 @@ namespace velleza.binding {
         }
 
         public override object eval(object ctx, bool bindingValue = true) {
-            int lbool = left.eval(ctx, bindingValue).ToInt();
-            int rbool = right.eval(ctx, bindingValue).ToInt();
-            return lbool & rbool;
+            return left.eval(ctx, bindingValue).ToInt() & right.eval(ctx, bindingValue).ToInt();
         }
     }
 

@@ -38,8 +38,7 @@ namespace velleza.binding {
 			int start = ptr;
 			for (int i = ptr; i < len; ++i) {
 				char ch = expression[i];
-				bool r = rule(ch);
-				if (!r) break;
+				if (!rule(ch)) break;
 				++ptr;
 			}
 			return expression.Substring(start, ptr - start);
