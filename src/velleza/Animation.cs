@@ -217,8 +217,7 @@ namespace velleza {
         public float Duration(Sprite2D sprite = null) {
             if (sprite != null) {
                 // handle show / hide animations
-                bool isInternal = (OnlyVisible && !sprite.Visible) || (OnlyHidden && sprite.Visible);
-                if (isInternal) { return 0; }
+                if ((OnlyVisible && !sprite.Visible) || (OnlyHidden && sprite.Visible)) { return 0; }
             }
 
             float duration = 0;

@@ -48,8 +48,7 @@ namespace velleza {
             if (FirstRun) {
                 FirstRun = false;
                 // handle show / hide animations
-                bool isInternal = (animation.OnlyVisible && !parent.Visible) || (animation.OnlyHidden && parent.Visible);
-                if (isInternal) { return false; }
+                if ((animation.OnlyVisible && !parent.Visible) || (animation.OnlyHidden && parent.Visible)) { return false; }
 
                 Animation.Current = animation;
                 animation.OnStart?.Invoke(this.parent);

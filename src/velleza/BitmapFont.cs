@@ -55,13 +55,11 @@ namespace velleza {
             }
 
             string prefix = metaData.ToString("prefix");
-            var listItemsResult = metaData.ToList<Dynamic>("chars");
-            foreach (var item in listItemsResult) {
+            foreach (var item in metaData.ToList<Dynamic>("chars")) {
                 int code = item.ToInt("code");
                 Texture2D tex = Texture2D.get(prefix + code.ToString());
                 if (tex != null) {
-                    Glyph glyph = new Glyph(tex, tex.drawX + tex.drawWidth, item.ToInt("advance"), code);
-                    glyphMap[code] = glyph;
+                    glyphMap[code] = new Glyph(tex, tex.drawX + tex.drawWidth, item.ToInt("advance"), code);
                     if (texture == null && tex.handle!=null && tex.handle.Valid) {
                         texture = tex.handle;
                     }

@@ -102,8 +102,7 @@ namespace velleza
 				if (g == null) continue;
 				if (lastLsb == float.MinValue) lastLsb = g.leftSideBearing;
 				if (last != null) {
-					float a = getKerning(last, g);
-					width += a + kerning;
+					width += getKerning(last, g) + kerning;
 				}
 				last = g;
 			}
@@ -138,8 +137,7 @@ namespace velleza
 				}
 
 				if (last != null) {
-					float a = getKerning(last, g);
-					xx += a+kerning;
+					xx += getKerning(last, g)+kerning;
 				}
 
 				if (xx + g.texture.drawX + g.texture.drawWidth > rightBounds)

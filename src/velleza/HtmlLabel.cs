@@ -48,8 +48,7 @@ namespace velleza
                         if (font == null) {
                             font = Font.getDefaultFont();
                         }
-                        Xml xml = Xml.Parse(value, false);
-                        XmlLoader.parseHtml(xml, this, font, Color, false, false, 0f, 0f, 0, 0);
+                        XmlLoader.parseHtml(Xml.Parse(value, false), this, font, Color, false, false, 0f, 0f, 0, 0);
                      } catch (Exception e) {
                      }
                     _Text = value;
@@ -71,8 +70,7 @@ namespace velleza
 
         public void Append(string html) {
             try {
-                Xml xml = Xml.Parse(html, false);
-                XmlLoader.parseHtml(xml, this, Font.getDefaultFont(), Color, false, false, 0f, 0f, 0, 0);
+                XmlLoader.parseHtml(Xml.Parse(html, false), this, Font.getDefaultFont(), Color, false, false, 0f, 0f, 0, 0);
                 MarkContentInvalid();
             } catch (Exception e) {
             }

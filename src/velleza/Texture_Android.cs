@@ -22,9 +22,7 @@ namespace velleza
                 InInputShareable = true
             };
 
-            var bitmap = BitmapFactory.DecodeStream(stream, null, options);
-
-			return bitmap;
+            return BitmapFactory.DecodeStream(stream, null, options);
         }
 
         private static int pow2_size(int n)
@@ -58,9 +56,7 @@ namespace velleza
         {
             try
             {
-                System.IO.Stream assetStream = GameActivity.I.Assets.Open(args.ToString());
-				
-				Bitmap _bmp = LoadImage(assetStream);
+				Bitmap _bmp = LoadImage(GameActivity.I.Assets.Open(args.ToString()));
 
                 if (_bmp != null)
 				    UploadBitmap(_bmp);
@@ -87,8 +83,7 @@ namespace velleza
 					InInputShareable = true
 				};
 
-				MemoryStream stream = new MemoryStream(args as byte[]);
-				var _bmp = Android.Graphics.BitmapFactory.DecodeStream(stream, null, options);
+				var _bmp = Android.Graphics.BitmapFactory.DecodeStream(new MemoryStream(args as byte[]), null, options);
 
                 if (_bmp != null)
 				    UploadBitmap(_bmp);

@@ -86,9 +86,8 @@ namespace velleza.behaviour {
 		public void HandleAction() {
 			if (Frequency > 0) {
 				var now = DateTime.Now.Ticks;
-				var r = (now - _lastClickTime) / TimeSpan.TicksPerSecond;
 				
-				if (r < Frequency) {
+				if ((now - _lastClickTime) / TimeSpan.TicksPerSecond < Frequency) {
 					return;
 				}
 				
