@@ -73,8 +73,8 @@ namespace velleza
 
 		public override void RebuildContent()
 		{
-			var oldTop = topLeft.x;
-			var oldLeft = topLeft.y;
+			var oldLeft = topLeft.x;
+			var oldTop = topLeft.y;
 			var oldright = bottomRight.x;
 			var oldbottom = bottomRight.y;
 
@@ -123,7 +123,7 @@ namespace velleza
 			camera.OffsetX = -_paddingLeft;
 			camera.OffsetY = -_paddingTop;
 
-			if (oldTop != topLeft.x || oldLeft != topLeft.y || oldright != bottomRight.x || oldbottom != bottomRight.y)
+			if (oldLeft != topLeft.x || oldTop != topLeft.y || oldright != bottomRight.x || oldbottom != bottomRight.y)
 			{
 				DragPos = LastTouchPos = TargetPos = null;
 			}
