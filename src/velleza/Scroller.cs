@@ -272,7 +272,7 @@ namespace velleza
 			camera.x -= dx;
 			camera.y -= dy;
 
-			setFlags(8);
+			setFlags(VIEW_MATRIX_DIRTY);
 
 			float timediff = Platform.GetTimer() - DragTime;
 			DragTime = Platform.GetTimer();
@@ -321,7 +321,7 @@ namespace velleza
 					camera.x += dx * 0.1f;
 					camera.y += dy * 0.1f;
 				}
-				setFlags(8);
+				setFlags(VIEW_MATRIX_DIRTY);
 			}
 
 			if (ChangeX != camera.x || ChangeY != camera.y)
