@@ -243,11 +243,11 @@ namespace velleza
 							camera.x = Mathf.Clamp(camera.x, -Elastic, bottomRight.x + Elastic);
 							if (camera.x < 0)
 							{
-								factor = (float)Math.Abs(Elastic - Math.Abs(camera.x)) / Elastic * 0.5f;
+								factor = Math.Abs(Elastic - Math.Abs(camera.x)) / Elastic * 0.5f;
 							}
 							else if (camera.x >= bottomRight.x)
 							{
-								factor = (float)Math.Abs(Elastic - Math.Abs(camera.x - bottomRight.x)) / Elastic * 0.5f;
+								factor = Math.Abs(Elastic - Math.Abs(camera.x - bottomRight.x)) / Elastic * 0.5f;
 							}
 							dx *= factor;
 							break;
@@ -257,11 +257,11 @@ namespace velleza
 							camera.y = Mathf.Clamp(camera.y, -Elastic, bottomRight.y + Elastic);
 							if (camera.y < 0)
 							{
-								factor = (float)Math.Abs(Elastic - Math.Abs(camera.y)) / Elastic * 0.5f;
+								factor = Math.Abs(Elastic - Math.Abs(camera.y)) / Elastic * 0.5f;
 							}
 							else if (camera.y >= bottomRight.y)
 							{
-								factor = (float)Math.Abs(Elastic - Math.Abs(camera.y - bottomRight.y)) / Elastic * 0.5f;
+								factor = Math.Abs(Elastic - Math.Abs(camera.y - bottomRight.y)) / Elastic * 0.5f;
 							}
 							dy *= factor;
 							break;
@@ -390,14 +390,12 @@ namespace velleza
 
 		public override float GetChildOffsetX()
 		{
-			var value = camera.x + camera.OffsetX;
-			return value;
+			return camera.x + camera.OffsetX;
 		}
 
 		public override float GetChildOffsetY()
 		{
-			var value = camera.y + camera.OffsetY;
-			return value;
+			return camera.y + camera.OffsetY;
 		}
 
 		public float ScrollX
