@@ -336,11 +336,11 @@ namespace velleza
 				{
 					var x = _Sticky.X - _Sticky.AnimX;
 					var y = _Sticky.Y - _Sticky.AnimY;
-					var topLeft = sticky.Parent.ToCoordinateSystem(this, x, y);
-					var stickyTop = topLeft.y - (sticky.PivotY * sticky.GetNaturalHeight());
-					var stickyBottom = topLeft.y + ((1 - sticky.PivotY) * sticky.GetNaturalHeight());
-					var stickyLeft = topLeft.x - (sticky.PivotX * sticky.GetNaturalWidth());
-					var stickyRight = topLeft.x + ((1 - sticky.PivotX) * sticky.GetNaturalWidth());
+					var stickyPos = sticky.Parent.ToCoordinateSystem(this, x, y);
+					var stickyTop = stickyPos.y - (sticky.PivotY * sticky.GetNaturalHeight());
+					var stickyBottom = stickyPos.y + ((1 - sticky.PivotY) * sticky.GetNaturalHeight());
+					var stickyLeft = stickyPos.x - (sticky.PivotX * sticky.GetNaturalWidth());
+					var stickyRight = stickyPos.x + ((1 - sticky.PivotX) * sticky.GetNaturalWidth());
 
 					if (Direction == UISprite.DirectionEnum.Horizontal)
 					{
