@@ -68,8 +68,8 @@ namespace velleza {
 		}
 
 		private void _onPointerDown(Sprite2D sprite) {
-			lastPointerMovePos.x = pointerDownPos.x = (float)Stage2D.I.ScaledPointerX;
-			lastPointerMovePos.y = pointerDownPos.y = (float)Stage2D.I.ScaledPointerY;
+			lastPointerMovePos.x = pointerDownPos.x = Stage2D.I.ScaledPointerX;
+			lastPointerMovePos.y = pointerDownPos.y = Stage2D.I.ScaledPointerY;
 			cameraStartPos.x = camera.x;
 			cameraStartPos.y = camera.y;
 			pointerDownTime = Platform.GetTimer();
