@@ -414,10 +414,10 @@ namespace velleza {
 			while (c != null) {
 				float childLeft = c.Left;
 				float childTop = c.Top;
-				float childRight = c.GetNaturalWidth();
-				float childBottom = c.GetNaturalHeight();
-				if (childLeft + childRight >= camera.x &&
-					childTop + childBottom >= camera.y &&
+				float childWidth = c.GetNaturalWidth();
+				float childHeight = c.GetNaturalHeight();
+				if (childLeft + childWidth >= camera.x &&
+					childTop + childHeight >= camera.y &&
 					childLeft < stageW && childTop < stageH
 				) {
 					onChildVisibleState(c, true);
