@@ -110,10 +110,10 @@ namespace velleza.util
 
             string postFix = "";
 
-            string minalcko = "";
+            string sign = "";
             if (number < 0)
             {
-                minalcko = "-";
+                sign = "-";
                 number = -number;
             }
             if (language == null) language = Locale.Current;
@@ -121,19 +121,19 @@ namespace velleza.util
             string strNumber = "";
             if (number >= 1000000000)
             {
-                strNumber = minalcko + numberFormat((double)number / 1000000000.0, 1, false);
+                strNumber = sign + numberFormat((double)number / 1000000000.0, 1, false);
                 postFix = Locale.get("shortBillion");
             }
             else
             if (number >= 1000000)
             {
-                strNumber = minalcko + numberFormat((double)number / 1000000.0, 1, false);
+                strNumber = sign + numberFormat((double)number / 1000000.0, 1, false);
                 postFix = Locale.get("shortMillion");
             }
             else
             if (number >= 100000)
             {
-                strNumber = minalcko + numberFormat((double)number / 1000.0, 2, false);
+                strNumber = sign + numberFormat((double)number / 1000.0, 2, false);
                 postFix = Locale.get("shortThousand");
             }
 
@@ -152,7 +152,7 @@ namespace velleza.util
             }
             else
             {
-                return minalcko + moneyFormat(number, language, 2, false);
+                return sign + moneyFormat(number, language, 2, false);
             }
         }
 
