@@ -121,19 +121,19 @@ namespace velleza.util
             string strNumber = "";
             if (number >= 1000000000)
             {
-                strNumber = sign + numberFormat((double)number / 1000000000.0, 1, false);
+                strNumber = sign + numberFormat(number / 1000000000.0, 1, false);
                 postFix = Locale.get("shortBillion");
             }
             else
             if (number >= 1000000)
             {
-                strNumber = sign + numberFormat((double)number / 1000000.0, 1, false);
+                strNumber = sign + numberFormat(number / 1000000.0, 1, false);
                 postFix = Locale.get("shortMillion");
             }
             else
             if (number >= 100000)
             {
-                strNumber = sign + numberFormat((double)number / 1000.0, 2, false);
+                strNumber = sign + numberFormat(number / 1000.0, 2, false);
                 postFix = Locale.get("shortThousand");
             }
 
