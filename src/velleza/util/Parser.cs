@@ -9,8 +9,7 @@ namespace velleza.util
 
         public static bool isColor(string str)
         {
-            bool b = str != null && str.Length > 1 && str[0] == '#' && isHexChar(str[1]) && isHexChar(str[str.Length - 1]);
-            return b;
+            return str != null && str.Length > 1 && str[0] == '#' && isHexChar(str[1]) && isHexChar(str[str.Length - 1]);
         }
 
         public static int hexCharToNumber(int code)
@@ -30,8 +29,7 @@ namespace velleza.util
                 gr = gr | (gr << 4);
                 uint bl = (uint)hexCharToNumber(str[p + 3]);
                 bl = bl | (bl << 4);
-                uint nc = 0xff000000 | (re << 16) | (gr << 8) | bl;
-                return nc;
+                return 0xff000000 | (re << 16) | (gr << 8) | bl;
             }
             else
             {
