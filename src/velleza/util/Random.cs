@@ -18,7 +18,7 @@ namespace velleza.util
 
         public static float Float(float from, float to)
         {
-            return (float)(from + (to - from) * NextFloat());
+            return from + (to - from) * NextFloat();
         }
 
         public static string String(int length, string charactersToUse = "abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789")
