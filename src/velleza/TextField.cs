@@ -105,16 +105,16 @@ namespace velleza
                     Keyboard.MaxLength = Keyboard.MinLength = 0;
                 }, delegate (string txt)
                 {
-                    double str = txt.ToDouble();
+                    double number = txt.ToDouble();
                     if (MinLength != 0)
                     {
-                        if (str < MinLength)
+                        if (number < MinLength)
                             this.Color = 0xFFFF6A6A;
                         else
                             this.Color = 0xffffffff;
                     }
 
-                    this.Text = Format.numberFormat(str);
+                    this.Text = Format.numberFormat(number);
 
                     SetCaretPosition(this.Text);
 
