@@ -147,7 +147,7 @@ namespace velleza
 
 		public static bool IsVirtual {
 			get {
-				var isvir = (Build.Fingerprint.StartsWith("generic", StringComparison.InvariantCultureIgnoreCase)
+				return (Build.Fingerprint.StartsWith("generic", StringComparison.InvariantCultureIgnoreCase)
 				         || Build.Fingerprint.StartsWith("unknown", StringComparison.InvariantCultureIgnoreCase)
 				         || Build.Model.Contains("google_sdk")
 				         || Build.Model.Contains("Emulator")
@@ -157,7 +157,6 @@ namespace velleza
 				         || (Build.Brand.StartsWith("generic", StringComparison.InvariantCultureIgnoreCase) 
 				             && Build.Device.StartsWith("generic", StringComparison.InvariantCultureIgnoreCase))
 				         || Build.Product.Equals("google_sdk", StringComparison.InvariantCultureIgnoreCase));
-				return isvir;
 			}
 		}
 	}
