@@ -111,7 +111,7 @@ namespace velleza
 			{
 				case MotionEventActions.Down:
 				{
-					GameActivity.I.GameView.touchListener.QueueMotionEvent(0, e.GetX() + loc[0], e.GetY() + loc[1]);
+					GameActivity.I.GameView.touchListener.QueueMotionEvent(Input.PointerDown, e.GetX() + loc[0], e.GetY() + loc[1]);
 					break;
 				}
 				
@@ -120,7 +120,7 @@ namespace velleza
 				case MotionEventActions.Outside:
 				case MotionEventActions.PointerUp:
 				{
-					GameActivity.I.GameView.touchListener.QueueMotionEvent(2, e.GetX() + loc[0], e.GetY() + loc[1]);
+					GameActivity.I.GameView.touchListener.QueueMotionEvent(Input.PointerUp, e.GetX() + loc[0], e.GetY() + loc[1]);
 					Dismiss();
 					break;
 				}
