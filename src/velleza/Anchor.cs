@@ -61,15 +61,15 @@ namespace velleza
 
 				valStr = valStr.ToLower();
 
-				if(valStr == "fillscreen2") { _left = parseValue("screen:0", 1); _top = parseValue("screen:0", 4); _width = parseValue("screen:100%"); _height = parseValue("screen:100%"); _left.is2 = _top.is2 = _width.is2 = _height.is2 = true; return; }
-				if(valStr == "fillscreen") { _left = parseValue("screen:0", 1); _top = parseValue("screen:0", 4); _width = parseValue("screen:100%"); _height = parseValue("screen:100%"); return; }
-				if(valStr == "fillsafescreen2") { _left = parseValue("safe:0", 1); _top = parseValue("safe:0", 4); _width = parseValue("safe:100%"); _height = parseValue("safe:100%"); _left.is2 = _top.is2 = _width.is2 = _height.is2 = true; return; }
-				if(valStr == "fillsafescreen") { _left = parseValue("safe:0", 1); _top = parseValue("safe:0", 4); _width = parseValue("safe:100%"); _height = parseValue("safe:100%"); return; }
-				if(valStr == "fill") { _left = parseValue("0", 1); _top = parseValue("0", 4); _width = parseValue("100%"); _height = parseValue("100%"); return; }
-				if(valStr == "fillwidth") { _left = parseValue("0", 1); _width = parseValue("100%"); return; }
-				if(valStr == "fillscreenwidth") { _left = parseValue("screen:0", 1); _width = parseValue("screen:100%"); return; }
-				if(valStr == "fillheight") { _top = parseValue("0", 4); _height = parseValue("100%"); return; }
-				if(valStr == "fillscreenheight") { _top = parseValue("screen:0", 4); _height = parseValue("screen:100%"); return; }
+				if(valStr == "fillscreen2") { _left = parseValue("screen:0", LEFT); _top = parseValue("screen:0", TOP); _width = parseValue("screen:100%"); _height = parseValue("screen:100%"); _left.is2 = _top.is2 = _width.is2 = _height.is2 = true; return; }
+				if(valStr == "fillscreen") { _left = parseValue("screen:0", LEFT); _top = parseValue("screen:0", TOP); _width = parseValue("screen:100%"); _height = parseValue("screen:100%"); return; }
+				if(valStr == "fillsafescreen2") { _left = parseValue("safe:0", LEFT); _top = parseValue("safe:0", TOP); _width = parseValue("safe:100%"); _height = parseValue("safe:100%"); _left.is2 = _top.is2 = _width.is2 = _height.is2 = true; return; }
+				if(valStr == "fillsafescreen") { _left = parseValue("safe:0", LEFT); _top = parseValue("safe:0", TOP); _width = parseValue("safe:100%"); _height = parseValue("safe:100%"); return; }
+				if(valStr == "fill") { _left = parseValue("0", LEFT); _top = parseValue("0", TOP); _width = parseValue("100%"); _height = parseValue("100%"); return; }
+				if(valStr == "fillwidth") { _left = parseValue("0", LEFT); _width = parseValue("100%"); return; }
+				if(valStr == "fillscreenwidth") { _left = parseValue("screen:0", LEFT); _width = parseValue("screen:100%"); return; }
+				if(valStr == "fillheight") { _top = parseValue("0", TOP); _height = parseValue("100%"); return; }
+				if(valStr == "fillscreenheight") { _top = parseValue("screen:0", TOP); _height = parseValue("screen:100%"); return; }
 
 				//get string from value string 
 				for(int p = 0; p < valStr.Length; )
