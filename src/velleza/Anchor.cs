@@ -113,13 +113,13 @@ namespace velleza
 
 		public void update(Sprite2D sprite)
 		{
-			UISprite isUISprite = sprite as UISprite;
-			if(isUISprite != null)
+			UISprite uiSprite = sprite as UISprite;
+			if(uiSprite != null)
 			{
 				if(_width != null)
-				{ isUISprite.Width = calculateWidth(sprite, _width.value, _width.isScreen, _width.isSafe, _width.unit, _width.is2); }
+				{ uiSprite.Width = calculateWidth(sprite, _width.value, _width.isScreen, _width.isSafe, _width.unit, _width.is2); }
 				if(_height != null)
-				{ isUISprite.Height = calculateHeight(sprite, _height.value, _height.isScreen, _height.isSafe, _height.unit, _height.is2); }
+				{ uiSprite.Height = calculateHeight(sprite, _height.value, _height.isScreen, _height.isSafe, _height.unit, _height.is2); }
 			}
 
 			float calcLeft = 0, calcRight, calcTop = 0, calcBottom;
@@ -169,8 +169,8 @@ namespace velleza
 						sprite.Left = calcRight;
 						break;
 					case RIGHT:
-						if(_left != null && isUISprite != null)
-						{ isUISprite.Width = calcRight - calcLeft; }
+						if(_left != null && uiSprite != null)
+						{ uiSprite.Width = calcRight - calcLeft; }
 						sprite.Right = calcRight;
 						break;
 				}
@@ -221,8 +221,8 @@ namespace velleza
 						sprite.Top = calcBottom;
 						break;
 					case BOTTOM:
-						if(_top != null && isUISprite != null)
-						{ isUISprite.Height = calcBottom - calcTop; }
+						if(_top != null && uiSprite != null)
+						{ uiSprite.Height = calcBottom - calcTop; }
 						sprite.Bottom = calcBottom; break;
 				}
 			}
