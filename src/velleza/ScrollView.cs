@@ -364,8 +364,7 @@ namespace velleza {
 					b.parent = null;
 				} else {
 					if (!b.markedForRemoval && b.parent != null) {
-						bool behaviourReturn = b.update(time - b.startTime);
-						if (behaviourReturn == false) {
+						if (b.update(time - b.startTime) == false) {
 							b.markedForRemoval = true;
 						}
 					}
