@@ -61,15 +61,15 @@ namespace velleza
 
 				valStr = valStr.ToLower();
 
-				if(valStr == "fillscreen2") { _left = parseValue("screen:0", 1); _top = parseValue("screen:0", 4); _width = parseValue("screen:100%"); _height = parseValue("screen:100%"); _left.is2 = _top.is2 = _width.is2 = _height.is2 = true; return; }
-				if(valStr == "fillscreen") { _left = parseValue("screen:0", 1); _top = parseValue("screen:0", 4); _width = parseValue("screen:100%"); _height = parseValue("screen:100%"); return; }
-				if(valStr == "fillsafescreen2") { _left = parseValue("safe:0", 1); _top = parseValue("safe:0", 4); _width = parseValue("safe:100%"); _height = parseValue("safe:100%"); _left.is2 = _top.is2 = _width.is2 = _height.is2 = true; return; }
-				if(valStr == "fillsafescreen") { _left = parseValue("safe:0", 1); _top = parseValue("safe:0", 4); _width = parseValue("safe:100%"); _height = parseValue("safe:100%"); return; }
-				if(valStr == "fill") { _left = parseValue("0", 1); _top = parseValue("0", 4); _width = parseValue("100%"); _height = parseValue("100%"); return; }
-				if(valStr == "fillwidth") { _left = parseValue("0", 1); _width = parseValue("100%"); return; }
-				if(valStr == "fillscreenwidth") { _left = parseValue("screen:0", 1); _width = parseValue("screen:100%"); return; }
-				if(valStr == "fillheight") { _top = parseValue("0", 4); _height = parseValue("100%"); return; }
-				if(valStr == "fillscreenheight") { _top = parseValue("screen:0", 4); _height = parseValue("screen:100%"); return; }
+				if(valStr == "fillscreen2") { _left = parseValue("screen:0", LEFT); _top = parseValue("screen:0", TOP); _width = parseValue("screen:100%"); _height = parseValue("screen:100%"); _left.is2 = _top.is2 = _width.is2 = _height.is2 = true; return; }
+				if(valStr == "fillscreen") { _left = parseValue("screen:0", LEFT); _top = parseValue("screen:0", TOP); _width = parseValue("screen:100%"); _height = parseValue("screen:100%"); return; }
+				if(valStr == "fillsafescreen2") { _left = parseValue("safe:0", LEFT); _top = parseValue("safe:0", TOP); _width = parseValue("safe:100%"); _height = parseValue("safe:100%"); _left.is2 = _top.is2 = _width.is2 = _height.is2 = true; return; }
+				if(valStr == "fillsafescreen") { _left = parseValue("safe:0", LEFT); _top = parseValue("safe:0", TOP); _width = parseValue("safe:100%"); _height = parseValue("safe:100%"); return; }
+				if(valStr == "fill") { _left = parseValue("0", LEFT); _top = parseValue("0", TOP); _width = parseValue("100%"); _height = parseValue("100%"); return; }
+				if(valStr == "fillwidth") { _left = parseValue("0", LEFT); _width = parseValue("100%"); return; }
+				if(valStr == "fillscreenwidth") { _left = parseValue("screen:0", LEFT); _width = parseValue("screen:100%"); return; }
+				if(valStr == "fillheight") { _top = parseValue("0", TOP); _height = parseValue("100%"); return; }
+				if(valStr == "fillscreenheight") { _top = parseValue("screen:0", TOP); _height = parseValue("screen:100%"); return; }
 
 				//get string from value string 
 				for(int p = 0; p < valStr.Length; )
@@ -113,13 +113,13 @@ namespace velleza
 
 		public void update(Sprite2D sprite)
 		{
-			UISprite isUISprite = sprite as UISprite;
-			if(isUISprite != null)
+			UISprite uiSprite = sprite as UISprite;
+			if(uiSprite != null)
 			{
 				if(_width != null)
-				{ isUISprite.Width = calculateWidth(sprite, _width.value, _width.isScreen, _width.isSafe, _width.unit, _width.is2); }
+				{ uiSprite.Width = calculateWidth(sprite, _width.value, _width.isScreen, _width.isSafe, _width.unit, _width.is2); }
 				if(_height != null)
-				{ isUISprite.Height = calculateHeight(sprite, _height.value, _height.isScreen, _height.isSafe, _height.unit, _height.is2); }
+				{ uiSprite.Height = calculateHeight(sprite, _height.value, _height.isScreen, _height.isSafe, _height.unit, _height.is2); }
 			}
 
 			float calcLeft = 0, calcRight, calcTop = 0, calcBottom;
@@ -169,8 +169,8 @@ namespace velleza
 						sprite.Left = calcRight;
 						break;
 					case RIGHT:
-						if(_left != null && isUISprite != null)
-						{ isUISprite.Width = calcRight - calcLeft; }
+						if(_left != null && uiSprite != null)
+						{ uiSprite.Width = calcRight - calcLeft; }
 						sprite.Right = calcRight;
 						break;
 				}
@@ -221,8 +221,8 @@ namespace velleza
 						sprite.Top = calcBottom;
 						break;
 					case BOTTOM:
-						if(_top != null && isUISprite != null)
-						{ isUISprite.Height = calcBottom - calcTop; }
+						if(_top != null && uiSprite != null)
+						{ uiSprite.Height = calcBottom - calcTop; }
 						sprite.Bottom = calcBottom; break;
 				}
 			}

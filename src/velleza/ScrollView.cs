@@ -68,8 +68,8 @@ namespace velleza {
 		}
 
 		private void _onPointerDown(Sprite2D sprite) {
-			lastPointerMovePos.x = pointerDownPos.x = (float)Stage2D.I.ScaledPointerX;
-			lastPointerMovePos.y = pointerDownPos.y = (float)Stage2D.I.ScaledPointerY;
+			lastPointerMovePos.x = pointerDownPos.x = Stage2D.I.ScaledPointerX;
+			lastPointerMovePos.y = pointerDownPos.y = Stage2D.I.ScaledPointerY;
 			cameraStartPos.x = camera.x;
 			cameraStartPos.y = camera.y;
 			pointerDownTime = Platform.GetTimer();
@@ -364,8 +364,7 @@ namespace velleza {
 					b.parent = null;
 				} else {
 					if (!b.markedForRemoval && b.parent != null) {
-						bool behaviourReturn = b.update(time - b.startTime);
-						if (behaviourReturn == false) {
+						if (b.update(time - b.startTime) == false) {
 							b.markedForRemoval = true;
 						}
 					}
@@ -414,10 +413,10 @@ namespace velleza {
 			while (c != null) {
 				float childLeft = c.Left;
 				float childTop = c.Top;
-				float childRight = c.GetNaturalWidth();
-				float childBottom = c.GetNaturalHeight();
-				if (childLeft + childRight >= camera.x &&
-					childTop + childBottom >= camera.y &&
+				float childWidth = c.GetNaturalWidth();
+				float childHeight = c.GetNaturalHeight();
+				if (childLeft + childWidth >= camera.x &&
+					childTop + childHeight >= camera.y &&
 					childLeft < stageW && childTop < stageH
 				) {
 					onChildVisibleState(c, true);

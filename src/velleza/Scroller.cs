@@ -73,8 +73,8 @@ namespace velleza
 
 		public override void RebuildContent()
 		{
-			var oldTop = topLeft.x;
-			var oldLeft = topLeft.y;
+			var oldLeft = topLeft.x;
+			var oldTop = topLeft.y;
 			var oldright = bottomRight.x;
 			var oldbottom = bottomRight.y;
 
@@ -123,7 +123,7 @@ namespace velleza
 			camera.OffsetX = -_paddingLeft;
 			camera.OffsetY = -_paddingTop;
 
-			if (oldTop != topLeft.x || oldLeft != topLeft.y || oldright != bottomRight.x || oldbottom != bottomRight.y)
+			if (oldLeft != topLeft.x || oldTop != topLeft.y || oldright != bottomRight.x || oldbottom != bottomRight.y)
 			{
 				DragPos = LastTouchPos = TargetPos = null;
 			}
@@ -243,11 +243,11 @@ namespace velleza
 							camera.x = Mathf.Clamp(camera.x, -Elastic, bottomRight.x + Elastic);
 							if (camera.x < 0)
 							{
-								factor = (float)Math.Abs(Elastic - Math.Abs(camera.x)) / Elastic * 0.5f;
+								factor = Math.Abs(Elastic - Math.Abs(camera.x)) / Elastic * 0.5f;
 							}
 							else if (camera.x >= bottomRight.x)
 							{
-								factor = (float)Math.Abs(Elastic - Math.Abs(camera.x - bottomRight.x)) / Elastic * 0.5f;
+								factor = Math.Abs(Elastic - Math.Abs(camera.x - bottomRight.x)) / Elastic * 0.5f;
 							}
 							dx *= factor;
 							break;
@@ -257,11 +257,11 @@ namespace velleza
 							camera.y = Mathf.Clamp(camera.y, -Elastic, bottomRight.y + Elastic);
 							if (camera.y < 0)
 							{
-								factor = (float)Math.Abs(Elastic - Math.Abs(camera.y)) / Elastic * 0.5f;
+								factor = Math.Abs(Elastic - Math.Abs(camera.y)) / Elastic * 0.5f;
 							}
 							else if (camera.y >= bottomRight.y)
 							{
-								factor = (float)Math.Abs(Elastic - Math.Abs(camera.y - bottomRight.y)) / Elastic * 0.5f;
+								factor = Math.Abs(Elastic - Math.Abs(camera.y - bottomRight.y)) / Elastic * 0.5f;
 							}
 							dy *= factor;
 							break;
@@ -272,7 +272,7 @@ namespace velleza
 			camera.x -= dx;
 			camera.y -= dy;
 
-			setFlags(8);
+			setFlags(VIEW_MATRIX_DIRTY);
 
 			float timediff = Platform.GetTimer() - DragTime;
 			DragTime = Platform.GetTimer();
@@ -321,7 +321,7 @@ namespace velleza
 					camera.x += dx * 0.1f;
 					camera.y += dy * 0.1f;
 				}
-				setFlags(8);
+				setFlags(VIEW_MATRIX_DIRTY);
 			}
 
 			if (ChangeX != camera.x || ChangeY != camera.y)
@@ -336,11 +336,11 @@ namespace velleza
 				{
 					var x = _Sticky.X - _Sticky.AnimX;
 					var y = _Sticky.Y - _Sticky.AnimY;
-					var topLeft = sticky.Parent.ToCoordinateSystem(this, x, y);
-					var stickyTop = topLeft.y - (sticky.PivotY * sticky.GetNaturalHeight());
-					var stickyBottom = topLeft.y + ((1 - sticky.PivotY) * sticky.GetNaturalHeight());
-					var stickyLeft = topLeft.x - (sticky.PivotX * sticky.GetNaturalWidth());
-					var stickyRight = topLeft.x + ((1 - sticky.PivotX) * sticky.GetNaturalWidth());
+					var stickyPos = sticky.Parent.ToCoordinateSystem(this, x, y);
+					var stickyTop = stickyPos.y - (sticky.PivotY * sticky.GetNaturalHeight());
+					var stickyBottom = stickyPos.y + ((1 - sticky.PivotY) * sticky.GetNaturalHeight());
+					var stickyLeft = stickyPos.x - (sticky.PivotX * sticky.GetNaturalWidth());
+					var stickyRight = stickyPos.x + ((1 - sticky.PivotX) * sticky.GetNaturalWidth());
 
 					if (Direction == UISprite.DirectionEnum.Horizontal)
 					{
@@ -390,14 +390,12 @@ namespace velleza
 
 		public override float GetChildOffsetX()
 		{
-			var value = camera.x + camera.OffsetX;
-			return value;
+			return camera.x + camera.OffsetX;
 		}
 
 		public override float GetChildOffsetY()
 		{
-			var value = camera.y + camera.OffsetY;
-			return value;
+			return camera.y + camera.OffsetY;
 		}
 
 		public float ScrollX
