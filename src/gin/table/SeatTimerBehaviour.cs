@@ -56,14 +56,14 @@ namespace gin.table
 			}
 			if (currentState == 1)
 			{
-				long passed = _model.currentTimerEndsAt - Platform.GetActualTimer();
-				if (passed > 0)
+				long remaining = _model.currentTimerEndsAt - Platform.GetActualTimer();
+				if (remaining > 0)
 				{
 					if (_totalDuration == 0)
 					{
-						_totalDuration = passed;
+						_totalDuration = remaining;
 					}
-					float ratio = (float)passed / _totalDuration;
+					float ratio = (float)remaining / _totalDuration;
 					if (ratio > 0.5)
 					{
 						_seat.TimerPhase.Value = 1;
@@ -77,7 +77,7 @@ namespace gin.table
 						_seat.TimerPhase.Value = 3;
 					}
 
-					_seat.TimerWidth.Value = (passed / _totalDuration) * 228f;
+					_seat.TimerWidth.Value = (remaining / _totalDuration) * 228f;
 					(_seat.TIMEREDGE as UISprite).X = ratio >= 0.1f ? 214f * (ratio - 0.5f) - 10f : -95f;
 				}
 			}
