@@ -35,8 +35,8 @@ namespace gin.dialogs
 		}
 		public static void Close()
 		{
-			Connection conection = Stage2D.I.GetChild<Connection>();
-			if (conection == null || (conection.Type.Value.ToInt() != (int)LoginError.UPDATE && conection.Type.Value.ToInt() != (int)LoginError.SESSION_QUEUE))
+			Connection connection = Stage2D.I.GetChild<Connection>();
+			if (connection == null || (connection.Type.Value.ToInt() != (int)LoginError.UPDATE && connection.Type.Value.ToInt() != (int)LoginError.SESSION_QUEUE))
 			{
 				Stage2D.I.Animation = "Connection:Close";
 			}
