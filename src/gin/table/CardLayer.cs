@@ -192,7 +192,7 @@ namespace gin.table {
 
             _pers = result.pers;
 
-            string mycards = string.Empty;
+            string deadWoodCards = string.Empty;
 
             var deadWoodList = result.deadWood;
             deadWoodList.Sort();
@@ -201,7 +201,7 @@ namespace gin.table {
             int maxDeadWood = 0;
 
             for (int i = 0; i < deadWoodList.Count; i++) {
-                mycards += deadWoodList[i];
+                deadWoodCards += deadWoodList[i];
                 var score = HandEvaluator.GetCardScore(deadWoodList[i]);
 
                 if (score > maxDeadWood) {
@@ -245,7 +245,7 @@ namespace gin.table {
             }
 
             _lastPerCount = _pers.Count;
-            _model.CheckAndSendOrderedCards(list, mycards, arrangedCards);
+            _model.CheckAndSendOrderedCards(list, deadWoodCards, arrangedCards);
         }
 
         public void RefreshBoardCards() {
@@ -541,16 +541,16 @@ namespace gin.table {
 
                         var visHand = CollectCardsBySource(Card.HAND);
                         int perNo = card.Hilite;
-                        int newHand = -1;
+                        int cardIndex = -1;
                         for (int i = 0; i < _pers[perNo].Count; i++) {
                             if (card.No == _pers[perNo][i]) {
-                                newHand = i;
+                                cardIndex = i;
                                 break;
                             }
                         }
 
-                        if (newHand > -1) {
-                            Split(_pers[perNo].ToArray(), newHand, out int[] leftCards, out int[] rightCards);
+                        if (cardIndex > -1) {
+                            Split(_pers[perNo].ToArray(), cardIndex, out int[] leftCards, out int[] rightCards);
                             HiliteOrNot(leftCards, visHand);
                             HiliteOrNot(rightCards, visHand);
                         }
