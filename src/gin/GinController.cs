@@ -34,8 +34,7 @@ namespace gin
 			if (UserPreferences.LastLoginType == LoginType.Facebook &&
 			    FbHelper.HasAccessTo("user_friends"))
 			{
-				var friendList = await FbHelper.GetFriendList();
-				var fbFriends = friendList;
+				var fbFriends = await FbHelper.GetFriendList();
 					
 				if (!string.IsNullOrEmpty(fbFriends))
 				{

@@ -135,7 +135,7 @@ namespace gin.table {
             SEATOPP.DataPos = (mySeat + 1) % 2;
             SEATOPP.VisualPos = 1;
 
-            Table.Value = (object)_tableModel;
+            Table.Value = _tableModel;
 
             TableStateManager.Begin();
 
@@ -181,9 +181,7 @@ namespace gin.table {
                 SuccessType = 1;
             }
 
-            string queueAnimation = TableStateManager.End();
-
-            QueueAnimation = queueAnimation;
+            QueueAnimation = TableStateManager.End();
 
             
         }
@@ -277,8 +275,7 @@ namespace gin.table {
 
         public Point2D GetSeatPosition(int seat) {
             Seat s = seat == _tableModel.mySeat ? SEATME : SEATOPP;
-            Point2D point = s.ToCoordinateSystem(CardLayer, s.GetNaturalWidth() / 2f, s.GetNaturalHeight() / 2f);
-            return point;
+            return s.ToCoordinateSystem(CardLayer, s.GetNaturalWidth() / 2f, s.GetNaturalHeight() / 2f);
         }
 
         public Point2D GetBoardPosition() {
