@@ -836,7 +836,7 @@ namespace gin.table {
             new Animation()
                 .Call(time, () => {
                     anim.Visible = true;
-                    if (_model.State == 3) {
+                    if (_model.State == TableModel.STATE_PLAYING) {
                         Audio.CardMove();
                     }
                 })
@@ -925,7 +925,7 @@ namespace gin.table {
                 new Animation()
                     .Call(time_, () => {
                         card.Visible = true;
-                        if (_model.State == 3) {
+                        if (_model.State == TableModel.STATE_PLAYING) {
                             Audio.CardMove();
                         }
                     })

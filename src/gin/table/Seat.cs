@@ -43,7 +43,7 @@ namespace gin.table
 
 			if (melding != null && _tableModel.mySeat != -1)
 			{
-				_state = (forcing == -1 || tableState != 4) ? 1 : 2;
+				_state = (forcing == -1 || tableState != GinTableModel.STATE_FINISH) ? 1 : 2;
 				_state = ReadyClicked ? 1 : _state;
 				Dynamic snapshot = (Dynamic)EndGameModel.SeatsSnap[isMe ? _tableModel.mySeat : (_tableModel.mySeat + 1) % 2];
 				if (TypeExtensions.ToString(snapshot, "name") != null)
@@ -70,8 +70,8 @@ namespace gin.table
 					player["isMe"] = isMe;
 					player["score"] = _tableModel.GetScoreBySeat(DataPos);
 					player["totalScore"] = _tableModel.GetTableScoreLimit();
-					_state = tableState < 3 ? 1 : (tableState == 4 ? 1 : 2);
-					if (tableState == 0 || tableState == 3)
+					_state = tableState < TableModel.STATE_PLAYING ? 1 : (tableState == GinTableModel.STATE_FINISH ? 1 : 2);
+					if (tableState == TableModel.STATE_WAITING_PLAYERS || tableState == TableModel.STATE_PLAYING)
 					{
 						ReadyClicked = false;
 					}

@@ -147,23 +147,23 @@ namespace gin.table {
             LobbyId.Value = GlobalModel.lobbyId;
 
             int newState = _tableModel.getState();
-            int state = newState == 4 ? 2 : newState;
+            int state = newState == GinTableModel.STATE_FINISH ? TableModel.STATE_WAITING_TIMER_START : newState;
 
             if (gin.dialogs.Dialog.find<dialogs.Melding2>() != null) return;
 
-            if (state < 3)
+            if (state < TableModel.STATE_PLAYING)
             {
-                if (state == 0 && !Leaving) {
+                if (state == TableModel.STATE_WAITING_PLAYERS && !Leaving) {
                     SocialNetwork.sendPropertyUpdateForFriends(new Dynamic() {
                         ["loc"] = GlobalModel.lobbyId + "/" + (GlobalModel.tableModel as GinTableModel).id + "/" + (GlobalModel.tableModel as GinTableModel).Bet
                     });
                 } else SocialNetwork.sendPropertyUpdateForFriends(new Dynamic() { ["loc"] = GlobalModel.lobbyId });
-                if (state == 0)
+                if (state == TableModel.STATE_WAITING_PLAYERS)
                 {
                     TableStateManager.Add("Table:Searching");
                 } else {
                     TableStateManager.Add("Table:Starting");
-                    if (newState == 4 && !EndGameModel.GameOver) {
+                    if (newState == GinTableModel.STATE_FINISH && !EndGameModel.GameOver) {
                         TableStateManager.Add("Table:Starting:NewRound");
                     } else TableStateManager.Add(SEATME.ReadyClicked ? "Table:Starting:Ready" : "Table:Starting:NotReady");
                 }
@@ -313,9 +313,9 @@ namespace gin.table {
                 _tableModel.isPlaying() && 
                 _tableModel.isMyTurn && 
                 _tableModel.IsPassState() ? 
-                    7 : 
+                    GinTableModel.STATE_ME_PASS : 
                     _tableModel.getState();
-            if (seat == _tableModel.mySeat || state == 7) {
+            if (seat == _tableModel.mySeat || state == GinTableModel.STATE_ME_PASS) {
                 Refresh();
             } else {
                 CardLayer?.RefreshThrownCards();
@@ -346,7 +346,7 @@ namespace gin.table {
 
             
             
-            List<int> cards = CardLayer.CollectCardsBySource(5).ConvertAll(card => card.No);
+            List<int> cards = CardLayer.CollectCardsBySource(Card.HAND).ConvertAll(card => card.No);
 
             _tableModel.SendFinish(cards);
 
