@@ -240,7 +240,7 @@ namespace gin.model
             if (card == -1) return;
             myCards.Add(card);
             if (IsPassState()) PassFlags |= PICK_THROWN;
-            GameNetwork.sendByInstance(1, new Dynamic() { { "t", 2 }, { "a", 2 } }, false);
+            GameNetwork.sendByInstance(GameNetwork.UPDATE, new Dynamic() { { "t", GameNetwork.TARGET_TABLE }, { "a", ACTION_PICKFROMPLAYER } }, false);
         }
 
         string _lastPers = string.Empty;
@@ -253,7 +253,7 @@ namespace gin.model
             myCards.RemoveAt(cardIndex);
             PushThrownCard(cardNo);
             currentTurn = -500;
-            GameNetwork.sendByInstance(1, new Dynamic() { { "t", 2 }, { "a", 3 }, { "s", cardNo } }, true);
+            GameNetwork.sendByInstance(GameNetwork.UPDATE, new Dynamic() { { "t", GameNetwork.TARGET_TABLE }, { "a", ACTION_THROWCARD }, { "s", cardNo } }, true);
         }
 
 
@@ -261,7 +261,7 @@ namespace gin.model
         {
             int cardNo = getNextBoardCard();
             myCards.Add(cardNo);
-            GameNetwork.sendByInstance(1, new Dynamic() { { "t", 2 }, { "a", 1 } }, true);
+            GameNetwork.sendByInstance(GameNetwork.UPDATE, new Dynamic() { { "t", GameNetwork.TARGET_TABLE }, { "a", ACTION_PICKFROMBOARD } }, true);
         }
 
         public void CheckAndSendOrderedCards(List<int> cards, string currentDeadWoods, string currentPers)
@@ -270,34 +270,34 @@ namespace gin.model
             {
                 _lastPers = currentPers;
                 _lastDeadWoods = currentDeadWoods;
-                GameNetwork.sendByInstance(1, new Dynamic() { { "t", 2 }, { "a", 9 }, { "vc", cards } }, false);
+                GameNetwork.sendByInstance(GameNetwork.UPDATE, new Dynamic() { { "t", GameNetwork.TARGET_TABLE }, { "a", ACTION_CARDORDER }, { "vc", cards } }, false);
             }
         }
 
         public void sendReady()
         {
-            GameNetwork.sendByInstance(1, new Dynamic() { { "t", 2 }, { "a", 11 } }, false);
+            GameNetwork.sendByInstance(GameNetwork.UPDATE, new Dynamic() { { "t", GameNetwork.TARGET_TABLE }, { "a", ACTION_READY } }, false);
         }
 
         public void sendPreReady()
         {
-            GameNetwork.sendByInstance(1, new Dynamic() { { "t", 2 }, { "a", 13 } }, false);
+            GameNetwork.sendByInstance(GameNetwork.UPDATE, new Dynamic() { { "t", GameNetwork.TARGET_TABLE }, { "a", ACTION_PRE_READY } }, false);
         }
 
         public void SendPass()
         {
-            GameNetwork.sendByInstance(1, new Dynamic() { { "t", 2 }, { "a", 10 } }, true);
+            GameNetwork.sendByInstance(GameNetwork.UPDATE, new Dynamic() { { "t", GameNetwork.TARGET_TABLE }, { "a", ACTION_PASS } }, true);
         }
 
         public void SendFinish(List<int> arr)
         {
             currentTurn = -500;
-            GameNetwork.sendByInstance(1, new Dynamic() { { "t", 2 }, { "a", 5 }, { "tbl", arr } }, true);
+            GameNetwork.sendByInstance(GameNetwork.UPDATE, new Dynamic() { { "t", GameNetwork.TARGET_TABLE }, { "a", ACTION_FINISH }, { "tbl", arr } }, true);
         }
 
         public void SendEmoji(string source)
         {
-            GameNetwork.sendByInstance(1, new Dynamic() { { "t", 2 }, { "chat", source } }, false);
+            GameNetwork.sendByInstance(GameNetwork.UPDATE, new Dynamic() { { "t", GameNetwork.TARGET_TABLE }, { "chat", source } }, false);
         }
 
         public override void updateGame(Dynamic val)
