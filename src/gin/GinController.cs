@@ -152,20 +152,20 @@ namespace gin
 		{
 			switch (type)
 			{
-				case -1:
+				case GameNetwork.ERR_NO_TABLE_FOUND:
 					Notification.Singleton.ShowCustom(206);
 					break;
-				case 3:
+				case GameNetwork.ERR_NOSAMEIP:
 					Scene2D.currentScene.Animation = "Lobby:Error";
 					Notification.Singleton.ShowCustom(208);
 					break;
-				case 8:
+				case GameNetwork.ERR_TABLE_FULL:
 					Notification.Singleton.ShowCustom(206);
 					break;
-				case 12:
+				case GameNetwork.ERR_TIMEOUT:
 					Prompt.Open(PromptMessage.TimeoutTurn);
 					break;
-				case 102:
+				case GameNetwork.ERR_MONTHLYLIMIT:
 					Notification.Singleton.ShowError(new Dynamic(){
 						{"Data", message},
 						{"Nick", message},
