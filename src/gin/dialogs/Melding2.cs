@@ -413,7 +413,7 @@ namespace gin.dialogs
 			foreach (var p in aPers)
 			{
 				p.InvalidateContentIfRequired();
-				p.setFlags(12);
+				p.setFlags(LOCAL_MATRIX_DIRTY | VIEW_MATRIX_DIRTY);
 			}
 			MAINVGROUP.InvalidateContent();
 			Sprite2D._globalFrameVersion = 0;
