@@ -37,9 +37,7 @@ namespace gin.ui
                 { "reason", reason }
             });
 
-            var xmlObj = Stage2D.I.GetChild<Coins>();
-
-            if (xmlObj == null && queue.Count > 0)
+            if (Stage2D.I.GetChild<Coins>() == null && queue.Count > 0)
             {
                 Start();
             }
@@ -48,8 +46,7 @@ namespace gin.ui
         static void Start()
         {
             SetBindings(queue[0].ToLong("newcoins"), queue[0].ToLong("oldcoins"), queue[0].ToString("reason"));
-            var xmlObj = XmlLoader.loadFromAsset("layout/coins.update.xml");
-            Stage2D.I.AddChild(xmlObj);
+            Stage2D.I.AddChild(XmlLoader.loadFromAsset("layout/coins.update.xml"));
         }
 
 
